@@ -1,8 +1,7 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ObviFen;
-using ObviFen.DnakeHeartbeat;
-using CyvoVel.Services.LocalAPI.CurrentInfo;
+using static ObviFen.DnakeHeartbeat;
 using CyvoVel.Upgrade;
 using DorleZo;
 using VelraVia;

@@ -1,6 +1,5 @@
 using Microsoft.Win32;
 using ObviFen;
-using ObviFen.AsciiCommands;
 using VelraVia;
 using System.Windows;
 using System.Windows.Controls;

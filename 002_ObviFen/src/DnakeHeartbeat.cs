@@ -138,7 +138,15 @@ namespace ObviFen
             [Description("Global")]
             Global,
             [Description("Local")]
-            Local
+            Local,
+            [Description("Multi")]
+            Multi,
+            [Description("Single Unit Building")]
+            SingleUnitBuilding,
+            [Description("Gate")]
+            Gate,
+            [Description("Parking Panel")]
+            ParkingPanel
         }
 
         public enum ProvisionState

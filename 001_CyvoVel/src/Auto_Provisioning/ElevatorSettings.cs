@@ -1,9 +1,4 @@
 using Newtonsoft.Json.Linq;
-using Soltedex.CommsLib;
-using Soltedex.CommsLib.Components;
-using Soltedex.CommsLib.Messages;
-using Soltedex.UserControls;
-using CyvoVel.Internet;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,6 +1,4 @@
-using ObviFen.DnakeHeartbeat;
-using CyvoVel.Auto_Provisioning.Database;
-using CyvoVel.Database;
+using static ObviFen.DnakeHeartbeat;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,5 +1,5 @@
 using Newtonsoft.Json.Linq;
-using ObviFen.DnakeHeartbeat;
+using static ObviFen.DnakeHeartbeat;
 using System;
 using System.ComponentModel;
 

@@ -1,4 +1,4 @@
-using ObviFen.DnakeHeartbeat;
+using static ObviFen.DnakeHeartbeat;
 using CyvoVel.Auto_Provisioning.Smart;
 using System;
 using System.Collections;

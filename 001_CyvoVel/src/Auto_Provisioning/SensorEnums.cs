@@ -42,7 +42,9 @@ namespace CyvoVel.Auto_Provisioning
             [Description("UFH")]
             UFH,
             [Description("Window")]
-            Window
+            Window,
+            [Description("Temperature")]
+            TEMPERATURE
         }
 
         /// <summary>

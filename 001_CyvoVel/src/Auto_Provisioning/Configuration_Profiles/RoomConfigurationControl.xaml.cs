@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using CyvoVel.Protocols.Soltedex;
 
 namespace CyvoVel.Auto_Provisioning.Configuration_Profiles
 {

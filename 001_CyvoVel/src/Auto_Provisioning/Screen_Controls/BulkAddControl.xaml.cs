@@ -1,4 +1,3 @@
-using EBuild.Auto_Provisioning.models;
 using CyvoVel.Auto_Provisioning.Smart;
 using System;
 using System.Collections.Generic;

@@ -348,7 +348,7 @@ namespace CyvoVel.Auto_Provisioning.Smart
                         ZoneID = zoneId,
                         DeviceID = ID,
                         Description = (string.IsNullOrEmpty(description) || string.IsNullOrWhiteSpace(description)) ? $"Light {ID}" : description.Trim(),
-                        LightType = (input.Any(x => x is Light.LightMode)) ? (Light.LightMode)input.OfType<Light.LightMode>().FirstOrDefault() : Light.LightMode.off
+                        LightType = (input.Any(x => x is Light.LightMode)) ? (Light.LightMode)input.OfType<Light.LightMode>().FirstOrDefault() : Light.LightMode.Switched
                     });
                     return DeviceResult.Successful;
                 case DeviceEnum.Thermostat:
@@ -376,7 +376,7 @@ namespace CyvoVel.Auto_Provisioning.Smart
                         ZoneID = zoneId,
                         DeviceID = ID,
                         Description = (string.IsNullOrEmpty(description) || string.IsNullOrWhiteSpace(description)) ? $"Thermostat {ID}" : description.Trim(),
-                        ThermostatType = (input.Any(x => x is Thermostat.ThermostatMode)) ? (Thermostat.ThermostatMode)input.OfType<Thermostat.ThermostatMode>().FirstOrDefault() : Thermostat.ThermostatMode.Heating
+                        ThermostatType = (input.Any(x => x is Thermostat.ThermostatMode)) ? (Thermostat.ThermostatMode)input.OfType<Thermostat.ThermostatMode>().FirstOrDefault() : Thermostat.ThermostatMode.Default
 
                     };
 
