@@ -1,4 +1,7 @@
 using Microsoft.Win32;
+using System.Diagnostics;
+using System.Linq;
+using System.Net.NetworkInformation;
 using ObviFen;
 using VelraVia;
 using System.Windows;
@@ -72,9 +75,48 @@ namespace CyvoVel
             UseExtraIp = false;
         }
 
+        /// <summary>
+        /// Sets this PC's active wired adapter to DHCP and adds the second address, through netsh.
+        /// </summary>
         private void BtnNetworkApply_Click(object sender, RoutedEventArgs e)
         {
+            if (UseExtraIp && (!Helpers.ValidateIPv4("IP Address", extraIp.IpAddress?.ToString()) || !Helpers.ValidateIPv4("Subnet Mask", extraMask.IpAddress?.ToString())))
+                return;
 
+            NetworkInterface adapter = NetworkInterface.GetAllNetworkInterfaces().FirstOrDefault(x => x.OperationalStatus == OperationalStatus.Up && x.NetworkInterfaceType == NetworkInterfaceType.Ethernet);
+            if (adapter == null)
+            {
+                MainWindow.Current.MessageBoxPanel.ShowMessageBox("Network Adapter", "No active wired network adapter was found.");
+                return;
+            }
+
+            string output = string.Empty;
+            bool applied = (!EnabledDhcp || RunNetsh($"interface ip set address name=\"{adapter.Name}\" source=dhcp", ref output))
+                && (!UseExtraIp || RunNetsh($"interface ip add address name=\"{adapter.Name}\" addr={extraIp.IpAddress} mask={extraMask.IpAddress}", ref output));
+
+            if (applied)
+                MainWindow.Current.MessageBoxPanel.ShowMessageBox("Network Adapter", $"The settings were applied to {adapter.Name}.");
+            else
+                MainWindow.Current.MessageBoxPanel.ShowMessageBox("Network Adapter", $"The settings could not be applied to {adapter.Name}.\r{output.Trim()}");
+        }
+
+        private static bool RunNetsh(string arguments, ref string output)
+        {
+            try
+            {
+                ProcessStartInfo info = new ProcessStartInfo("netsh", arguments) { UseShellExecute = false, CreateNoWindow = true, RedirectStandardOutput = true, RedirectStandardError = true };
+                using (Process netsh = Process.Start(info))
+                {
+                    output = netsh.StandardOutput.ReadToEnd() + netsh.StandardError.ReadToEnd();
+                    netsh.WaitForExit();
+                    return netsh.ExitCode == 0;
+                }
+            }
+            catch (System.Exception ex)
+            {
+                output = ex.Message;
+                return false;
+            }
         }
     }
 }

@@ -11,6 +11,8 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Media;
 
 namespace VelraVia
 {
@@ -105,7 +107,7 @@ namespace VelraVia
             }
         }
 
-        public static string GetEnumDescription(Enum value)
+        public static string GetEnumDescription(this Enum value)
         {
             // value must be a single declared member, because its ToString name is looked up as a
             // field.
@@ -353,6 +355,69 @@ namespace VelraVia
             }
 
             return allowed;
+        }
+
+        /// <summary>
+        /// Meant for PreviewTextInput's Handled: true when the text is refused (see <see cref="TextRules.IsRefusedSiteText"/>).
+        /// </summary>
+        public static bool IsTextAllowed(TextBox textBox, string text)
+        {
+            return TextRules.IsRefusedSiteText(text);
+        }
+
+        /// <summary>
+        /// A sort key for an address (see <see cref="TextRules.ToLongIpAddressString"/>).
+        /// </summary>
+        public static string ToLongIpAddressString(string ipAddress)
+        {
+            return TextRules.ToLongIpAddressString(ipAddress);
+        }
+
+        /// <summary>
+        /// The row container of the item at index, brought into view first when virtualised away.
+        /// </summary>
+        public static DataGridRow GetRow(DataGrid grid, int index)
+        {
+            DataGridRow row = (DataGridRow)grid.ItemContainerGenerator.ContainerFromIndex(index);
+            if (row == null)
+            {
+                grid.UpdateLayout();
+                grid.ScrollIntoView(grid.Items[index]);
+                row = (DataGridRow)grid.ItemContainerGenerator.ContainerFromIndex(index);
+            }
+            return row;
+        }
+
+        public static DataGridRow GetSelectedRow(DataGrid grid)
+        {
+            return (DataGridRow)grid.ItemContainerGenerator.ContainerFromItem(grid.SelectedItem);
+        }
+
+        /// <summary>
+        /// The cell of a row at a column index, or null when the row is not realised.
+        /// </summary>
+        public static DataGridCell GetCell(DataGrid grid, DataGridRow row, int column)
+        {
+            if (row == null) return null;
+            DataGridCellsPresenter presenter = FindVisualChild<DataGridCellsPresenter>(row);
+            if (presenter == null)
+            {
+                grid.ScrollIntoView(row, grid.Columns[column]);
+                presenter = FindVisualChild<DataGridCellsPresenter>(row);
+            }
+            return (DataGridCell)presenter?.ItemContainerGenerator.ContainerFromIndex(column);
+        }
+
+        private static T FindVisualChild<T>(DependencyObject parent) where T : class
+        {
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(parent); i++)
+            {
+                DependencyObject child = VisualTreeHelper.GetChild(parent, i);
+                if (child is T found) return found;
+                T descendant = FindVisualChild<T>(child);
+                if (descendant != null) return descendant;
+            }
+            return null;
         }
 
         /// <summary>
