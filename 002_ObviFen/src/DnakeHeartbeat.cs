@@ -46,6 +46,13 @@ namespace ObviFen
         public int ListenPort { get; private set; }
 
         /// <summary>
+        /// Where discovery and device requests are sent. Null (the default) sends them to the
+        /// subnet broadcast at the search port; the environment variable OBVIFEN_DISCOVERY
+        /// ("address:port") or a test sets it, for example to a device stand-in on this machine.
+        /// </summary>
+        public static IPEndPoint DiscoveryTarget { get; set; } = IPEndPoint.TryParse(Environment.GetEnvironmentVariable("OBVIFEN_DISCOVERY") ?? string.Empty, out IPEndPoint target) ? target : null;
+
+        /// <summary>
         /// List of devices discovered from Dnake UDP broadcast
         /// </summary>
         public List<Dictionary<string, string>> DnakeDevices { get; private set;  }
@@ -380,7 +387,7 @@ namespace ObviFen
                 client = new UdpClient();
                 
                 // broadcast to the subnet
-                ip = new IPEndPoint(IPAddress.Broadcast, SearchPort);
+                ip = DiscoveryTarget ?? new IPEndPoint(IPAddress.Broadcast, SearchPort);
 
                 this.searchString = searchString;
 

@@ -25,13 +25,15 @@ namespace VelraVia
         private static readonly Regex _regexTextNumber = new Regex("[a-zA-Z0-9]+");
         private static readonly Regex _regex = new Regex("[^0-9]"); //regex that matches disallowed text
 
-        public static bool IsWindowOpen<T>(string name = "") where T : Window
+        // T is a Window type. The constraint names no WPF type, so that Helpers also loads where
+        // the WPF runtime is absent (the tests), since a type loads its methods' constraints.
+        public static bool IsWindowOpen<T>(string name = "") where T : class
         {
             try
             {
                 // An empty name matches any window of type T. Otherwise Window.Name must match
                 // exactly, case-sensitive.
-                return string.IsNullOrEmpty(name) ? Application.Current.Windows.OfType<T>().Any() : Application.Current.Windows.OfType<T>().Any(w => w.Name.Equals(name));
+                return string.IsNullOrEmpty(name) ? Application.Current.Windows.OfType<T>().Any() : Application.Current.Windows.OfType<T>().Any(w => (w as Window).Name.Equals(name));
             }
             catch (Exception)
             {
@@ -39,12 +41,12 @@ namespace VelraVia
             }
         }
 
-        public static IEnumerable<T> GetWindows<T>(string name = "") where T : Window
+        public static IEnumerable<T> GetWindows<T>(string name = "") where T : class
         {
             // A blank name gives null, not an empty sequence. The query is lazy, so it reflects
             // the windows open when it is enumerated.
             if (string.IsNullOrEmpty(name) || string.IsNullOrWhiteSpace(name)) return null;
-            return Application.Current.Windows.OfType<T>().Where(w => w.Name.Equals(name));
+            return Application.Current.Windows.OfType<T>().Where(w => (w as Window).Name.Equals(name));
         }
 
         /// <summary>

@@ -1,0 +1,117 @@
+// Stand-in for the intercom devices (smart screens and door entry panels), which cannot be had
+// here. It plays the devices of a JSON file on this machine and answers their network protocols
+// from what it is sent. Not the devices' firmware: only what the program talks to.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.Json.Nodes;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Xml.Linq;
+
+namespace DeviceStandIn
+{
+    public class DeviceStandIn : IDisposable
+    {
+        /// <summary>Port the program's provisioning search listens on for replies.</summary>
+        public const int SoltedexReplyPort = 19899;
+        /// <summary>Port the program's legacy search listens on for replies.</summary>
+        public const int DnakeReplyPort = 8400;
+
+        private readonly UdpClient _udp;
+        private readonly CancellationTokenSource _stop = new CancellationTokenSource();
+
+        /// <summary>
+        /// The devices played, each as in the file: its discovery fields, and "legacy": true for a
+        /// device that answers only the legacy search.
+        /// </summary>
+        public List<JsonObject> Devices { get; }
+
+        /// <summary>Where the stand-in listens for requests.</summary>
+        public IPEndPoint EndPoint => (IPEndPoint)_udp.Client.LocalEndPoint;
+
+        public DeviceStandIn(IEnumerable<JsonObject> devices, int port = 0)
+        {
+            Devices = devices.ToList();
+            _udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, port));
+            Task.Run(ReceiveLoop);
+        }
+
+        public static List<JsonObject> LoadDevices(string path)
+        {
+            return JsonNode.Parse(File.ReadAllText(path)).AsArray().Select(x => x.AsObject()).ToList();
+        }
+
+        private async Task ReceiveLoop()
+        {
+            while (!_stop.IsCancellationRequested)
+            {
+                UdpReceiveResult request;
+                try { request = await _udp.ReceiveAsync(_stop.Token); }
+                catch (Exception) { if (_stop.IsCancellationRequested) return; continue; }
+                string text = Encoding.UTF8.GetString(request.Buffer);
+                foreach (byte[] reply in Answer(text))
+                {
+                    int port = text.Contains("<active>search</active>") ? DnakeReplyPort : SoltedexReplyPort;
+                    await _udp.SendAsync(reply, reply.Length, new IPEndPoint(request.RemoteEndPoint.Address, port));
+                }
+            }
+        }
+
+        /// <summary>
+        /// The datagrams that answer a request: one per device for a search, none for anything
+        /// it does not understand.
+        /// </summary>
+        public IEnumerable<byte[]> Answer(string request)
+        {
+            lock (Devices)
+            {
+                string flat = request.Replace("\n", "").Replace("\t", "");
+                if (flat.Contains("<event><active>search</active><type>req</type></event>"))
+                {
+                    return Devices.Where(IsLegacy).Select(d => Utf8(new XElement("event",
+                        new XElement("id", (string)d["id"]), new XElement("ip", (string)d["network"]?["ip"]), new XElement("mac", (string)d["network"]?["mac"]))))
+                        .ToList();
+                }
+                XElement message = TryParse(request);
+                if (message?.Name == "provisioning" && (string)message.Element("command") == "discover")
+                {
+                    return Devices.Where(d => !IsLegacy(d)).Select(d => Utf8(ToXml("device", d))).ToList();
+                }
+                return new List<byte[]>();
+            }
+        }
+
+        private static bool IsLegacy(JsonObject device) => device["legacy"]?.GetValue<bool>() == true;
+
+        private static XElement TryParse(string text)
+        {
+            try { return XElement.Parse(text); }
+            catch (Exception) { return null; }
+        }
+
+        /// <summary>
+        /// The JSON object as XML: each key an element, nested objects nested.
+        /// </summary>
+        public static XElement ToXml(string name, JsonNode node)
+        {
+            if (node is JsonObject obj) return new XElement(name, obj.Where(p => p.Key != "legacy").Select(p => ToXml(p.Key, p.Value)));
+            return new XElement(name, node?.ToString() ?? string.Empty);
+        }
+
+        /// <summary>
+        /// A reply as the devices write it: an XML declaration, then the element on a line.
+        /// </summary>
+        private static byte[] Utf8(XElement element) => Encoding.UTF8.GetBytes("<?xml version=\"1.0\" ?>\n" + element.ToString(SaveOptions.DisableFormatting) + "\n");
+
+        public void Dispose()
+        {
+            _stop.Cancel();
+            _udp.Dispose();
+        }
+    }
+}
