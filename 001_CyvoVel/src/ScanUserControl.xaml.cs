@@ -352,7 +352,7 @@ namespace CyvoVel
             searchProgress.Visibility = Visibility.Visible;
             searchProgress.Value = 0;
             searchProgress.Maximum = 10000;
-            searchDevices.SearchForDevices(TimeSpan.FromSeconds(10), DnakeHeartbeat.DiscoveryType.LimitedBroadcast, true);
+            searchDevices.SearchForDevices(TimeSpan.FromSeconds(10), DnakeHeartbeat.DiscoveryType.Soltedex, true);
             // The animation runs 10.5 s against the 10 s search, so the search has stopped before
             // Completed drives the post-scan handling. The 0–10000 range gives a smooth bar.
             animation = new DoubleAnimation()
@@ -649,11 +649,11 @@ namespace CyvoVel
             Console.WriteLine(e.BroadcastState);
             switch (e.BroadcastState)
             {
-                case DnakeHeartbeat.BroadcastState.Initializing:
+                case DnakeHeartbeat.BroadcastState.Failed:
                     break;
-                case DnakeHeartbeat.BroadcastState.Receiving:
+                case DnakeHeartbeat.BroadcastState.Searching:
                     break;
-                case DnakeHeartbeat.BroadcastState.Sending:
+                case DnakeHeartbeat.BroadcastState.Started:
                     break;
                 case DnakeHeartbeat.BroadcastState.Stopped:
                     break;
@@ -1148,8 +1148,8 @@ namespace CyvoVel
         private void BtnRefreshScan_Click(object sender, RoutedEventArgs e)
         {
             // Clicks are ignored while a search is sending or receiving. A rescan starts only from
-            // Stopped or Initializing.
-            if(searchDevices._BroadcastState == DnakeHeartbeat.BroadcastState.Stopped || searchDevices._BroadcastState == DnakeHeartbeat.BroadcastState.Initializing)
+            // Stopped or Failed (a search that could not bind its port).
+            if(searchDevices._BroadcastState == DnakeHeartbeat.BroadcastState.Stopped || searchDevices._BroadcastState == DnakeHeartbeat.BroadcastState.Failed)
             {
                 Refresh();
             }
@@ -1172,10 +1172,10 @@ namespace CyvoVel
                             switch (StaticVariables.UserLogin)
                             {
                                 case AuthUser.Soltedex:
-                                    Process.Start($"http://admin:YOUR_PASSWORD@{device.IP?.ToString()}");
+                                    Process.Start(new ProcessStartInfo($"http://admin:YOUR_PASSWORD@{device.IP?.ToString()}") { UseShellExecute = true });
                                     break;
                                 default:
-                                    Process.Start($"http://{device.IP?.ToString()}");
+                                    Process.Start(new ProcessStartInfo($"http://{device.IP?.ToString()}") { UseShellExecute = true });
                                     break;
                             }
 
@@ -1289,7 +1289,7 @@ namespace CyvoVel
                 menuReassignModel.IsEnabled = false;
                 // For Dnake devices, only the two models the device is not already are offered. An
                 // unrecognised model leaves all three disabled.
-                if (((DataGridDevice)selectedRow.Item).Type == DeviceType.Dnake)
+                if (((DataGridDevice)selectedRow.Item).Firmware == "Legacy") // found by the legacy (8400) search
                 {
                     menuCallDevice.Visibility = Visibility.Collapsed;
                     menuReassignModel.IsEnabled = true;
@@ -1314,7 +1314,7 @@ namespace CyvoVel
                             break;
                     }
                 }
-                else if (((DataGridDevice)selectedRow.Item).Type == DeviceType.Udp)
+                else // found by the provisioning (19899) discovery
                 {
                     menuCallDevice.Visibility = Visibility.Visible;
                     try

@@ -34,11 +34,54 @@ namespace DeviceStandIn
         /// <summary>Where the stand-in listens for requests.</summary>
         public IPEndPoint EndPoint => (IPEndPoint)_udp.Client.LocalEndPoint;
 
+        /// <summary>Reboots each device was asked for over telnet, by MAC.</summary>
+        public Dictionary<string, int> Reboots { get; } = new Dictionary<string, int>();
+
+        private readonly List<TcpListener> _listeners = new List<TcpListener>();
+
         public DeviceStandIn(IEnumerable<JsonObject> devices, int port = 0)
         {
             Devices = devices.ToList();
             _udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, port));
             Task.Run(ReceiveLoop);
+            foreach (JsonObject device in Devices)
+            {
+                // Each device's own loopback address serves its telnet shell.
+                if (IPAddress.TryParse((string)device["network"]?["ip"], out IPAddress address) && IPAddress.IsLoopback(address))
+                    Listen(address, 9900, client => Telnet(device, client));
+            }
+        }
+
+        private void Listen(IPAddress address, int port, Func<TcpClient, Task> serve)
+        {
+            TcpListener listener = new TcpListener(address, port);
+            listener.Start();
+            _listeners.Add(listener);
+            Task.Run(async () =>
+            {
+                while (true)
+                {
+                    TcpClient client;
+                    try { client = await listener.AcceptTcpClientAsync(); }
+                    catch (Exception) { return; }
+                    _ = Task.Run(async () => { using (client) { try { await serve(client); } catch (Exception) { } } });
+                }
+            });
+        }
+
+        /// <summary>
+        /// The device's telnet shell: "reboot" counts a reboot of the device.
+        /// </summary>
+        private async Task Telnet(JsonObject device, TcpClient client)
+        {
+            StreamReader reader = new StreamReader(client.GetStream(), Encoding.ASCII);
+            string line;
+            while ((line = await reader.ReadLineAsync()) != null)
+            {
+                if (line.Trim() != "reboot") continue;
+                string mac = (string)device["network"]["mac"];
+                lock (Reboots) Reboots[mac] = Reboots.TryGetValue(mac, out int count) ? count + 1 : 1;
+            }
         }
 
         public static List<JsonObject> LoadDevices(string path)
@@ -54,9 +97,11 @@ namespace DeviceStandIn
                 try { request = await _udp.ReceiveAsync(_stop.Token); }
                 catch (Exception) { if (_stop.IsCancellationRequested) return; continue; }
                 string text = Encoding.UTF8.GetString(request.Buffer);
+                bool search = text.Contains("<active>search</active>") || text.Contains("<command>discover</command>");
                 foreach (byte[] reply in Answer(text))
                 {
-                    int port = text.Contains("<active>search</active>") ? DnakeReplyPort : SoltedexReplyPort;
+                    // Searches are answered at the search port; any other request to its sender.
+                    int port = !search ? request.RemoteEndPoint.Port : text.Contains("<active>search</active>") ? DnakeReplyPort : SoltedexReplyPort;
                     await _udp.SendAsync(reply, reply.Length, new IPEndPoint(request.RemoteEndPoint.Address, port));
                 }
             }
@@ -82,8 +127,27 @@ namespace DeviceStandIn
                 {
                     return Devices.Where(d => !IsLegacy(d)).Select(d => Utf8(ToXml("device", d))).ToList();
                 }
+                if (message?.Name == "event" && (string)message.Element("type") == "req")
+                {
+                    return Call(message);
+                }
                 return new List<byte[]>();
             }
+        }
+
+        /// <summary>
+        /// A device request (call_start): ok when it names a device played here and its address
+        /// is "number[:port]:device id", error otherwise.
+        /// </summary>
+        private List<byte[]> Call(XElement request)
+        {
+            string method = (string)request.Element("active");
+            string id = (string)request.Element("id");
+            string address = (string)request.Element("data")?.Element("addr") ?? string.Empty;
+            bool known = Devices.Any(d => (string)d["id"] == id);
+            bool wellFormed = method == "call_start" && System.Text.RegularExpressions.Regex.IsMatch(address, $"^[0-9]+(:[0-9]{{1,4}})?:{id}$");
+            return new List<byte[]> { Utf8(new XElement("event", new XElement("active", method), new XElement("type", "ack"),
+                new XElement("result", known && wellFormed ? "ok" : "error"))) };
         }
 
         private static bool IsLegacy(JsonObject device) => device["legacy"]?.GetValue<bool>() == true;
@@ -112,6 +176,7 @@ namespace DeviceStandIn
         {
             _stop.Cancel();
             _udp.Dispose();
+            foreach (TcpListener listener in _listeners) listener.Stop();
         }
     }
 }

@@ -47,7 +47,9 @@ namespace CyvoVel.Tests
             {
                 var (devices, states) = Search(standIn, DiscoveryType.Soltedex);
 
-                Assert.Equal(new[] { BroadcastState.Started, BroadcastState.Searching, BroadcastState.Stopped }, states.Distinct());
+                // On loopback a reply can come before Started is set after the first send; the
+                // repeated requests then bring the state back to Searching.
+                Assert.Equal(new[] { BroadcastState.Started, BroadcastState.Searching, BroadcastState.Stopped }, states.SkipWhile(s => s != BroadcastState.Started).Distinct());
                 Assert.Equal(5, devices.Count);
                 Device screen = devices.Single(d => d.MAC == "02:00:00:00:00:03");
                 Assert.Equal((DeviceType.SmartScreen, 1, 1, 1, 2, 1), (screen.Type, screen.Site, screen.Building, screen.Floor, screen.Room, screen.DeviceIndex));
