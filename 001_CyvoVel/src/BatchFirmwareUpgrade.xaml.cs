@@ -3,7 +3,6 @@ using Newtonsoft.Json.Linq;
 using ObviFen;
 using static ObviFen.DnakeHeartbeat;
 using CyvoVel.Upgrade;
-using DorleZo;
 using VelraVia;
 using System;
 using System.Collections.Generic;
@@ -266,7 +265,7 @@ namespace CyvoVel
             {
                 case "screen":
                     MainWindow.Current.lblMenuDescription.Content += "\rSmart Screen";
-                    scanControl.SearchType = DeviceType.Screen;
+                    scanControl.SearchType = DeviceType.SmartScreen;
                     break;
                 case "door":
                     MainWindow.Current.lblMenuDescription.Content += "\rEntry Panel";
@@ -286,7 +285,7 @@ namespace CyvoVel
             switch (searchParam)
             {
                 case "screen":
-                    scanControl.SearchType = DeviceType.Screen;
+                    scanControl.SearchType = DeviceType.SmartScreen;
                     break;
                 case "door":
                     scanControl.SearchType = DeviceType.EntryPanel;
@@ -590,7 +589,7 @@ namespace CyvoVel
                             bool isOlderVersion = false;
                             if (deviceVersion != null)
                             {
-                                if (queueItem.Type == DeviceType.Screen)
+                                if (queueItem.Type == DeviceType.SmartScreen)
                                 {
                                     if (deviceVersion < Version.Parse("3.0.0.0") && firmwareInfo?.FileVersion >= Version.Parse("3.0.0.0"))
                                         isOlderVersion = true;
@@ -853,7 +852,7 @@ namespace CyvoVel
                                 switch (DevicesToUpgrade[i].Upgrade_Successful)
                                 {
                                     case ScanUserControl.ProgressState.Completed:
-                                        currentDevice.IsChecked = false;
+                                        DevicesToUpgrade[i].IsChecked = false;
                                         successCount++;
                                         break;
                                     case ScanUserControl.ProgressState.Failed:

@@ -42,6 +42,12 @@ namespace CyvoVel
             lblMenuDescription.Content = menu.Content;
             switch (menu.Tag.ToString())
             {
+                case "single":
+                    ShowScreen(new SingleFirmwareUpgrade());
+                    break;
+                case "batch":
+                    ShowScreen(new BatchFirmwareUpgrade());
+                    break;
                 case "faq":
                     ShowScreen(BuildFaq());
                     break;

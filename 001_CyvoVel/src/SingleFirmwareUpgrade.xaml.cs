@@ -184,11 +184,11 @@ namespace CyvoVel
                         bool firmwareUpgradeRequiresPatch = false;
                         if (TargetVersion != null)
                         {
-                            if (TargetType != null && TargetType == DeviceType.Soltedex)
+                            if (TargetType != null && TargetType == DeviceType.SmartScreen)
                             {
                                 if (TargetVersion < Version.Parse("3.0.0.0") && inputFields.FirmwareInfo?.FileVersion >= Version.Parse("3.0.0.0")) firmwareUpgradeRequiresPatch = true;
                             }
-                            else if (TargetType != null && TargetType == DeviceType.Dynway)
+                            else if (TargetType != null && TargetType == DeviceType.EntryPanel)
                             {
                                 if (TargetVersion <= Version.Parse("1.5.1.0") && inputFields.FirmwareInfo?.FileVersion >= Version.Parse("1.6.0.0")) firmwareUpgradeRequiresPatch = true;
                             }

@@ -48,7 +48,10 @@ namespace DeviceStandIn
             {
                 // Each device's own loopback address serves its telnet shell.
                 if (IPAddress.TryParse((string)device["network"]?["ip"], out IPAddress address) && IPAddress.IsLoopback(address))
+                {
                     Listen(address, 9900, client => Telnet(device, client));
+                    Listen(address, 9898, client => Upgrade(device, client));
+                }
             }
         }
 
@@ -67,6 +70,98 @@ namespace DeviceStandIn
                     _ = Task.Run(async () => { using (client) { try { await serve(client); } catch (Exception) { } } });
                 }
             });
+        }
+
+        /// <summary>
+        /// The device's upgrade service (TCP 9898): takes the image's length, MD5 and bytes, checks
+        /// them, reports integrity, firmware check, progress, done and rebooting, and then reports
+        /// the image's version in discovery. A payload of the single byte 0x15 is a failure.
+        /// </summary>
+        private async Task Upgrade(JsonObject device, TcpClient client)
+        {
+            NetworkStream stream = client.GetStream();
+            byte[] length = (await ReadFrame(stream, 0x01));
+            long expected = long.Parse(Encoding.ASCII.GetString(length));
+            await WriteFrame(stream, 0x02, length);
+            byte[] md5 = await ReadFrame(stream, 0x03);
+            await WriteFrame(stream, 0x04, md5);
+            byte[] image = new byte[expected];
+            await stream.ReadExactlyAsync(image, 0, image.Length);
+            await ReadFrame(stream, 0x06);
+            await WriteFrame(stream, 0x07, new byte[] { 0x06 });
+
+            bool intact = System.Security.Cryptography.MD5.HashData(image).SequenceEqual(md5);
+            await WriteFrame(stream, 0x08, new byte[] { intact ? (byte)0x06 : (byte)0x15 });
+            if (!intact) return;
+            string version = ImageVersion(image, out string buildDate);
+            await WriteFrame(stream, 0x09, new byte[] { version != null ? (byte)0x06 : (byte)0x15 });
+            if (version == null) return;
+            foreach (byte percent in new byte[] { 25, 50, 75, 100 }) await WriteFrame(stream, 0x0A, new[] { percent });
+            lock (Devices)
+            {
+                device["firmware"] = version;
+                if (buildDate != null) device["build_date"] = buildDate;
+            }
+            await WriteFrame(stream, 0x0B, new byte[] { 0x06 });
+            await WriteFrame(stream, 0x0C, new byte[] { 0x06 });
+            // The connection stays open while the device "reboots".
+            await Task.Delay(20000, _stop.Token);
+        }
+
+        /// <summary>
+        /// The version in the image's version.xml ("major.minor.minor2.0"), or null when the
+        /// image is not a zip that holds one.
+        /// </summary>
+        private static string ImageVersion(byte[] image, out string buildDate)
+        {
+            buildDate = null;
+            try
+            {
+                using (System.IO.Compression.ZipArchive zip = new System.IO.Compression.ZipArchive(new MemoryStream(image)))
+                {
+                    System.IO.Compression.ZipArchiveEntry entry = zip.Entries.FirstOrDefault(e =>
+                        e.FullName == "firmware/soltedex/cfg/system/device/version.xml" || e.FullName == "firmware/dnake/cfg/system/device/version.xml");
+                    if (entry == null) return null;
+                    XElement version;
+                    using (Stream xml = entry.Open()) version = XElement.Load(xml);
+                    XElement numbers = version.Element("system") ?? version;
+                    if (DateTime.TryParseExact((string)version.Element("build_date"), "dd-MM-yyyy", null, System.Globalization.DateTimeStyles.None, out DateTime date))
+                        buildDate = date.ToString("yyyy-MM-dd");
+                    return $"{(int)numbers.Element("major")}.{(int)numbers.Element("minor")}.{(int)numbers.Element("minor2")}.0";
+                }
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Reads one frame: 0x02, length (4 bytes, big endian), type, payload, checksum, 0x04.
+        /// </summary>
+        private static async Task<byte[]> ReadFrame(NetworkStream stream, byte type)
+        {
+            byte[] head = new byte[6];
+            await stream.ReadExactlyAsync(head, 0, 6);
+            int length = (head[1] << 24) | (head[2] << 16) | (head[3] << 8) | head[4];
+            byte[] rest = new byte[length + 2];
+            await stream.ReadExactlyAsync(rest, 0, rest.Length);
+            if (head[0] != 0x02 || head[5] != type || rest[length + 1] != 0x04) throw new InvalidDataException($"frame 0x{type:X2} expected");
+            return rest.Take(length).ToArray();
+        }
+
+        /// <summary>
+        /// Writes one frame, then pauses: the program reads one frame per read.
+        /// </summary>
+        private async Task WriteFrame(NetworkStream stream, byte type, byte[] payload)
+        {
+            List<byte> frame = new List<byte> { (byte)(payload.Length >> 24), (byte)(payload.Length >> 16), (byte)(payload.Length >> 8), (byte)payload.Length, type };
+            frame.AddRange(payload);
+            frame.Add((byte)frame.Sum(b => b));
+            frame.Insert(0, 0x02);
+            frame.Add(0x04);
+            await stream.WriteAsync(frame.ToArray(), 0, frame.Count);
+            await Task.Delay(200);
         }
 
         /// <summary>
