@@ -230,7 +230,7 @@ namespace CyvoVel
             // Ordering by MAC keeps the tree order stable between refreshes.
             foreach (var item in AutoSetupWindow.Current.searchDevices.DeviceDiscovery.OrderBy(x => x.MAC))
             {
-                if (item.Type == DeviceType.Intercom)
+                if (item.Type == DeviceType.EntryPanel)
                 {
                     btnImportDevices.IsEnabled = true;
 
@@ -276,7 +276,7 @@ namespace CyvoVel
                     #endregion
 
                     //Determine the state of the current heartbeat
-                    ProvisionState state = ProvisionState.NotInList;
+                    ProvisionState state = ProvisionState.Unknown;
 
                     // Matching is by MAC only, and the first list entry with that MAC is used. If
                     // the heartbeat reports neither NotProvisioned nor Provisioned, state stays
@@ -297,7 +297,7 @@ namespace CyvoVel
                                 // counts as 0 and without index counts as 1. For example, a list
                                 // entry with Site 0 and PanelIndex 1 matches a panel that reports
                                 // neither.
-                                if (item.PanelMode == PanelType.Door
+                                if (item.PanelMode == PanelType.Global
                                 && !(provItem.Intercom.PanelMode == item.PanelMode
                                 && provItem.Intercom.Site == (item.Site ?? 0)
                                 && provItem.Intercom.PanelIndex == (item.DeviceIndex ?? 1)
@@ -306,9 +306,9 @@ namespace CyvoVel
                                     ovalProvisionState.Fill = new SolidColorBrush(Colors.OrangeRed);
                                     ovalProvisionState.Stroke = null;
                                     ovalProvisionState.ToolTip = "Provisioned - Settings Modified";
-                                    state = ProvisionState.ProvisionedModified;
+                                    state = ProvisionState.ProvisionedWithChanges;
                                 }
-                                else if (item.PanelMode != PanelType.Door
+                                else if (item.PanelMode != PanelType.Global
                                 && !(provItem.Intercom.PanelMode == item.PanelMode
                                 && provItem.Intercom.Site == (item.Site ?? 0)
                                 && provItem.Intercom.Building == (item.Building ?? 0)
@@ -320,7 +320,7 @@ namespace CyvoVel
                                     ovalProvisionState.Fill = new SolidColorBrush(Colors.OrangeRed);
                                     ovalProvisionState.Stroke = null;
                                     ovalProvisionState.ToolTip = "Provisioned - Settings Modified";
-                                    state = ProvisionState.ProvisionedModified;
+                                    state = ProvisionState.ProvisionedWithChanges;
                                 }
                                 else if (!provItem.Network.DHCP_Enabled
                                     && (provItem.Network.IP != item.IP.ToString() || provItem.Network.Mask != item.Mask.ToString() || provItem.Network.Gateway != item.Gateway.ToString() || provItem.Network.DNS != item.DNS.ToString()))
@@ -333,7 +333,7 @@ namespace CyvoVel
                                     ovalProvisionState.Fill = new SolidColorBrush(Colors.OrangeRed);
                                     ovalProvisionState.Stroke = null;
                                     ovalProvisionState.ToolTip = "Provisioned - Settings Modified";
-                                    state = ProvisionState.ProvisionedModified;
+                                    state = ProvisionState.ProvisionedWithChanges;
                                 }
                                 else
                                 {
@@ -407,7 +407,7 @@ namespace CyvoVel
                 await Task.Delay(2000);
                 foreach (var item in AutoSetupWindow.Current.searchDevices.DeviceDiscovery)
                 {
-                    if (item.Type == DeviceType.Intercom)
+                    if (item.Type == DeviceType.EntryPanel)
                     {
                         var provListItem = GlobalVariables.ProvisionListItems.DoorSettings.FirstOrDefault(x => x.Network.MAC == item.MAC);
                         if (provListItem != null)

@@ -48,6 +48,12 @@ namespace CyvoVel
                 case "batch":
                     ShowScreen(new BatchFirmwareUpgrade());
                     break;
+                case "provisioning":
+                    lblMenuDescription.Content = "Menu";
+                    // One provisioning window at a time: it and its views share static state.
+                    if (AutoSetupWindow.Current?.IsVisible == true) AutoSetupWindow.Current.Activate();
+                    else new AutoSetupWindow().Show();
+                    break;
                 case "faq":
                     ShowScreen(BuildFaq());
                     break;

@@ -257,7 +257,7 @@ namespace CyvoVel
 
             foreach (var d in AutoSetupWindow.Current.searchDevices.DeviceDiscovery.OrderBy(x => x.ProvisionID).ThenBy(x => x.ID).ThenBy(x => x.MAC))
             {
-                if (d.Type == DeviceType.door_phone)
+                if (d.Type == DeviceType.SmartScreen)
                 {
                     btnImportDevices.IsEnabled = true;
 
@@ -321,7 +321,7 @@ namespace CyvoVel
 
                     // Starting state is unprovisioned, with a white icon and gray outline. An
                     // Unprovisioned device keeps this look even when it is in the list.
-                    ProvisionState provisionState = ObviFen.DnakeHeartbeat.ProvisionState.Unprovisioned;
+                    ProvisionState provisionState = ObviFen.DnakeHeartbeat.ProvisionState.NotProvisioned;
 
                     // A list entry whose ProvisionID matches is given this device's MAC. This has
                     // to run before the MAC lookup below so that the lookup can find that entry.
@@ -344,8 +344,8 @@ namespace CyvoVel
                         // difference gives OrangeRed and Conflict.
                         switch (d.ProvisionState)
                         {
-                            case ObviFen.DnakeHeartbeat.ProvisionState.Unprovisioned:
-                                provisionState = ObviFen.DnakeHeartbeat.ProvisionState.Unprovisioned; break;
+                            case ObviFen.DnakeHeartbeat.ProvisionState.NotProvisioned:
+                                provisionState = ObviFen.DnakeHeartbeat.ProvisionState.NotProvisioned; break;
                             case ObviFen.DnakeHeartbeat.ProvisionState.Provisioned:
                                 if (dItem.Intercom.Site == d.Site && dItem.Intercom.Building == d.Building && dItem.Intercom.Floor == d.Floor && dItem.Intercom.Room == d.Room && dItem.Intercom.DeviceNumber == (DeviceNumber)d?.DeviceIndex && dItem.Intercom.SyncCode == d.SyncCode && dItem.Network.DHCP_Enabled == d.DHCP)
                                 {
@@ -354,7 +354,7 @@ namespace CyvoVel
                                         titleIcon.Fill = new SolidColorBrush(Colors.OrangeRed);
                                         titleIcon.Stroke = null;
                                         titleIcon.ToolTip = "Provisioned - Settings Modified";
-                                        provisionState = ObviFen.DnakeHeartbeat.ProvisionState.Conflict;
+                                        provisionState = ObviFen.DnakeHeartbeat.ProvisionState.ProvisionedWithChanges;
                                     }
                                     else
                                     {
@@ -370,7 +370,7 @@ namespace CyvoVel
                                     titleIcon.Fill = new SolidColorBrush(Colors.OrangeRed);
                                     titleIcon.Stroke = null;
                                     titleIcon.ToolTip = "Provisioned - Settings Modified";
-                                    provisionState = ObviFen.DnakeHeartbeat.ProvisionState.Conflict;
+                                    provisionState = ObviFen.DnakeHeartbeat.ProvisionState.ProvisionedWithChanges;
                                 }
                                 // DHCP addresses are not compared above. Instead, the list entry
                                 // takes the device's current addresses.
@@ -436,7 +436,7 @@ namespace CyvoVel
                             AutoSetupWindow.Current.ShowLoading("Preparing device...");
                             AutoSetupWindow.Current.UpdateLoading($"Sending provision to {device.MAC}");
                             // ToLower applies to the whole request, including the MAC.
-                            new DnakeHeartbeat().SendUdpRequest(TimeSpan.FromMilliseconds(100), 19899, xml.ToString().ToLower(), true);
+                            new ObviFen.DnakeHeartbeat().SendUdpRequest(TimeSpan.FromMilliseconds(100), 19899, xml.ToString().ToLower(), true);
                             await Task.Delay(100);
                             AutoSetupWindow.Current.UpdateLoading("Waiting for devices...");
                             await Task.Delay(5000);
@@ -539,7 +539,7 @@ namespace CyvoVel
 
                 foreach (Device d in AutoSetupWindow.Current.searchDevices.DeviceDiscovery)
                 {
-                    if (d.Type == DeviceType.door_phone)
+                    if (d.Type == DeviceType.SmartScreen)
                     {
                         var device = GlobalVariables.ProvisionListItems.ScreenSettings.FirstOrDefault(x => x.Network.MAC == d.MAC);
 

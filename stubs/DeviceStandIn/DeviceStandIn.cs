@@ -222,11 +222,54 @@ namespace DeviceStandIn
                 {
                     return Devices.Where(d => !IsLegacy(d)).Select(d => Utf8(ToXml("device", d))).ToList();
                 }
+                if (message?.Name == "provisioning")
+                {
+                    Apply(message);
+                    return new List<byte[]>();
+                }
                 if (message?.Name == "event" && (string)message.Element("type") == "req")
                 {
                     return Call(message);
                 }
                 return new List<byte[]>();
+            }
+        }
+
+        /// <summary>The last configuration each device was sent, by MAC (upper case).</summary>
+        public Dictionary<string, XElement> Configurations { get; } = new Dictionary<string, XElement>();
+
+        /// <summary>
+        /// Applies a provisioning message to the device with its MAC; a MAC not played here is
+        /// ignored. Provision sets the provisioning id, the provision state and the intercom and
+        /// network values the device reports; clear empties the id; configuration is kept.
+        /// </summary>
+        private void Apply(XElement message)
+        {
+            string mac = (string)message.Element("mac") ?? string.Empty;
+            JsonObject device = Devices.FirstOrDefault(d => string.Equals((string)d["network"]?["mac"], mac, StringComparison.OrdinalIgnoreCase));
+            if (device == null) return;
+            switch ((string)message.Element("command"))
+            {
+                case "provision":
+                    device["provisioning_id"] = (string)message.Element("provisioning_id") ?? string.Empty;
+                    device["provisioned"] = 1;
+                    foreach (string section in new[] { "intercom", "network" })
+                    {
+                        foreach (XElement field in message.Element(section)?.Elements() ?? Enumerable.Empty<XElement>())
+                        {
+                            // Only the fields the device reports; its MAC stays its own.
+                            if (device[section] is JsonObject values && values.ContainsKey(field.Name.LocalName) && field.Name != "mac")
+                                values[field.Name.LocalName] = field.Value;
+                        }
+                    }
+                    break;
+                case "clear_provisioning_id":
+                    device["provisioning_id"] = string.Empty;
+                    device["provisioned"] = 0;
+                    break;
+                case "configuration":
+                    Configurations[mac.ToUpper()] = message;
+                    break;
             }
         }
 

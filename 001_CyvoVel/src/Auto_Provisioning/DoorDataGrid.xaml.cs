@@ -669,7 +669,7 @@ namespace CyvoVel.Auto_Provisioning
             // can start a new pass.
             _isProcessing = false;
             DisplayMissingDevices();
-            DoorPanelView.Current.LoadDockedSearch();
+            DoorPanelView.Current.LoadDockedSearch(false);
         }
 
         private IEnumerable<DoorLocalSettings> IpDuplicateList(List<DoorLocalSettings> rows)
@@ -1100,12 +1100,12 @@ namespace CyvoVel.Auto_Provisioning
             for (int i = 0; i < dgDeviceList.Items.Count; i++)
             {
                 DataGridRow row = (DataGridRow)dgDeviceList.ItemContainerGenerator.ContainerFromIndex(i);
-                if (row == null) return;
+                if (row == null) continue;
 
                 List<int> columnsToDisable = new List<int>();
 
                 DoorLocalSettings dp = row.Item as DoorLocalSettings;
-                if (dp == null) return;
+                if (dp == null) continue;
 
                 // Site through Global Mode are re-enabled every time, so cells disabled under a
                 // previous mode become editable when the mode changes.
@@ -1142,7 +1142,7 @@ namespace CyvoVel.Auto_Provisioning
                 {
                     // Master: Site is at least 1, Floor and Room are forced to 0, and Global Mode
                     // does not apply.
-                    case ObviFen.DnakeHeartbeat.PanelType.Master:
+                    case ObviFen.DnakeHeartbeat.PanelType.Building:
                         if (dp.Intercom.Site == 0) dp.Intercom.Site = 1;
                         dp.Intercom.Floor = 0;
                         dp.Intercom.Room = 0;
@@ -1150,7 +1150,7 @@ namespace CyvoVel.Auto_Provisioning
                         columnsToDisable.Add((int)ColumnPosition.Room);
                         columnsToDisable.Add((int)ColumnPosition.GlobalPanelMode);
                         break;
-                    case ObviFen.DnakeHeartbeat.PanelType.Intercom:
+                    case ObviFen.DnakeHeartbeat.PanelType.Global:
                         switch (dp.Intercom.GlobalPanelMode)
                         {
                             // Auto: only Site is kept (raised to at least 1); Building, Floor and
@@ -1193,7 +1193,7 @@ namespace CyvoVel.Auto_Provisioning
                         break;
                     // Indoor: every location field of 0 is raised to 1, and Global Mode does not
                     // apply.
-                    case ObviFen.DnakeHeartbeat.PanelType.Indoor:
+                    case ObviFen.DnakeHeartbeat.PanelType.Local:
                         columnsToDisable.Add((int)ColumnPosition.GlobalPanelMode);
                         if (dp.Intercom.Site == 0) dp.Intercom.Site = 1;
                         if (dp.Intercom.Building == 0) dp.Intercom.Building = 1;

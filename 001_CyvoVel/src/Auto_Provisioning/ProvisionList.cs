@@ -1,6 +1,8 @@
 namespace CyvoVel.Auto_Provisioning
 {
     using CyvoVel.Auto_Provisioning.Smart;
+    using Newtonsoft.Json;
+    using Newtonsoft.Json.Linq;
     using System.Collections.Generic;
     using System.ComponentModel;
     using System.Reflection;
@@ -110,6 +112,79 @@ namespace CyvoVel.Auto_Provisioning
             DoorSettings = new List<DoorLocalSettings>();
             DeploymentProfile = new List<GlobalSettings>();
             ConfigurationProfile = new List<ConfigurationSettings>();
+        }
+
+        /// <summary>
+        /// The project as saved: every list with its settings, as the settings classes' Parse
+        /// methods read them back.
+        /// </summary>
+        public static string ConvertToJson(ProvisionList list)
+        {
+            return JsonConvert.SerializeObject(list, Formatting.Indented);
+        }
+
+        /// <summary>
+        /// Reads a saved project through the settings classes' Parse methods. A list that is
+        /// missing, or not an array, stays empty; the file's SoftwareVersion is kept in
+        /// _loadedSoftwareVersion. Malformed JSON throws from JObject.Parse.
+        /// </summary>
+        public static ProvisionList Parse(string json)
+        {
+            ProvisionList list = new ProvisionList();
+            JObject obj = JObject.Parse(json);
+
+            JToken token = obj["SoftwareVersion"];
+            if (token?.Type == JTokenType.String) { list._loadedSoftwareVersion = (string)token; }
+
+            token = obj["GlobalSettings"];
+            if (token?.Type == JTokenType.Object) { list.GlobalSettings = GlobalSettings.Parse(token.ToString()); }
+
+            foreach (JToken item in Items(obj, "DeploymentProfile"))
+                list.DeploymentProfile.Add(GlobalSettings.Parse(item.ToString()));
+
+            foreach (JToken item in Items(obj, "ConfigurationProfile"))
+                list.ConfigurationProfile.Add(ConfigurationSettings.Parse(item.ToString()));
+
+            foreach (JToken item in Items(obj, "ScreenSettings"))
+            {
+                string text = item.ToString();
+                ScreenLocalSettings screen = new ScreenLocalSettings
+                {
+                    Network = NetworkSettings.Parse(text),
+                    Intercom = ScreenIntercomSettings.Parse(text),
+                    SIP = SipSettings.Parse(text),
+                    Elevator = ElevatorSettings.Parse(text),
+                };
+                token = item["ProvisionID"];
+                if (token?.Type == JTokenType.String) { screen.ProvisionID = (string)token; }
+                token = item["ConfigurationProfileID"];
+                if (token?.Type == JTokenType.Integer) { screen.ConfigurationProfileID = (int)token; }
+                token = item["DeploymentProfileID"];
+                if (token?.Type == JTokenType.Integer) { screen.DeploymentProfileID = (int)token; }
+                list.ScreenSettings.Add(screen);
+            }
+
+            foreach (JToken item in Items(obj, "DoorSettings"))
+            {
+                string text = item.ToString();
+                DoorLocalSettings door = new DoorLocalSettings
+                {
+                    Network = NetworkSettings.Parse(text),
+                    Intercom = PanelIntercomSettings.Parse(text),
+                    SIP = PanelSipSettings.Parse(text),
+                };
+                token = item["DeploymentProfileID"];
+                if (token?.Type == JTokenType.Integer) { door.DeploymentProfileID = (int)token; }
+                list.DoorSettings.Add(door);
+            }
+
+            return list;
+        }
+
+        private static IEnumerable<JToken> Items(JObject obj, string name)
+        {
+            JToken token = obj[name];
+            return (token?.Type == JTokenType.Array) ? (IEnumerable<JToken>)token : new JToken[0];
         }
 
         public event PropertyChangedEventHandler PropertyChanged;

@@ -8,6 +8,7 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
+using VelraVia;
 using CyvoVel.Auto_Provisioning.Smart;
 using static CyvoVel.Auto_Provisioning.Smart.ConfigurationSettings;
 

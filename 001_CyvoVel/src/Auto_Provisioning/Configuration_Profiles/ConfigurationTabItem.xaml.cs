@@ -68,7 +68,7 @@ namespace CyvoVel.Auto_Provisioning.Configuration_Profiles
             return tmpList.ToArray();
         }
 
-        private async void chkEnableRoomConfiguration_CheckState(object sender, RoutedEventArgs e)
+        internal async void chkEnableRoomConfiguration_CheckState(object sender, RoutedEventArgs e)
         {
             if (AutoSetupWindow.Current.chkEnableRoomConfiguration.IsChecked == false)
             {
