@@ -380,7 +380,7 @@ namespace CyvoVel.Auto_Provisioning.Configuration_Profiles {
                         // offset is therefore sent explicitly below.
                         cbOffsetTemp.Text = Math.Truncate((float)selectedItem.Tag).ToString("0.0");
 
-                        result = _config.SetDeviceParameters(Smart.DeviceEnum.Thermostat, Thermostat.ZoneID, Thermostat.DeviceID, new Dictionary<string, object>() { { "offset", Math.Truncate((float)selectedItem.Tag) } });
+                        result = _config.SetDeviceParameters(Smart.DeviceEnum.Thermostat, Thermostat.ZoneID, Thermostat.DeviceID, new Dictionary<string, object>() { { "offset", (float)Math.Truncate((float)selectedItem.Tag) } });
                     }
                 }
             }
