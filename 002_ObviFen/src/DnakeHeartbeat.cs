@@ -386,7 +386,7 @@ namespace ObviFen
                 //create the client
                 client = new UdpClient();
                 
-                // broadcast to the subnet
+                // broadcast to the subnet, unless DiscoveryTarget names another address
                 ip = DiscoveryTarget ?? new IPEndPoint(IPAddress.Broadcast, SearchPort);
 
                 this.searchString = searchString;
