@@ -404,7 +404,7 @@ namespace VelraVia
             DataGridCellsPresenter presenter = FindVisualChild<DataGridCellsPresenter>(row);
             if (presenter == null)
             {
-                grid.ScrollIntoView(row, grid.Columns[column]);
+                grid.ScrollIntoView(row.Item, grid.Columns[column]);
                 presenter = FindVisualChild<DataGridCellsPresenter>(row);
             }
             return (DataGridCell)presenter?.ItemContainerGenerator.ContainerFromIndex(column);
