@@ -33,7 +33,7 @@ namespace CyvoVel
         public List<string> Data { get; } = new List<string>();
 
         /// <summary>How long to wait for the reply.</summary>
-        public TimeSpan Timeout { get; set; } = TimeSpan.FromSeconds(3);
+        private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(3);
 
         public event Action<Exception> RaiseException;
         public event Action<UdpRequest> RaiseTimeOut;
@@ -44,7 +44,7 @@ namespace CyvoVel
         /// <summary>
         /// The request as sent: method, type "req", name, request type, method type, device id, data.
         /// </summary>
-        public string BuildMessage()
+        private string BuildMessage()
         {
             XElement data = new XElement("data");
             for (int i = 0; i + 1 < Data.Count; i += 2) data.Add(new XElement(Data[i], Data[i + 1]));

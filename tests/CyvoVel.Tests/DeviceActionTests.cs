@@ -76,7 +76,7 @@ namespace CyvoVel.Tests
 
         private static async Task<string> Call(long id, string address)
         {
-            UdpRequest request = new UdpRequest { Host = "127.0.0.2", DnakeId = id, Name = "call_name", RequestType = "zrpc", Method = "call_start", MethodType = "call", Timeout = TimeSpan.FromSeconds(1) };
+            UdpRequest request = new UdpRequest { Host = "127.0.0.2", DnakeId = id, Name = "call_name", RequestType = "zrpc", Method = "call_start", MethodType = "call" };
             request.Data.Add("addr");
             request.Data.Add(address);
             List<string> raised = new List<string>();

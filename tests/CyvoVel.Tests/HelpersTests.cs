@@ -4,22 +4,22 @@ using Xunit;
 
 namespace CyvoVel.Tests
 {
-    /// <summary>
-    /// Helpers itself cannot load here (its generic members are constrained to WPF's Window), so
-    /// the rules it forwards to are tested in TextRules.
-    /// </summary>
     public class HelpersTests
     {
         [Fact]
         public void IpSortKeyOrdersAddressesAsNumbers()
         {
-            string[] sorted = new[] { "10.0.0.10", "10.0.0.9", "9.255.0.1" }.OrderBy(TextRules.ToLongIpAddressString).ToArray();
+            string[] sorted = new[] { "10.0.0.10", "10.0.0.9", "9.255.0.1" }.OrderBy(Helpers.ToLongIpAddressString).ToArray();
             Assert.Equal(new[] { "9.255.0.1", "10.0.0.9", "10.0.0.10" }, sorted);
-            Assert.Equal("not an address", TextRules.ToLongIpAddressString("not an address"));
-            Assert.Equal("1.2.3.999", TextRules.ToLongIpAddressString("1.2.3.999"));
-            Assert.Equal(string.Empty, TextRules.ToLongIpAddressString(null));
+            Assert.Equal("not an address", Helpers.ToLongIpAddressString("not an address"));
+            Assert.Equal("1.2.3.999", Helpers.ToLongIpAddressString("1.2.3.999"));
+            Assert.Equal(string.Empty, Helpers.ToLongIpAddressString(null));
         }
 
+        /// <summary>
+        /// Helpers.IsTextAllowed takes a WPF TextBox, which the tests cannot name, so the rule it
+        /// forwards to is called.
+        /// </summary>
         [Fact]
         public void SiteIdRefusesAllButLettersAndDigits()
         {
