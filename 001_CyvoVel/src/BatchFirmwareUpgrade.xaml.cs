@@ -554,6 +554,10 @@ namespace CyvoVel
                                 queueItem._01_UpgradeStarted = 2;
                                 queueItem.Upgrade_Ended = true;
                                 scanControl.ApplyGroupFilter();
+                                if (DevicesToUpgrade.All(x => x.Upgrade_Ended))
+                                {
+                                    EndBatchUpgrade();
+                                }
                             }
                             else
                             {
@@ -807,80 +811,89 @@ namespace CyvoVel
 
                     if (DevicesToUpgrade.All(x => x.Upgrade_Ended))
                     {
-                        scanControl.EnableScanButton();
-                        HideLoading();
-
-                        foreach (ScanUserControl.DataGridDevice _device in DevicesToUpgrade)
-                        {
-                            var device = scanControl.DiscoveredDevices.FirstOrDefault(x => x.IP.ToString() == _device.IP.ToString());
-                            if (device != null)
-                            {
-                                if (device.Upgrade_Successful == ScanUserControl.ProgressState.Completed)
-                                {
-                                    device.IsChecked = false;
-                                }
-                                else
-                                {
-                                    device.IsChecked = true;
-                                }
-                            }
-                        }
-
-                        if (DevicesToUpgrade.All(x => x.Upgrade_Successful == ScanUserControl.ProgressState.Completed))
-                        {
-                            MainWindow.Current.MessageBoxPanel.ShowMessageBox(
-                                "Upgrade Success",
-                                "The upgrade completed successfully."
-                            );
-                            scanControl.chkSelectAll.IsChecked = false;
-                            lblFirmwareStatus.Content = "Upgrade Completed";
-                        }
-                        else if (DevicesToUpgrade.All(x => x.Upgrade_Successful == ScanUserControl.ProgressState.Failed))
-                        {
-                            lblFirmwareStatus.Content = "Upgrade Failed";
-                            MainWindow.Current.MessageBoxPanel.ShowMessageBox(
-                                "Upgrade Failed",
-                                "The upgrade did not complete.\rTry upgrading the device(s) again. If this problem persists, double check all network points before contacting Soltedex for further support."
-                            );
-                        }
-                        else
-                        {
-                            int successCount = 0;
-                            int failCount = 0;
-                            for (int i = 0; i < DevicesToUpgrade.Count; i++)
-                            {
-                                switch (DevicesToUpgrade[i].Upgrade_Successful)
-                                {
-                                    case ScanUserControl.ProgressState.Completed:
-                                        DevicesToUpgrade[i].IsChecked = false;
-                                        successCount++;
-                                        break;
-                                    case ScanUserControl.ProgressState.Failed:
-                                        failCount++;
-                                        break;
-                                    case ScanUserControl.ProgressState.Upgrading:
-                                        failCount++;
-                                        break;
-                                    case ScanUserControl.ProgressState.Queued:
-                                        failCount++;
-                                        break;
-                                    case ScanUserControl.ProgressState.Cancelled:
-                                        failCount++;
-                                        break;
-                                }
-                            }
-
-                            lblFirmwareStatus.Content = "Upgrade Completed with Failures";
-                            MainWindow.Current.MessageBoxPanel.ShowMessageBox(
-                                "Upgrade Completed with Failures",
-                                string.Format("The upgrade did not fully complete, {0} completed successfully and {1} failed to upgrade.\rTry upgrading the device(s) that did not upgrade again. If this problem persists, double check all network points before contacting Soltedex for further support.", successCount, failCount)
-                            );
-                        }
+                        EndBatchUpgrade();
                     }
                     break;
             }
 
             SetProgressBar(enddedUpgrades.Sum());
+        }
+
+        /// <summary>
+        /// Ends the batch once every device has ended, whether its upgrade ran or it was cancelled
+        /// in the queue: the scan and back buttons come back and the summary is shown.
+        /// </summary>
+        private void EndBatchUpgrade()
+        {
+            scanControl.EnableScanButton();
+            HideLoading();
+
+            foreach (ScanUserControl.DataGridDevice _device in DevicesToUpgrade)
+            {
+                var device = scanControl.DiscoveredDevices.FirstOrDefault(x => x.IP.ToString() == _device.IP.ToString());
+                if (device != null)
+                {
+                    if (device.Upgrade_Successful == ScanUserControl.ProgressState.Completed)
+                    {
+                        device.IsChecked = false;
+                    }
+                    else
+                    {
+                        device.IsChecked = true;
+                    }
+                }
+            }
+
+            if (DevicesToUpgrade.All(x => x.Upgrade_Successful == ScanUserControl.ProgressState.Completed))
+            {
+                MainWindow.Current.MessageBoxPanel.ShowMessageBox(
+                    "Upgrade Success",
+                    "The upgrade completed successfully."
+                );
+                scanControl.chkSelectAll.IsChecked = false;
+                lblFirmwareStatus.Content = "Upgrade Completed";
+            }
+            else if (DevicesToUpgrade.All(x => x.Upgrade_Successful == ScanUserControl.ProgressState.Failed))
+            {
+                lblFirmwareStatus.Content = "Upgrade Failed";
+                MainWindow.Current.MessageBoxPanel.ShowMessageBox(
+                    "Upgrade Failed",
+                    "The upgrade did not complete.\rTry upgrading the device(s) again. If this problem persists, double check all network points before contacting Soltedex for further support."
+                );
+            }
+            else
+            {
+                int successCount = 0;
+                int failCount = 0;
+                for (int i = 0; i < DevicesToUpgrade.Count; i++)
+                {
+                    switch (DevicesToUpgrade[i].Upgrade_Successful)
+                    {
+                        case ScanUserControl.ProgressState.Completed:
+                            DevicesToUpgrade[i].IsChecked = false;
+                            successCount++;
+                            break;
+                        case ScanUserControl.ProgressState.Failed:
+                            failCount++;
+                            break;
+                        case ScanUserControl.ProgressState.Upgrading:
+                            failCount++;
+                            break;
+                        case ScanUserControl.ProgressState.Queued:
+                            failCount++;
+                            break;
+                        case ScanUserControl.ProgressState.Cancelled:
+                            failCount++;
+                            break;
+                    }
+                }
+
+                lblFirmwareStatus.Content = "Upgrade Completed with Failures";
+                MainWindow.Current.MessageBoxPanel.ShowMessageBox(
+                    "Upgrade Completed with Failures",
+                    string.Format("The upgrade did not fully complete, {0} completed successfully and {1} failed to upgrade.\rTry upgrading the device(s) that did not upgrade again. If this problem persists, double check all network points before contacting Soltedex for further support.", successCount, failCount)
+                );
+            }
         }
 
         private void BtnAddRange_Click(object sender, RoutedEventArgs e)

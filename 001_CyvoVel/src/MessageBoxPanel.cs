@@ -17,11 +17,11 @@ namespace CyvoVel
         }
 
         /// <summary>
-        /// Shows a message and returns at once.
+        /// Shows a message and returns at once; the box is modal, so its buttons can close it.
         /// </summary>
         public void ShowMessageBox(string title, string message, MessageBoxButton? button = null)
         {
-            Create(title, message, button).Show();
+            _ = Create(title, message, button).ShowDialogAsync();
         }
 
         /// <summary>

@@ -47,6 +47,8 @@ namespace CyvoVel
         public NetworkAdapterPage()
         {
             InitializeComponent();
+            // Leaving an octet box rebuilds the address from all four boxes, so none may be empty.
+            extraIp.IpAddress_ToString = extraMask.IpAddress_ToString = "0.0.0.0";
         }
 
         /// <summary>

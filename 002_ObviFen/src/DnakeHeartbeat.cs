@@ -493,7 +493,7 @@ namespace ObviFen
         {
             // Repeats are started only while the search socket is open and the timeout timer is
             // still running.
-            if (udpSocketSearch.Client != null && repeatSearch > 0 && aTimer != null && aTimer.Enabled)
+            if (udpSocketSearch?.Client != null && repeatSearch > 0 && aTimer != null && aTimer.Enabled)
             {
                 // Prevents a second repeat timer from being stacked on one that is still running.
                 if (resendTimer == null || !resendTimer.Enabled)

@@ -75,6 +75,17 @@ namespace CyvoVel.Tests
         }
 
         [Fact]
+        public void SearchOnABusyPortEndsFailedWithoutThrowing()
+        {
+            using (new System.Net.Sockets.UdpClient(SoltedexDiscoveryPort))
+            {
+                DnakeHeartbeat search = new DnakeHeartbeat();
+                search.SearchForDevices(TimeSpan.FromSeconds(3), DiscoveryType.Soltedex, true);
+                Assert.Equal(BroadcastState.Failed, search._BroadcastState);
+            }
+        }
+
+        [Fact]
         public void ReplyWithoutMacAddsNoDeviceAndLaterRepliesArrive()
         {
             List<JsonObject> devices = SampleDevices();
