@@ -1287,9 +1287,9 @@ namespace CyvoVel
                 // selected row. The menu actions act on this device.
                 MenuItem = (DataGridDevice)selectedRow.Item;
                 menuReassignModel.IsEnabled = false;
-                // For Dnake devices, only the two models the device is not already are offered. An
-                // unrecognised model leaves all three disabled.
-                if (((DataGridDevice)selectedRow.Item).Firmware == "Legacy") // found by the legacy (8400) search
+                // For the models the Reassign menu offers, only the two the device is not already
+                // are offered; every other device takes the call-device branch.
+                if (((DataGridDevice)selectedRow.Item).Model is "ORC-7T" or "ORC-7TF" or "ORC-7DE")
                 {
                     menuCallDevice.Visibility = Visibility.Collapsed;
                     menuReassignModel.IsEnabled = true;
@@ -1314,7 +1314,7 @@ namespace CyvoVel
                             break;
                     }
                 }
-                else // found by the provisioning (19899) discovery
+                else
                 {
                     menuCallDevice.Visibility = Visibility.Visible;
                     try

@@ -109,8 +109,8 @@ namespace DeviceStandIn
         }
 
         /// <summary>
-        /// The version in the image's version.xml ("major.minor.minor2.0"), or null when the
-        /// image is not a zip that holds one.
+        /// The version in the image's version.xml ("major.minor.minor2", as devices report it), or
+        /// null when the image is not a zip that holds one.
         /// </summary>
         private static string ImageVersion(byte[] image, out string buildDate)
         {
@@ -127,7 +127,7 @@ namespace DeviceStandIn
                     XElement numbers = version.Element("system") ?? version;
                     if (DateTime.TryParseExact((string)version.Element("build_date"), "dd-MM-yyyy", null, System.Globalization.DateTimeStyles.None, out DateTime date))
                         buildDate = date.ToString("yyyy-MM-dd");
-                    return $"{(int)numbers.Element("major")}.{(int)numbers.Element("minor")}.{(int)numbers.Element("minor2")}.0";
+                    return $"{(int)numbers.Element("major")}.{(int)numbers.Element("minor")}.{(int)numbers.Element("minor2")}";
                 }
             }
             catch (Exception)

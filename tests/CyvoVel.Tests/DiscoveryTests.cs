@@ -54,7 +54,7 @@ namespace CyvoVel.Tests
                 Device screen = devices.Single(d => d.MAC == "02:00:00:00:00:03");
                 Assert.Equal((DeviceType.SmartScreen, 1, 1, 1, 2, 1), (screen.Type, screen.Site, screen.Building, screen.Floor, screen.Room, screen.DeviceIndex));
                 Assert.Equal((false, "127.0.0.3", "255.0.0.0", "127.0.0.1"), (screen.DHCP, screen.IP.ToString(), screen.Mask.ToString(), screen.Gateway.ToString()));
-                Assert.Equal((ProvisionState.Provisioned, "PROV-A", "S10", "3.1.0.0"), (screen.ProvisionState, screen.ProvisionID, screen.Model, screen.Firmware));
+                Assert.Equal((ProvisionState.Provisioned, "PROV-A", "S10", "1.7.3_r12"), (screen.ProvisionState, screen.ProvisionID, screen.Model, screen.Firmware));
                 Assert.Equal(new DateTime(2026, 5, 1), screen.BuildDate);
                 Assert.Equal(PanelType.Building, devices.Single(d => d.MAC == "02:00:00:00:00:04").PanelMode);
                 Assert.Equal(PanelType.Global, devices.Single(d => d.MAC == "02:00:00:00:00:05").PanelMode);

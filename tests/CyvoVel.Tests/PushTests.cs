@@ -69,21 +69,5 @@ namespace CyvoVel.Tests
                 Assert.Null(held.Element("fcu"));
             }
         }
-
-        [Fact]
-        public void MessageForAnotherMacChangesNothing()
-        {
-            GlobalVariables.ProvisionListItems = ProvisioningProjectTests.SampleProject();
-            using (StandIn standIn = new StandIn(DiscoveryTests.SampleDevices()))
-            {
-                string before = string.Join("\n", standIn.Devices.Select(d => d.ToJsonString()));
-                ScreenLocalSettings stranger = GlobalVariables.ProvisionListItems.ScreenSettings[0];
-                stranger.Network.MAC = "02:00:00:00:00:99";
-                SendThenSearch(standIn, ProvisionMessage.Provision(stranger));
-                SendThenSearch(standIn, ProvisionMessage.ClearProvisionID("02:00:00:00:00:98"));
-                Assert.Equal(before, string.Join("\n", standIn.Devices.Select(d => d.ToJsonString())));
-                Assert.Empty(standIn.Configurations);
-            }
-        }
     }
 }

@@ -49,7 +49,7 @@ namespace CyvoVel.Tests
                     SetupStages.UpgradingDevice, SetupStages.UpgradingDeviceComplete, SetupStages.Rebooting, SetupStages.RebootComplete, SetupStages.Complete, SetupStages.End }, stages);
 
                 var device = DiscoveryTests.Search(standIn, ObviFen.DnakeHeartbeat.DiscoveryType.Soltedex, 2).devices.Single(d => d.MAC == "02:00:00:00:00:03");
-                Assert.Equal(("3.2.1.0", new DateTime(2026, 6, 1)), (device.Firmware, device.BuildDate));
+                Assert.Equal(("3.2.1", new DateTime(2026, 6, 1)), (device.Firmware, device.BuildDate));
             }
             File.Delete(image);
         }
