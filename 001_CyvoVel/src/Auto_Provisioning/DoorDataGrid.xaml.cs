@@ -680,9 +680,10 @@ namespace CyvoVel.Auto_Provisioning
                     .Where(g => g.Count() > 1)
                     .SelectMany(g => g.Where(y => y.Network.DHCP_Enabled == false));
             duplicateDataRowList.AddRange(dups);
-            foreach (var dp in rows)
+            // Against the screens too; DHCP rows hold no address of their own, so they are left out.
+            foreach (var dp in rows.Where(x => !x.Network.DHCP_Enabled))
             {
-                if (GlobalVariables.ProvisionListItems.ScreenSettings.Any(sc => sc.Network.IP == dp.Network.IP))
+                if (GlobalVariables.ProvisionListItems.ScreenSettings.Any(sc => !sc.Network.DHCP_Enabled && sc.Network.IP == dp.Network.IP))
                 {
                     duplicateDataRowList.Add(dp);
                 }

@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using System.Collections.Generic;
+using Newtonsoft.Json;
 
 namespace CyvoVel.Auto_Provisioning {
     /// <summary>
@@ -43,7 +44,11 @@ namespace CyvoVel.Auto_Provisioning {
         }
 
         private bool _isMissing = false;
-        internal bool IsMissing {
+        /// <summary>
+        /// Public so that the grids' missing marker can bind it; not written into the project file.
+        /// </summary>
+        [JsonIgnore]
+        public bool IsMissing {
             get => _isMissing;
             set {
                 this._isMissing = value;

@@ -994,9 +994,10 @@ namespace CyvoVel.Auto_Provisioning
                              select y;
             IpDuplicates.AddRange(duplicates);
 
-            foreach (ScreenLocalSettings scr in rows)
+            // Against the door panels too; DHCP rows hold no address of their own, so they are left out.
+            foreach (ScreenLocalSettings scr in rows.Where(x => !x.Network.DHCP_Enabled))
             {
-                if (GlobalVariables.ProvisionListItems.DoorSettings.Any(sc => sc.Network.IP == scr.Network.IP))
+                if (GlobalVariables.ProvisionListItems.DoorSettings.Any(sc => !sc.Network.DHCP_Enabled && sc.Network.IP == scr.Network.IP))
                 {
                     IpDuplicates.Add(scr);
                 }

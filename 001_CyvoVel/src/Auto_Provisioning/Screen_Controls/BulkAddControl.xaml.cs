@@ -299,8 +299,9 @@ namespace CyvoVel.Auto_Provisioning.Screen_Controls
                 AutoSetupWindow.Current.MessageBoxPanel.ShowMessageBox("Duplicate Intercom Settings Found", "Bulk adding of Smart Screens could not continue as duplicate fields have been found. Please ensure that the bulk range does not coincide with 'Site, Building, Floor and Rooms' that are already in the provision list.");
                 return;
             }
-            // IP clashes compare the dotted text exactly as built in the loop.
-            IEnumerable<ScreenLocalSettings> dupes2 = GlobalVariables.ProvisionListItems.ScreenSettings.Where(y => BulkList.Any(z => z.Network.IP == y.Network.IP));
+            // IP clashes compare the dotted text exactly as built in the loop; DHCP rows hold no
+            // address of their own, so they are left out, as in the grids' own check.
+            IEnumerable<ScreenLocalSettings> dupes2 = GlobalVariables.ProvisionListItems.ScreenSettings.Where(y => !y.Network.DHCP_Enabled && BulkList.Any(z => !z.Network.DHCP_Enabled && z.Network.IP == y.Network.IP));
 
             if (dupes2.Count() > 0)
             {
