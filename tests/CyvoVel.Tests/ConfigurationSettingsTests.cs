@@ -89,5 +89,20 @@ namespace CyvoVel.Tests
             Assert.Equal(new[] { "Lounge", "Bath" }, read.Rooms.Select(r => r.Description));
             Assert.Equal((Light.LightMode.Dimmer, 4), (read.Lights[0].LightType, read.Lights[0].ZoneID));
         }
+
+        [Fact]
+        public void DuplicateHasItsOwnRoomsAndDevices()
+        {
+            ConfigurationSettings original = new ConfigurationSettings { Description = "Studio" };
+            original.AddRoom("Lounge", 1);
+            original.AddDevice(DeviceEnum.Light, "Spot", 1);
+
+            ConfigurationSettings copy = new ConfigurationSettings(original);
+            Assert.Equal(JsonConvert.SerializeObject(original), JsonConvert.SerializeObject(copy));
+            Assert.Equal(DeviceResult.Successful, copy.RenameDevice(DeviceEnum.Light, 1, 1, "Lamp"));
+            Assert.Equal(RoomResult.Successful, copy.RenameRoom(1, "Den"));
+
+            Assert.Equal(("Spot", "Lounge"), (original.Lights[0].Description, original.Rooms[0].Description));
+        }
     }
 }

@@ -19,8 +19,11 @@ namespace CyvoVel.Tests
         private static Device[] SendThenSearch(StandIn standIn, XElement message)
         {
             DnakeHeartbeat.DiscoveryTarget = standIn.EndPoint;
-            new DnakeHeartbeat().SendUdpRequest(TimeSpan.FromMilliseconds(100), DnakeHeartbeat.SoltedexDiscoveryPort, message.ToString(SaveOptions.DisableFormatting), false);
-            Thread.Sleep(400);
+            DnakeHeartbeat request = new DnakeHeartbeat();
+            request.SendUdpRequest(TimeSpan.FromMilliseconds(100), DnakeHeartbeat.SoltedexDiscoveryPort, message.ToString(SaveOptions.DisableFormatting), false);
+            // The request holds the search port until its timer stops it.
+            SpinWait.SpinUntil(() => request._BroadcastState == BroadcastState.Stopped, TimeSpan.FromSeconds(5));
+            Thread.Sleep(100);
             return DiscoveryTests.Search(standIn, DiscoveryType.Soltedex, 2).devices.ToArray();
         }
 
@@ -64,8 +67,11 @@ namespace CyvoVel.Tests
                 SendThenSearch(standIn, ProvisionMessage.Configuration(screen, GlobalVariables.ProvisionListItems.ConfigurationProfile[0]));
 
                 XElement held = standIn.Configurations["02:00:00:00:00:02"];
-                Assert.Equal(new[] { "Ceiling", "Wall", "Window" }, new[] { 1, 2, 3 }.Select(i => (string)held.Element($"device_{i}").Element("Description")));
-                Assert.Equal(new[] { "light", "thermostat", "blind" }, new[] { 1, 2, 3 }.Select(i => (string)held.Element($"device_{i}").Element("Type")));
+                XElement bedroom = held.Element("room_2");
+                Assert.Equal(("2", "Bedroom", "living_room", "false"), ((string)bedroom.Element("ZoneID"), (string)bedroom.Element("Description"), (string)bedroom.Element("ZoneType"), (string)bedroom.Element("DefaultZone")));
+                Assert.Equal(new[] { "Wall", "Window" }, bedroom.Elements().Where(e => e.Name.LocalName.StartsWith("device_")).Select(e => (string)e.Element("Description")));
+                Assert.Equal("light", (string)held.Element("room_1").Element("device_1").Element("Type"));
+                Assert.Equal("1", (string)held.Element("settings").Element("LightingCommsType"));
                 Assert.Null(held.Element("fcu"));
             }
         }

@@ -1,5 +1,7 @@
 using CyvoVel.Auto_Provisioning.Smart;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using System.Linq;
 using System.Xml.Linq;
 
 namespace CyvoVel.Auto_Provisioning
@@ -66,17 +68,29 @@ namespace CyvoVel.Auto_Provisioning
         }
 
         /// <summary>
-        /// A screen's configuration profile: its devices (device_N) and alarms (alarm_N) through
-        /// the Smart classes' ConvertToXml, and the FCU data when FCU control is on.
+        /// A screen's configuration profile: the profile's settings, each room (room_N, with its
+        /// zone type by its EnumMember value) holding its devices (device_N) through the Smart
+        /// classes' ConvertToXml, the alarms (alarm_N), and the FCU data when FCU control is on.
         /// </summary>
         public static XElement Configuration(ScreenLocalSettings screen, ConfigurationSettings config)
         {
-            XElement message = Message("configuration", screen.Network.MAC, new XElement("provisioning_id", screen.ProvisionID), new XElement("profile", config.Description));
-            int device = 1;
-            foreach (Light light in config.Lights) message.Add(Light.ConvertToXml(light, device++));
-            foreach (Thermostat thermostat in config.Thermostats) message.Add(Thermostat.ConvertToXml(thermostat, device++));
-            foreach (Blind blind in config.Blinds) message.Add(Blind.ConvertToXml(blind, device++));
-            foreach (Sensor sensor in config.Sensors) message.Add(Sensor.ConvertToXml(sensor, device++));
+            XElement message = Message("configuration", screen.Network.MAC, new XElement("provisioning_id", screen.ProvisionID), new XElement("profile", config.Description),
+                ConvertToXml(new
+                {
+                    config.EnableThermostatScaleReading, config.EnableThermostatSymbol, config.EnableThermostatLabels, config.EnableThermostatValueLabels,
+                    config.EnableAlarmsAndSensors, config.ThermostatUIControlType, config.ThermostatCommsType, config.LightingCommsType, config.AlarmCommsType
+                }, "settings"));
+            int zone = 1;
+            foreach (Room room in config.Rooms)
+            {
+                XElement roomXml = ConvertToXml(new { room.ZoneID, room.Description, room.ZoneType, room.DefaultZone }, "room_" + zone++, new StringEnumConverter());
+                int device = 1;
+                foreach (Light light in config.Lights.Where(x => x.ZoneID == room.ZoneID)) roomXml.Add(Light.ConvertToXml(light, device++));
+                foreach (Thermostat thermostat in config.Thermostats.Where(x => x.ZoneID == room.ZoneID)) roomXml.Add(Thermostat.ConvertToXml(thermostat, device++));
+                foreach (Blind blind in config.Blinds.Where(x => x.ZoneID == room.ZoneID)) roomXml.Add(Blind.ConvertToXml(blind, device++));
+                foreach (Sensor sensor in config.Sensors.Where(x => x.ZoneID == room.ZoneID)) roomXml.Add(Sensor.ConvertToXml(sensor, device++));
+                message.Add(roomXml);
+            }
             int alarm = 1;
             foreach (LegacyAlarm legacyAlarm in config.LegacyAlarms) message.Add(LegacyAlarm.ConvertToXml(legacyAlarm, alarm++));
             FCU fcu = new FCU(screen, config);
@@ -92,9 +106,9 @@ namespace CyvoVel.Auto_Provisioning
         /// <summary>
         /// A settings object as XML: its JSON with each property an element, as the Smart classes do.
         /// </summary>
-        private static XElement ConvertToXml(object settings, string name)
+        private static XElement ConvertToXml(object settings, string name, params JsonConverter[] converters)
         {
-            return JsonConvert.DeserializeXNode(JsonConvert.SerializeObject(settings), name).Root;
+            return JsonConvert.DeserializeXNode(JsonConvert.SerializeObject(settings, converters), name).Root;
         }
     }
 }

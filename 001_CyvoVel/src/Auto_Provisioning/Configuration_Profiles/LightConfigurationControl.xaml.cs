@@ -66,12 +66,14 @@ namespace CyvoVel.Auto_Provisioning.Configuration_Profiles
             this._parent = roomControl;
             this.ConfigurationID = configurationId;
             this.Room = room;
-            this.Light = light;
 
             PopulateComboBoxDeviceID();
             PopulateComboBoxLightType();
             PopulateComboBoxBrightnessLevels();
             PopulateComboBoxStepIncrement();
+            // Assigned once the lists hold their defaults, so the level handlers that fire while
+            // they are filled cannot write those defaults into the stored light.
+            this.Light = light;
 
             // The lists are filled above before these Text assignments, so each value can match an
             // existing item. Setting Header also raises TextChanged on txtDescription, which runs

@@ -1,3 +1,4 @@
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -127,9 +128,10 @@ namespace CyvoVel.Auto_Provisioning.Smart
             Sensors = new List<Sensor>();
             LegacyAlarms = new List<LegacyAlarm>();
 
-            // Each source getter returns a new sorted list, so this object gets its own lists
-            // while sharing the item objects with settings. An item edited through one object is
-            // therefore seen through the other.
+            // The source is read back through its saved (project file) form first, so this object
+            // gets its own rooms and devices: an item edited through one object is not seen
+            // through the other.
+            settings = Parse(JsonConvert.SerializeObject(settings));
             Rooms = settings.Rooms;
             Lights = settings.Lights;
             Thermostats = settings.Thermostats;
