@@ -1,4 +1,5 @@
 using CyvoVel.Auto_Provisioning;
+using CyvoVel.Auto_Provisioning.Smart;
 using ObviFen;
 using System;
 using System.Linq;
@@ -64,11 +65,12 @@ namespace CyvoVel.Tests
             using (StandIn standIn = new StandIn(DiscoveryTests.SampleDevices()))
             {
                 ScreenLocalSettings screen = GlobalVariables.ProvisionListItems.ScreenSettings[0];
+                GlobalVariables.ProvisionListItems.ConfigurationProfile[0].SetRoomZoneType(2, Room.ZoneDescription.Bedroom);
                 SendThenSearch(standIn, ProvisionMessage.Configuration(screen, GlobalVariables.ProvisionListItems.ConfigurationProfile[0]));
 
                 XElement held = standIn.Configurations["02:00:00:00:00:02"];
                 XElement bedroom = held.Element("room_2");
-                Assert.Equal(("2", "Bedroom", "living_room", "false"), ((string)bedroom.Element("ZoneID"), (string)bedroom.Element("Description"), (string)bedroom.Element("ZoneType"), (string)bedroom.Element("DefaultZone")));
+                Assert.Equal(("2", "Bedroom", "bedroom", "false"), ((string)bedroom.Element("ZoneID"), (string)bedroom.Element("Description"), (string)bedroom.Element("ZoneType"), (string)bedroom.Element("DefaultZone")));
                 Assert.Equal(new[] { "Wall", "Window" }, bedroom.Elements().Where(e => e.Name.LocalName.StartsWith("device_")).Select(e => (string)e.Element("Description")));
                 Assert.Equal("light", (string)held.Element("room_1").Element("device_1").Element("Type"));
                 Assert.Equal("1", (string)held.Element("settings").Element("LightingCommsType"));
