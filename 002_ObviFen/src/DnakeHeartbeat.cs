@@ -262,7 +262,8 @@ namespace ObviFen
                         Site = Convert.ToInt32(deviceId.Substring(deviceId.Length - 4, 4));
                         deviceId = deviceId.Remove(deviceId.Length - 4, 4);
 
-                        DeviceIndex = Convert.ToInt32(deviceId);
+                        // A 10-digit ID has no leading index digits and leaves DeviceIndex as it is.
+                        if (deviceId.Length > 0) DeviceIndex = Convert.ToInt32(deviceId);
                         
                         PanelMode = PanelType.Local;
                     }
@@ -383,7 +384,8 @@ namespace ObviFen
                 // Receiving starts before the first send so that early replies are not missed.
                 udpSocketSearch.BeginReceive(OnRecvSearch, null);
 
-                //create the client
+                //create the client, closing the one the previous search sent from
+                client?.Close();
                 client = new UdpClient();
                 
                 // broadcast to the subnet, unless DiscoveryTarget names another address
@@ -441,7 +443,7 @@ namespace ObviFen
 
             // One resend is scheduled per whole second of the timeout, minus one for the initial
             // send. For example, 5 s gives 4 resends. The seconds are truncated, so 2.9 s gives 1,
-            // and the check below then starts no repeat timer at all.
+            // and 1.9 s gives none.
             repeatSearch = (repeatBroadcast) ? ((int)timeout.TotalSeconds - 1) : 0;
 
             // Hook up the Elapsed event for the timer. 
@@ -450,7 +452,7 @@ namespace ObviFen
             aTimer.AutoReset = false;
             aTimer.Start();
 
-            if (repeatSearch > 1)
+            if (repeatSearch > 0)
             {
                 BeginRepeat();
             }
@@ -480,7 +482,7 @@ namespace ObviFen
             aTimer.AutoReset = false;
             aTimer.Start();
 
-            if (repeatSearch > 1)
+            if (repeatSearch > 0)
             {
                 BeginRepeat();
             }
@@ -645,14 +647,14 @@ namespace ObviFen
 
                     XmlNodeList nodes = doc.GetElementsByTagName("device");
 
-                    // One dictionary is shared by every device node in the payload. Each Add
-                    // throws on a key that is already present.
+                    // Each device node in the payload gets a dictionary of its own.
                     Dictionary<string, string> response = new Dictionary<string, string>();
 
                     if (nodes.Count > 0)
                     {
                         foreach (XmlNode node in nodes)
                         {
+                            response = new Dictionary<string, string>();
                             // Missing elements are stored as empty strings, so every key is always
                             // present for the lookups below.
                             response.Add("ID", (node.SelectSingleNode("id") != null) ? node.SelectSingleNode("id").InnerText : string.Empty);
@@ -899,10 +901,12 @@ namespace ObviFen
                 // Only the first line is parsed, so the dhcp element must fit on that first line.
                 heartbeatArray = message.Split(new string[] { "\n", "\r" }, StringSplitOptions.RemoveEmptyEntries);
 
-                XmlReader reader = XmlReader.Create(new StringReader(heartbeatArray[0]));
-
                 try
                 {
+                    // A message of line breaks alone has no first line; that throws here and is
+                    // swallowed below.
+                    XmlReader reader = XmlReader.Create(new StringReader(heartbeatArray[0]));
+
                     XmlDocument doc = new XmlDocument();
                     doc.Load(reader);
 

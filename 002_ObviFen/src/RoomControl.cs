@@ -333,7 +333,8 @@ namespace ObviFen
 
             try
             {
-                TcpClient client = new TcpClient();
+                // Closed, with its stream, when the exchange ends on any path.
+                using TcpClient client = new TcpClient();
                 bool success = false;
 
                 await Task.Run(() =>
@@ -353,9 +354,8 @@ namespace ObviFen
 
                 Debug.WriteLine($"TCP Send to IP:[{ip}] on Port:[{port}] ---> {msg}");
 
-                // ASCII encoding turns any non-ASCII character, such as one in a greeting name,
-                // into '?'.
-                var data = Encoding.ASCII.GetBytes(msg);
+                // Sent as UTF-8, so a greeting name keeps its accented letters.
+                var data = Encoding.UTF8.GetBytes(msg);
 
                 Debug.WriteLine("Sending : " + msg);
 
@@ -391,14 +391,13 @@ namespace ObviFen
 
                 if (responseDataArr.Length > 0) //Just a check to see if we got any
                 {
-                    // Splitting on the tags gives three pieces only when there is leading text and
-                    // a trailing newline around one concierge element. For
-                    // "X<concierge>…</concierge>\n" the pieces are "X", the body and "\n", which
-                    // is why the single byte read earlier matters. A reply beginning exactly with
-                    // "<concierge>" gives two pieces and is treated as BAD FORMAT.
+                    // Splitting on the tags gives at least two pieces when a concierge element has
+                    // text before or after it. For "X<concierge>…</concierge>\n" the pieces are
+                    // "X", the body and "\n"; a reply beginning exactly with "<concierge>" and
+                    // ending with a newline gives the body and "\n".
                     string[] msgArr = responseData.Split(new[] { "<concierge>", "</concierge>" }, StringSplitOptions.RemoveEmptyEntries);
 
-                    if (msgArr.Length == 3) // Should hold <concierge>, containing msg and </concierge>
+                    if (msgArr.Length >= 2) // Should hold <concierge>, containing msg and </concierge>
                     {
                         msgArr = responseData.Split(new[] { "\n" }, StringSplitOptions.RemoveEmptyEntries);
 
@@ -412,9 +411,9 @@ namespace ObviFen
                             xmlDoc.Load(xReader);
                             XmlNodeList nodeListControl = xmlDoc.GetElementsByTagName("control");
 
-                            // Replies without a control element raise no event and return RESPONSE
-                            // "" with no IpAddress key.
-                            if (nodeListControl.Count > 0)
+                            // Replies without a control or setup (provisioning) element raise no
+                            // event and return RESPONSE "" with no IpAddress key.
+                            if (nodeListControl.Count > 0 || xmlDoc.GetElementsByTagName("setup").Count > 0)
                             {
                                 XmlNodeList nodeListMonitor = xmlDoc.GetElementsByTagName("monitor");
 
@@ -440,6 +439,7 @@ namespace ObviFen
                                                 // Raise Event here and return the populated response Dictionary to be used in a similar fashion as above.
                                                 OnRoomResponse(response);
                                                 break;
+                                            case "autop":
                                             case "reboot":
                                                 response.Add("LogId", node.SelectSingleNode("logId").InnerText);
                                                 response.Add("IpAddress", node.SelectSingleNode("ipAddress").InnerText);

@@ -36,7 +36,7 @@ namespace DeviceStandIn
                 try { client = await _listener.AcceptTcpClientAsync(); }
                 catch (Exception) { return; }
                 using (client)
-                using (StreamReader reader = new StreamReader(client.GetStream(), Encoding.ASCII))
+                using (StreamReader reader = new StreamReader(client.GetStream(), Encoding.UTF8))
                 {
                     string command = await reader.ReadLineAsync();
                     lock (Received) Received.Add(command);

@@ -24,6 +24,11 @@ namespace CyvoVel.Tests
             Device local = new Device { ID = 11234010203 };
             Assert.Equal((DeviceType.EntryPanel, PanelType.Local, 1, 1234, 1, 2, 3), (local.Type, local.PanelMode.Value, local.DeviceIndex.Value, local.Site.Value, local.Building.Value, local.Floor.Value, local.Room.Value));
 
+            // Ten digits: a local panel with no index digits before the site.
+            Device noIndex = new Device { ID = 1234010203 };
+            Assert.Equal((DeviceType.EntryPanel, PanelType.Local, 1234, 1, 2, 3), (noIndex.Type, noIndex.PanelMode.Value, noIndex.Site.Value, noIndex.Building.Value, noIndex.Floor.Value, noIndex.Room.Value));
+            Assert.Null(noIndex.DeviceIndex);
+
             Device unknown = new Device { ID = 123456 };
             Assert.Equal(DeviceType.Unknown, unknown.Type);
             Assert.Null(unknown.Site);

@@ -86,6 +86,48 @@ namespace CyvoVel.Tests
         }
 
         [Fact]
+        public void ReplyHoldingTwoDevicesAddsBoth()
+        {
+            List<JsonObject> devices = SampleDevices();
+            string reply = "<?xml version=\"1.0\" ?>\n<discovery>" + StandIn.ToXml("device", devices[0]) + StandIn.ToXml("device", devices[1]) + "</discovery>\n";
+            using (System.Net.Sockets.UdpClient sender = new System.Net.Sockets.UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                DnakeHeartbeat.DiscoveryTarget = (IPEndPoint)sender.Client.LocalEndPoint;
+                DnakeHeartbeat search = new DnakeHeartbeat();
+                search.SearchForDevices(TimeSpan.FromSeconds(1), DiscoveryType.Soltedex, false);
+                byte[] dgram = System.Text.Encoding.UTF8.GetBytes(reply);
+                sender.Send(dgram, dgram.Length, new IPEndPoint(IPAddress.Loopback, SoltedexDiscoveryPort));
+                SpinWait.SpinUntil(() => search._BroadcastState == BroadcastState.Stopped, TimeSpan.FromSeconds(5));
+                Assert.Equal(new[] { "02:00:00:00:00:02", "02:00:00:00:00:03" }, search.DeviceDiscovery.Select(d => d.MAC));
+            }
+        }
+
+        [Fact]
+        public void HeartbeatOfLineBreaksIsSkippedAndListeningGoesOn()
+        {
+            DnakeHeartbeat heartbeat = new DnakeHeartbeat();
+            List<string> received = new List<string>();
+            heartbeat.BroadcastReceived += (s, e) => { lock (received) received.Add(e.xml); };
+            heartbeat.ListenForDevices(18420);
+            try
+            {
+                using (System.Net.Sockets.UdpClient sender = new System.Net.Sockets.UdpClient())
+                {
+                    foreach (string message in new[] { "\n\r\n", "<dhcp><event>lease</event><op>add</op><mac>02:00:00:00:00:09</mac></dhcp>\n" })
+                    {
+                        byte[] dgram = System.Text.Encoding.UTF8.GetBytes(message);
+                        sender.Send(dgram, dgram.Length, new IPEndPoint(IPAddress.Loopback, 18420));
+                    }
+                }
+                Assert.True(SpinWait.SpinUntil(() => { lock (received) return received.Count == 1; }, TimeSpan.FromSeconds(10)));
+            }
+            finally
+            {
+                heartbeat.StopListening();
+            }
+        }
+
+        [Fact]
         public void ReplyWithoutMacAddsNoDeviceAndLaterRepliesArrive()
         {
             List<JsonObject> devices = SampleDevices();

@@ -91,6 +91,30 @@ namespace CyvoVel.Tests
 
             Assert.Equal("FLAT-9", new ScreenLocalSettings { ProvisionID = "flat-9" }.ProvisionID);
 
+            // An address that does not parse keeps the last good one.
+            network.IP = "10.1.1.5"; network.IP = "ip";
+            network.Mask = "255.255.0.0"; network.Mask = "mask";
+            network.Gateway = "10.1.1.1"; network.Gateway = "gw";
+            network.DNS = "10.1.1.2"; network.DNS = "dns";
+            Assert.Equal(("10.1.1.5", "255.255.0.0", "10.1.1.1", "10.1.1.2"), (network.IP, network.Mask, network.Gateway, network.DNS));
+            GlobalSettings global = new GlobalSettings { ConciergeIP = "10.0.0.5", FcuServerIP = "10.0.0.6", FcuControllerIP = "10.0.0.7" };
+            global.ConciergeIP = "x"; global.FcuServerIP = "y"; global.FcuControllerIP = "z";
+            Assert.Equal(("10.0.0.5", "10.0.0.6", "10.0.0.7"), (global.ConciergeIP, global.FcuServerIP, global.FcuControllerIP));
+            SipSettings sip = new SipSettings { Realm = "10.0.0.8", StunServerIP = "10.0.0.9" };
+            sip.Realm = "realm"; sip.StunServerIP = "stun";
+            Assert.Equal(("10.0.0.8", "10.0.0.9"), (sip.Realm, sip.StunServerIP));
+            ConfigurationSettings config = new ConfigurationSettings { FcuGatewayIP = "10.0.0.10" };
+            config.FcuGatewayIP = "gateway";
+            Assert.Equal("10.0.0.10", new ConfigurationSettings(config).FcuGatewayIP);
+
+            // A new list is announced under the property's own name, so a bound view refreshes.
+            ElevatorSettings elevator = new ElevatorSettings();
+            System.Collections.Generic.List<string> changed = new System.Collections.Generic.List<string>();
+            elevator.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+            elevator.Elevator_IPs = new System.Collections.Generic.List<string> { "10.0.0.11" };
+            elevator.Elevator_Floors = new System.Collections.Generic.List<int> { 2 };
+            Assert.Equal(new[] { nameof(ElevatorSettings.Elevator_IPs), nameof(ElevatorSettings.Elevator_Floors) }, changed);
+
             string door = "{ \"Intercom\": { \"PanelMode\": 7, \"IgnoreBuilding\": true } }";
             PanelIntercomSettings intercom = PanelIntercomSettings.Parse(door);
             Assert.Equal((PanelType)7, intercom.PanelMode);

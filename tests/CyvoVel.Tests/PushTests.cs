@@ -56,6 +56,12 @@ namespace CyvoVel.Tests
             GlobalVariables.ProvisionListItems = ProvisioningProjectTests.SampleProject();
             Assert.Equal("Harbour1", (string)ProvisionMessage.Provision(GlobalVariables.ProvisionListItems.ScreenSettings[0]).Element("global").Element("SiteID"));
             Assert.Equal("TowerB", (string)ProvisionMessage.Provision(GlobalVariables.ProvisionListItems.ScreenSettings[1]).Element("global").Element("SiteID"));
+
+            // A row whose deployment profile was deleted takes the global settings, FCU values too.
+            ScreenLocalSettings orphan = GlobalVariables.ProvisionListItems.ScreenSettings[1];
+            orphan.DeploymentProfileID = 9;
+            GlobalVariables.ProvisionListItems.GlobalSettings.FcuServerIP = "10.0.0.3";
+            Assert.Equal("10.0.0.3", new FCU(orphan, GlobalVariables.ProvisionListItems.ConfigurationProfile[0]).ServerIP);
         }
 
         [Fact]

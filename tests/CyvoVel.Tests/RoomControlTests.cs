@@ -76,8 +76,11 @@ namespace CyvoVel.Tests
         }
 
         [Fact]
-        public async Task BadReplyAndSilentControllerGiveErrors()
+        public async Task ReplyWithoutDeclarationIsReadAndBadOrSilentOnesGiveErrors()
         {
+            Dictionary<string, string> plain = await SendToController("<concierge><control><monitor><type>reset</type><logId>7</logId><ipAddress>127.0.0.1</ipAddress><state>done</state></monitor></control></concierge>\n");
+            Assert.Equal(("OK", "reset", "done"), (plain["RESPONSE"], plain["Type"], plain["State"]));
+
             Dictionary<string, string> bad = await SendToController("<reply>what</reply>\n");
             Assert.Equal(("ERROR", "BAD FORMAT"), (bad["RESPONSE"], bad["MESSAGE"]));
 

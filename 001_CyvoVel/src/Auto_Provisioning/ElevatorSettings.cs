@@ -36,7 +36,7 @@ namespace CyvoVel.Auto_Provisioning
                 if (value == null) return;
 
                 _Elevator_IPs = value;
-                OnChanged("Elevator_IP");
+                OnChanged("Elevator_IPs");
             }
         }
 
@@ -49,7 +49,7 @@ namespace CyvoVel.Auto_Provisioning
                 if (value == null) return;
 
                 _floors = value;
-                OnChanged("Elevator_Floor");
+                OnChanged("Elevator_Floors");
             }
         }
 

@@ -317,10 +317,11 @@ namespace CyvoVel.Auto_Provisioning
                 if (value == null)
                     return;
 
-                // Parses straight into the field and notifies only on success. IPv6 and short
+                // Keeps the previous address unless the text parses; notifies only on success. IPv6 and short
                 // numeric forms are accepted, for example "10" becomes 0.0.0.10.
-                if (IPAddress.TryParse(value, out this._ConciergeIP))
+                if (IPAddress.TryParse(value, out IPAddress address))
                 {
+                    this._ConciergeIP = address;
                     OnChanged("ConciergeIP");
                 }
             }
@@ -339,8 +340,9 @@ namespace CyvoVel.Auto_Provisioning
                 if (value == null)
                     return;
 
-                if (IPAddress.TryParse(value, out this._FcuServerIP))
+                if (IPAddress.TryParse(value, out IPAddress address))
                 {
+                    this._FcuServerIP = address;
                     OnChanged("FcuServerIP");
                 }
             }
@@ -359,8 +361,9 @@ namespace CyvoVel.Auto_Provisioning
                 if (value == null)
                     return;
 
-                if (IPAddress.TryParse(value, out this._FcuControllerIP))
+                if (IPAddress.TryParse(value, out IPAddress address))
                 {
+                    this._FcuControllerIP = address;
                     OnChanged("FcuControllerIP");
                 }
             }

@@ -104,8 +104,9 @@ namespace CyvoVel.Auto_Provisioning
                 if (value == null)
                     return;
 
-                if (IPAddress.TryParse(value, out this._IP))
+                if (IPAddress.TryParse(value, out IPAddress address))
                 {
+                    this._IP = address;
                     OnChanged("IP");
                 }
             }
@@ -122,8 +123,9 @@ namespace CyvoVel.Auto_Provisioning
                 if (value == null)
                     return;
 
-                if (IPAddress.TryParse(value, out this._Mask))
+                if (IPAddress.TryParse(value, out IPAddress address))
                 {
+                    this._Mask = address;
                     OnChanged("Mask");
                 }
             }
@@ -140,8 +142,9 @@ namespace CyvoVel.Auto_Provisioning
                 if (value == null)
                     return;
 
-                if (IPAddress.TryParse(value, out this._Gateway))
+                if (IPAddress.TryParse(value, out IPAddress address))
                 {
+                    this._Gateway = address;
                     OnChanged("Gateway");
                 }
             }
@@ -158,8 +161,9 @@ namespace CyvoVel.Auto_Provisioning
                 if (value == null)
                     return;
 
-                if (IPAddress.TryParse(value, out this._DNS))
+                if (IPAddress.TryParse(value, out IPAddress address))
                 {
+                    this._DNS = address;
                     OnChanged("DNS");
                 }
             }

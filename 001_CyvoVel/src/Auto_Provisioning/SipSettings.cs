@@ -35,7 +35,8 @@ namespace CyvoVel.Auto_Provisioning {
                 // Null is ignored and raises no notification.
                 if(value == null) return;
                 // The change notification is raised only when the text parses as an IP address.
-                if (IPAddress.TryParse(value, out _Realm)) {
+                if (IPAddress.TryParse(value, out IPAddress address)) {
+                    this._Realm = address;
                     this.OnChanged("Realm");
                 }
             }
@@ -59,7 +60,8 @@ namespace CyvoVel.Auto_Provisioning {
                 // Null is ignored and raises no notification.
                 if(value == null) return;
                 // The change notification is raised only when the text parses as an IP address.
-                if (IPAddress.TryParse(value, out _StunServerIP)) {
+                if (IPAddress.TryParse(value, out IPAddress address)) {
+                    this._StunServerIP = address;
                     this.OnChanged("StunServerIP");
                 }
             }

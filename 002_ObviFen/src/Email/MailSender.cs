@@ -15,8 +15,7 @@ namespace ObviFen.Email
     public class MailSender
     {
         /// <summary>
-        /// Set by the worker thread and read by SendEmails without locking. A call made just after
-        /// the thread starts, but before this flag is set, can start a second worker.
+        /// Set by SendEmails when it starts the worker, and cleared by the worker as it exits.
         /// </summary>
         public static bool IsRunning { get; private set; }
 
@@ -46,12 +45,16 @@ namespace ObviFen.Email
         /// </summary>
         public void SendEmails()
         {
-            if (!IsRunning)
+            lock (EmailThread.Instace)
             {
-                // The thread is a foreground thread, so pending retries can keep the process alive
-                // for several minutes.
-                Thread thread = new Thread(EmailThread.Instace.DoWork);
-                thread.Start();
+                if (!IsRunning)
+                {
+                    IsRunning = true;
+                    // The thread is a foreground thread, so pending retries can keep the process
+                    // alive for several minutes.
+                    Thread thread = new Thread(EmailThread.Instace.DoWork);
+                    thread.Start();
+                }
             }
         }
 
@@ -169,12 +172,12 @@ namespace ObviFen.Email
                     }
                     else
                     {
-                        // IsRunning is cleared before the loop actually exits, which leaves a
-                        // short window in which a new worker can start alongside the finishing
-                        // one.
+                        // A worker started once IsRunning is cleared resets the stop flag, so this
+                        // one leaves the loop directly.
                         IsRunning = false;
                         RequestStop();
                         Trace.TraceInformation("MailSender::SendEmails - No more emails to send");
+                        break;
                     }
                 }
 

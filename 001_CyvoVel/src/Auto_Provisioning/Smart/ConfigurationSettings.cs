@@ -58,7 +58,7 @@ namespace CyvoVel.Auto_Provisioning.Smart
         public string FcuGatewayIP
         {
             get => _FcuGatewayIP != null ? _FcuGatewayIP.ToString() : "0.0.0.0";
-            set { if (value != null && IPAddress.TryParse(value, out _FcuGatewayIP)) { OnChanged("FcuGatewayIP"); } }
+            set { if (value != null && IPAddress.TryParse(value, out IPAddress address)) { _FcuGatewayIP = address; OnChanged("FcuGatewayIP"); } }
         }
         public ThermostatUIControlTypes ThermostatUIControlType { get => _ThermostatUIControlType; set { _ThermostatUIControlType = value; OnChanged("ThermostatUIControlType"); } }
         public CommsTypes ThermostatCommsType { get => _ThermostatCommsType; set { _ThermostatCommsType = value; OnChanged("ThermostatCommsType"); } }
@@ -149,6 +149,7 @@ namespace CyvoVel.Auto_Provisioning.Smart
             LightingCommsType = settings.LightingCommsType;
             AlarmCommsType = settings.AlarmCommsType;
             ThermostatUIControlType = settings.ThermostatUIControlType;
+            FcuGatewayIP = settings.FcuGatewayIP;
         }
 
         /// <summary>

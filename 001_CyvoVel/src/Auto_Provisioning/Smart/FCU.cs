@@ -33,9 +33,9 @@ namespace CyvoVel.Auto_Provisioning.Smart
             ServerIP = GlobalVariables.ProvisionListItems.GlobalSettings.FcuServerIP;
             ControllerIP = GlobalVariables.ProvisionListItems.GlobalSettings.FcuControllerIP;
 
-            // A DeploymentProfileID of 0, or an empty profile list, keeps the global values.
-            // Otherwise all four values come from the matching profile.
-            if (screen.DeploymentProfileID != 0 && GlobalVariables.ProvisionListItems.DeploymentProfile.Count > 0)
+            // A DeploymentProfileID of 0, or one that no profile in the list has, keeps the global
+            // values. Otherwise all four values come from the matching profile.
+            if (screen.DeploymentProfileID != 0 && GlobalVariables.ProvisionListItems.DeploymentProfile.Exists(x => x.DeploymentProfileID == screen.DeploymentProfileID))
             {
                 var settings = GlobalVariables.ProvisionListItems.DeploymentProfile.Find(x => x.DeploymentProfileID == screen.DeploymentProfileID);
                 DeploymentProfile = settings.Description;
