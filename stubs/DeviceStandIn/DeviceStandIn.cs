@@ -151,7 +151,7 @@ namespace DeviceStandIn
         }
 
         /// <summary>
-        /// Writes one frame, then pauses: the program reads one frame per read.
+        /// Writes one frame; frames written one after another may reach the program in one read.
         /// </summary>
         private async Task WriteFrame(NetworkStream stream, byte type, byte[] payload)
         {
@@ -161,7 +161,6 @@ namespace DeviceStandIn
             frame.Insert(0, 0x02);
             frame.Add(0x04);
             await stream.WriteAsync(frame.ToArray(), 0, frame.Count);
-            await Task.Delay(200);
         }
 
         /// <summary>

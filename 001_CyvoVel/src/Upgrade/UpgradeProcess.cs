@@ -156,6 +156,8 @@ namespace CyvoVel.Upgrade
         #region Properties
         private TcpClient client;
         private NetworkStream currentStream;
+        // Bytes read past the frame that ReadWaitAsync returned; they begin the next frame.
+        private readonly List<byte> _received = new List<byte>();
 
         const uint _udpHeader = 8;
         const uint _tcpHeader = 20;
@@ -260,9 +262,8 @@ namespace CyvoVel.Upgrade
         }
 
         /// <summary>
-        /// Returns the whole 65527-byte buffer, not just the bytes that arrived, so the tail may be
-        /// zeros. Callers rely on the frame's own length field. Returns null when nothing completes
-        /// within the timeout.
+        /// Returns the bytes that arrived in one read, at most 65527. Returns null when nothing
+        /// completes within the timeout.
         /// </summary>
         private byte[] ReadWait(NetworkStream stream, TimeSpan time)
         {
@@ -273,23 +274,40 @@ namespace CyvoVel.Upgrade
             {
                 return null;
             }
-            return data;
+            return data.Take(stream.EndRead(result)).ToArray();
         }
 
         /// <summary>
-        /// Returns null on timeout. ProcessReceivedData treats null as a failed read.
+        /// Returns one frame: reads on while the bytes held are a frame's start without its whole
+        /// length, and keeps the bytes past the frame for the next call, so frames that arrive
+        /// together or split across reads are each returned. Returns what it holds on timeout, or
+        /// null when that is nothing. ProcessReceivedData treats null as a failed read.
         /// </summary>
         private async Task<byte[]> ReadWaitAsync(NetworkStream stream, TimeSpan time)
         {
-            List<byte> reader = new List<byte>();
+            List<byte> reader = _received;
             await Task.Run(() =>
             {
-                byte[] data = ReadWait(stream, time);
-                if (data != null) reader.AddRange(data);
-
+                while (reader.Count == 0 || (reader[0] == 0x02 && (reader.Count < 5 || reader.Count < 8 + FrameLength(reader))))
+                {
+                    byte[] data = ReadWait(stream, time);
+                    if (data == null || data.Length == 0) break;
+                    reader.AddRange(data);
+                }
             });
-            if (reader.Count > 0) return reader.ToArray();
+            int take = reader.Count >= 5 && reader[0] == 0x02 ? Math.Min(reader.Count, 8 + FrameLength(reader)) : reader.Count;
+            byte[] frame = reader.Take(take).ToArray();
+            reader.RemoveRange(0, take);
+            if (frame.Length > 0) return frame;
             else return null;
+        }
+
+        /// <summary>
+        /// The payload length in a frame's big-endian length field (bytes 1 to 4).
+        /// </summary>
+        private static int FrameLength(List<byte> frame)
+        {
+            return (frame[1] << 24) | (frame[2] << 16) | (frame[3] << 8) | frame[4];
         }
 
         private async Task WriteAsync(NetworkStream stream, byte[] message)
@@ -593,7 +611,7 @@ namespace CyvoVel.Upgrade
         /// </summary>
         public async Task<bool> PingDevice(string host, int retrys)
         {
-            Ping pingSender = new Ping();
+            using Ping pingSender = new Ping();
             PingOptions options = new PingOptions();
             options.DontFragment = true;
             string data = "aaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaa";
@@ -659,6 +677,7 @@ namespace CyvoVel.Upgrade
                     OnUpgradeFeedback(new UpgradeFeedbackEventArgs() { Message = "Connected" });
 
                     currentStream = client.GetStream();
+                    _received.Clear();
 
                     OnUpgradeFeedback(new UpgradeFeedbackEventArgs() { Message = "Preparing file..." });
                     SetupStage = SetupStages.PreparingFile;
@@ -908,6 +927,8 @@ namespace CyvoVel.Upgrade
                         break;
                 }
                 Console.WriteLine(e.Message);
+                // The connection is not used after a failure.
+                client?.Close();
             }
             // Runs after both success and failure, so End is always the last stage reported by
             // Connect.
