@@ -416,7 +416,7 @@ namespace CyvoVel
                             // objects. Any field not copied from the panel falls back to the new
                             // object's defaults. Site, building, floor and room are set only when
                             // the panel reports them.
-                            provListItem.Intercom = new PanelIntercomSettings() { PanelIndex = item.DeviceIndex.Value, PanelMode = item.PanelMode.Value };
+                            provListItem.Intercom = new PanelIntercomSettings() { PanelIndex = item.DeviceIndex ?? 1, PanelMode = item.PanelMode.Value };
                             provListItem.Network = new NetworkSettings() { DHCP_Enabled = item.DHCP, IP = item.IP.ToString(), Gateway = item.Gateway.ToString(), Mask = item.Mask.ToString(), DNS = item.DNS.ToString(), MAC = item.MAC };
 
                             if (item.Site != null)
@@ -434,7 +434,7 @@ namespace CyvoVel
                             // still being the final one.
                             GlobalVariables.ProvisionListItems.DoorSettings.Add(new DoorLocalSettings()
                             {
-                                Intercom = new PanelIntercomSettings() { PanelIndex = item.DeviceIndex.Value, PanelMode = item.PanelMode.Value },
+                                Intercom = new PanelIntercomSettings() { PanelIndex = item.DeviceIndex ?? 1, PanelMode = item.PanelMode.Value },
                                 Network = new NetworkSettings() { DHCP_Enabled = item.DHCP, IP = item.IP.ToString(), Gateway = item.Gateway.ToString(), Mask = item.Mask.ToString(), DNS = item.DNS.ToString(), MAC = item.MAC }
                             });
                             if (item.Site != null)

@@ -1658,9 +1658,9 @@ namespace CyvoVel
                 await Task.Run(() =>
                 {
                     // The frame loop runs on the dispatcher thread because every pass reads and
-                    // writes imgWindow. Dispatcher.Invoke blocks this pool thread until the lambda
-                    // returns or first awaits, and the only await is in the catch block. The
-                    // cleanup after this Task therefore runs once that happens.
+                    // writes imgWindow. Each pass yields to the dispatcher, so input is handled
+                    // between frames. Task.Run waits for the lambda's task, so the cleanup after
+                    // this Task runs once the loop ends.
                     Dispatcher.Invoke(async () =>
                     {
                         // The loop keeps going while any window matched by "ScreenCap" is open.
@@ -1729,7 +1729,7 @@ namespace CyvoVel
                                 }
                                 else if (adbOutput.Contains("adb: error: failed to get feature set: device offline\r\n"))
                                 {
-                                    imgWindow.Title = $"{e.IP.ToString()} Offline - Last Refreshed at: {DateTime.Now.ToString("h:mm:ss tt - d/MMM/YY")}";
+                                    imgWindow.Title = $"{e.IP.ToString()} Offline - Last Refreshed at: {DateTime.Now.ToString("h:mm:ss tt - d/MMM/yy")}";
                                     imgWindow.DeviceScreenCapture = null;
                                     imgWindow.ShowLoading("Device is Offline...");
                                 }
@@ -1762,6 +1762,7 @@ namespace CyvoVel
                                         errorWait++;
                                     }
                                 }
+                                await System.Windows.Threading.Dispatcher.Yield(System.Windows.Threading.DispatcherPriority.Background);
                             }
                             catch (Exception)
                             { 
@@ -1949,7 +1950,7 @@ namespace CyvoVel
                     }
                     catch (Exception)
                     {
-
+                        MainWindow.Current.MessageBoxPanel.ShowMessageBox("Model Assignment Failed", "Could not assign this device.");
                     }
                     MainWindow.Current.HideLoading();
                 }

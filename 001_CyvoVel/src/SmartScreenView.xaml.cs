@@ -326,7 +326,7 @@ namespace CyvoVel
                     // A list entry whose ProvisionID matches is given this device's MAC. This has
                     // to run before the MAC lookup below so that the lookup can find that entry.
                     // Blank list IDs are excluded so they never match.
-                    var screenItem = GlobalVariables.ProvisionListItems.ScreenSettings.FirstOrDefault(x => x.ProvisionID == d.ProvisionID.ToUpper() && !string.IsNullOrEmpty(x.ProvisionID));
+                    var screenItem = GlobalVariables.ProvisionListItems.ScreenSettings.FirstOrDefault(x => x.ProvisionID == d.ProvisionID?.ToUpper() && !string.IsNullOrEmpty(x.ProvisionID));
                     if (screenItem != null)
                     {
                         screenItem.Network.MAC = d.MAC;
@@ -546,8 +546,9 @@ namespace CyvoVel
                         if (device != null)
                         {
                             // New settings objects replace the old ones entirely. Any field not
-                            // set here goes back to its default.
-                            device.Intercom = new ScreenIntercomSettings { Site = d.Site.Value, Building = d.Building.Value, Floor = d.Floor.Value, Room = d.Room.Value, SyncCode = d.SyncCode.Value, DeviceNumber = (DeviceNumber)d.DeviceIndex.Value };
+                            // set here goes back to its default, and a value the device does not
+                            // report takes the settings' own default (sync code 0).
+                            device.Intercom = new ScreenIntercomSettings { Site = d.Site ?? 1, Building = d.Building ?? 0, Floor = d.Floor ?? 0, Room = d.Room ?? 0, SyncCode = d.SyncCode ?? 0, DeviceNumber = (DeviceNumber)(d.DeviceIndex ?? 0) };
                             device.Network = new NetworkSettings { DHCP_Enabled = d.DHCP, IP = d.IP.ToString(), Gateway = d.Gateway.ToString(), Mask = d.Mask.ToString(), DNS = d.DNS.ToString(), MAC = d.MAC };
                             device.ProvisionID = d.ProvisionID;
                         }
@@ -555,7 +556,7 @@ namespace CyvoVel
                         {
                             GlobalVariables.ProvisionListItems.ScreenSettings.Add(new ScreenLocalSettings
                             {
-                                Intercom = new ScreenIntercomSettings { Site = d.Site.Value, Building = d.Building.Value, Floor = d.Floor.Value, Room = d.Room.Value, SyncCode = d.SyncCode.Value, DeviceNumber = (DeviceNumber)d.DeviceIndex.Value },
+                                Intercom = new ScreenIntercomSettings { Site = d.Site ?? 1, Building = d.Building ?? 0, Floor = d.Floor ?? 0, Room = d.Room ?? 0, SyncCode = d.SyncCode ?? 0, DeviceNumber = (DeviceNumber)(d.DeviceIndex ?? 0) },
                                 Network = new NetworkSettings { DHCP_Enabled = d.DHCP, IP = d.IP.ToString(), Gateway = d.Gateway.ToString(), Mask = d.Mask.ToString(), DNS = d.DNS.ToString(), MAC = d.MAC },
                                 ProvisionID = d.ProvisionID
                             });

@@ -268,7 +268,7 @@ namespace CyvoVel.Auto_Provisioning
                     menuProvisionDevice.IsEnabled = true;
 
                     menuCopyCell.IsEnabled = !string.IsNullOrEmpty(selectedCell);
-                    menuPasteCell.IsEnabled = !string.IsNullOrEmpty(selectedCell) && menuCopyCell.IsEnabled;
+                    menuPasteCell.IsEnabled = !string.IsNullOrEmpty(copiedCell) && menuCopyCell.IsEnabled;
                 }
                 else
                 {
@@ -837,7 +837,7 @@ namespace CyvoVel.Auto_Provisioning
         {
             if (dgDeviceList.SelectedIndex > -1)
             {
-                GlobalVariables.ProvisionListItems.DoorSettings.Insert(dgDeviceList.SelectedIndex, new DoorLocalSettings());
+                GlobalVariables.ProvisionListItems.DoorSettings.Insert(GlobalVariables.ProvisionListItems.DoorSettings.IndexOf((DoorLocalSettings)dgDeviceList.SelectedItem), new DoorLocalSettings());
                 RefreshDataGrid();
             }
         }
@@ -848,8 +848,8 @@ namespace CyvoVel.Auto_Provisioning
         }
 
         /// <summary>
-        /// The copied text is written to the cell's displayed TextBlock, not to the row's item. The
-        /// TextBlock is made focusable only long enough to take focus.
+        /// The copied text is typed into the cell's editor and committed, so it reaches the row's
+        /// item through the column's binding, as a user's edit does.
         /// </summary>
         private void menuPasteCell_Click(object sender, RoutedEventArgs e)
         {
@@ -859,12 +859,12 @@ namespace CyvoVel.Auto_Provisioning
                 FrameworkElement cellContent = currentCell.Column.GetCellContent(currentCell.Item);
                 if (cellContent != null && cellContent as TextBlock !=  null)
                 {
-                    DataGridCell cellParent = (DataGridCell)cellContent.Parent;
-                    TextBlock tb = cellParent.Content as TextBlock;
-                    tb.SetValue(TextBlock.TextProperty, copiedCell);
-                    tb.Focusable = true;
-                    tb.Focus();
-                    tb.Focusable = false;
+                    dgDeviceList.BeginEdit();
+                    if (currentCell.Column.GetCellContent(currentCell.Item) is TextBox editor)
+                    {
+                        editor.Text = copiedCell;
+                        dgDeviceList.CommitEdit(DataGridEditingUnit.Row, true);
+                    }
                 }
             }
         }
@@ -963,7 +963,7 @@ namespace CyvoVel.Auto_Provisioning
                             RingTimeout = item.SIP.RingTimeout
                         },
                     };
-                    GlobalVariables.ProvisionListItems.DoorSettings.Insert(dgDeviceList.SelectedIndex, newConfig);
+                    GlobalVariables.ProvisionListItems.DoorSettings.Insert(GlobalVariables.ProvisionListItems.DoorSettings.IndexOf((DoorLocalSettings)dgDeviceList.SelectedItem), newConfig);
                     RefreshDataGrid();
                 }
             }

@@ -633,7 +633,7 @@ namespace CyvoVel.Auto_Provisioning
                 return;
 
             int totalFeeds = (int)(cbInCallCamera.SelectedItem as ComboBoxItem).Tag;
-            spSecondaryCameraFeeds.Visibility = Visibility.Collapsed;
+            spSecondaryCameraFeeds.Visibility = totalFeeds > 0 ? Visibility.Visible : Visibility.Collapsed;
             // Rows are added or removed at the end until the count matches, so lower feeds keep
             // their text. Going from 3 to 1 removes Feed 3, then Feed 2.
             while (spSecondaryCameraFeeds.Children.Count != totalFeeds)

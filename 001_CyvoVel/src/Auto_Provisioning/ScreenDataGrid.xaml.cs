@@ -232,11 +232,11 @@ namespace CyvoVel.Auto_Provisioning
 
         /// <summary>
         /// CellEditEnding fires before the edited value is written back to the row, so
-        /// RecheckAllSelected here can still see the old value.
+        /// RecheckAllSelected is queued to run once the value is in.
         /// </summary>
         private void DgDeviceList_CellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
         {
-            RecheckAllSelected();
+            Dispatcher.BeginInvoke(new Action(RecheckAllSelected));
             isEditting = false;
             SmartScreenView.Current.LoadDockedSearch();
             HighlightDuplicate();
@@ -349,7 +349,7 @@ namespace CyvoVel.Auto_Provisioning
                         menuCopyCell.IsEnabled = string.IsNullOrEmpty(selectedCell) ? false : true;
                         // Paste Cell follows the same condition as Copy Cell. The click handler
                         // does nothing while copiedCell is empty.
-                        menuPasteCell.IsEnabled = !string.IsNullOrEmpty(selectedCell) && menuCopyCell.IsEnabled ? true : false;
+                        menuPasteCell.IsEnabled = !string.IsNullOrEmpty(copiedCell) && menuCopyCell.IsEnabled ? true : false;
 
                         menuPaste.IsEnabled = isCopied && copiedData != null ? true : false;
                     }
@@ -664,8 +664,8 @@ namespace CyvoVel.Auto_Provisioning
             DeleteRow();
         }
         /// <summary>
-        /// copiedData holds the grid's live SelectedItems collection, not a snapshot. Whatever is
-        /// selected when Paste runs is what gets duplicated.
+        /// copiedData holds a snapshot of the rows selected at Copy, so a later change of selection
+        /// does not change what Paste duplicates.
         /// </summary>
         public void menuCopy_Click(object sender, RoutedEventArgs e)
         {
@@ -673,7 +673,7 @@ namespace CyvoVel.Auto_Provisioning
             copiedData = null;
             if (dgDeviceList.SelectedItems != null && dgDeviceList.SelectedItems.Count > 0)
             {
-                copiedData = dgDeviceList.SelectedItems;
+                copiedData = new List<object>(dgDeviceList.SelectedItems.Cast<object>());
                 isCopied = true;
             }
         }
@@ -1245,14 +1245,14 @@ namespace CyvoVel.Auto_Provisioning
         }
 
         /// <summary>
-        /// Inserts a blank row at SelectedIndex, which is a position in the grid's view. It matches
-        /// the list position only while the view is unsorted.
+        /// Inserts a blank row at the selected row's position in the list, which differs from its
+        /// position in the grid's view while the view is sorted.
         /// </summary>
         private void menuInsert_Click(object sender, RoutedEventArgs e)
         {
             if (dgDeviceList.SelectedIndex > -1)
             {
-                GlobalVariables.ProvisionListItems.ScreenSettings.Insert(dgDeviceList.SelectedIndex, new ScreenLocalSettings());
+                GlobalVariables.ProvisionListItems.ScreenSettings.Insert(GlobalVariables.ProvisionListItems.ScreenSettings.IndexOf((ScreenLocalSettings)dgDeviceList.SelectedItem), new ScreenLocalSettings());
                 RefreshDataGrid();
             }
         }
@@ -1263,8 +1263,8 @@ namespace CyvoVel.Auto_Provisioning
         }
 
         /// <summary>
-        /// The copied text is written into the current cell's TextBlock, and the TextBlock is made
-        /// focusable only while it takes focus.
+        /// The copied text is typed into the current cell's editor and committed, so it reaches the
+        /// row's item through the column's binding, as a user's edit does.
         /// </summary>
         private void menuPasteCell_Click(object sender, RoutedEventArgs e)
         {
@@ -1274,14 +1274,12 @@ namespace CyvoVel.Auto_Provisioning
                 FrameworkElement element = info.Column.GetCellContent(info.Item);
                 if (element != null && element is TextBlock)
                 {
-
-                    DataGridCell cell = (DataGridCell)element.Parent;
-                    TextBlock text = cell.Content as TextBlock;
-
-                    text.SetValue(TextBlock.TextProperty, copiedCell);
-                    text.Focusable = true;
-                    text.Focus();
-                    text.Focusable = false;
+                    dgDeviceList.BeginEdit();
+                    if (info.Column.GetCellContent(info.Item) is TextBox editor)
+                    {
+                        editor.Text = copiedCell;
+                        dgDeviceList.CommitEdit(DataGridEditingUnit.Row, true);
+                    }
                 }
             }
         }
@@ -1419,7 +1417,7 @@ namespace CyvoVel.Auto_Provisioning
                                     Elevator_Password = item.Elevator.Elevator_Password
                                 }
                             };
-                            GlobalVariables.ProvisionListItems.ScreenSettings.Insert(dgDeviceList.SelectedIndex, demo);
+                            GlobalVariables.ProvisionListItems.ScreenSettings.Insert(GlobalVariables.ProvisionListItems.ScreenSettings.IndexOf((ScreenLocalSettings)dgDeviceList.SelectedItem), demo);
 
                         }
 
@@ -1756,15 +1754,14 @@ namespace CyvoVel.Auto_Provisioning
                 if (sender != null && sender is MenuItem)
                 {
                     // Profiles are matched by description, ignoring case, not by the menu item's
-                    // Tag. The first profile with a matching description wins. "Global" sets a
-                    // profile only if one is described as "global"; otherwise the click changes
-                    // nothing.
-                    var selection = (GlobalVariables.ProvisionListItems.DeploymentProfile as IEnumerable<GlobalSettings>).FirstOrDefault(x => x.Description.ToLower() == ((MenuItem)sender).Header.ToString().ToLower());
-                    if (selection != null)
+                    // Tag. The first profile with a matching description wins. "Global", the
+                    // item with no profile in its Tag, sets the rows back to the global settings.
+                    var selection = (GlobalVariables.ProvisionListItems.DeploymentProfile as IEnumerable<GlobalSettings>)?.FirstOrDefault(x => x.Description.ToLower() == ((MenuItem)sender).Header.ToString().ToLower());
+                    if (selection != null || ((MenuItem)sender).Tag == null)
                     {
                         foreach (var row in dgDeviceList.SelectedItems)
                         {
-                            if (row is ScreenLocalSettings) (row as ScreenLocalSettings).DeploymentProfileID = selection.DeploymentProfileID;
+                            if (row is ScreenLocalSettings) (row as ScreenLocalSettings).DeploymentProfileID = selection?.DeploymentProfileID ?? 0;
                         }
                     }
                 }
@@ -1800,14 +1797,14 @@ namespace CyvoVel.Auto_Provisioning
             {
                 if (sender != null && sender is MenuItem)
                 {
-                    // Same description match as deployment profiles. "None" changes rows only if a
-                    // configuration profile is described as "none".
-                    var selection = (GlobalVariables.ProvisionListItems.ConfigurationProfile as IEnumerable<ConfigurationSettings>).FirstOrDefault(x => x.Description.ToLower() == ((MenuItem)sender).Header.ToString().ToLower());
-                    if (selection != null)
+                    // Same description match as deployment profiles. "None", the item with no
+                    // profile in its Tag, clears the rows' configuration profile.
+                    var selection = (GlobalVariables.ProvisionListItems.ConfigurationProfile as IEnumerable<ConfigurationSettings>)?.FirstOrDefault(x => x.Description.ToLower() == ((MenuItem)sender).Header.ToString().ToLower());
+                    if (selection != null || ((MenuItem)sender).Tag == null)
                     {
                         foreach (var row in dgDeviceList.SelectedItems)
                         {
-                            if (row is ScreenLocalSettings) (row as ScreenLocalSettings).ConfigurationProfileID = selection.ConfigurationProfileID;
+                            if (row is ScreenLocalSettings) (row as ScreenLocalSettings).ConfigurationProfileID = selection?.ConfigurationProfileID ?? 0;
                         }
                     }
                 }

@@ -153,6 +153,8 @@ namespace CyvoVel.Auto_Provisioning.Configuration_Profiles
             else
             {
                 spLegacyAlarms.Visibility = Visibility.Collapsed;
+                // The hidden rows still hold this profile's alarms, since a save writes them back.
+                LoadLegacyAlarmLayout();
             }
             // If the stored address does not parse, the control keeps the address it already
             // showed.
@@ -501,6 +503,9 @@ namespace CyvoVel.Auto_Provisioning.Configuration_Profiles
                         });
                     }
                     LegacyAlarms[result.Row].ComboBoxDescription.SelectedIndex = 0;
+                    // The description handler skips this code-made selection, so the model
+                    // takes the first description here.
+                    LegacyAlarms[result.Row].LegacyAlarmItem.Description = 0;
                 }
             }
             SaveConfigurationSettings();

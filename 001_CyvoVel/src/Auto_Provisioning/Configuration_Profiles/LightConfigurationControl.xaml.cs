@@ -126,8 +126,9 @@ namespace CyvoVel.Auto_Provisioning.Configuration_Profiles
         {
             cbDeviceId.Items.Clear();
 
-            // A DigiTex lighting profile offers IDs 1 to 8; any other comms type offers 1 to 64.
-            int maxID = _masterparent.ConfigurationProfile.LightingCommsType == Auto_Provisioning.Smart.ConfigurationSettings.CommsTypes.DigiTex ? 8 : 64;
+            // A DigiTex lighting profile offers IDs 1 to 8; any other comms type, or a control
+            // made without a profile, offers 1 to 64.
+            int maxID = _masterparent?.ConfigurationProfile.LightingCommsType == Auto_Provisioning.Smart.ConfigurationSettings.CommsTypes.DigiTex ? 8 : 64;
 
             for (int i = 1; i <= maxID; i++)
             {

@@ -316,7 +316,7 @@ namespace CyvoVel.Auto_Provisioning.Configuration_Profiles
                     var _config = GlobalVariables.ProvisionListItems.ConfigurationProfile.Find(config => config.ConfigurationProfileID == ConfigurationID);
                     if (_config != null)
                     {
-                        if(_config.RenameRoom(Room.ZoneID, Room.Description) == Smart.ConfigurationSettings.RoomResult.Successful)
+                        if(_config.RenameRoom(Room.ZoneID, txtRoomDescription.Text) == Smart.ConfigurationSettings.RoomResult.Successful)
                             Room.Description = txtRoomDescription.Text;
                     }
                 }

@@ -191,6 +191,14 @@ namespace CyvoVel.Auto_Provisioning.Screen_Controls
                     return;
                 }
 
+                // The end byte is an address's last octet, so the room span must keep it at 255 or
+                // below.
+                if (Convert.ToInt32(txtNetworkIp4.Text) > 255)
+                {
+                    AutoSetupWindow.Current.MessageBoxPanel.ShowMessageBox("Bulk IP End Range Error", "'IP Address End Range' cannot be more than 255.");
+                    return;
+                }
+
 
                 byte[] mask = networkMask.IpAddress.GetAddressBytes();
                 if (!CheckIp(mask[0].ToString(), mask[1].ToString(), mask[2].ToString(), mask[3].ToString()))
