@@ -53,10 +53,10 @@ namespace CyvoVel
                     // The resource name follows default namespace, folder and file name; renaming
                     // any of them makes this stream null.
                     Stream stream = assembly.GetManifestResourceStream("CyvoVel.Hacker.adb.zip");
-                    BinaryReader reader = new BinaryReader(stream);
+                    using BinaryReader reader = new BinaryReader(stream);
 
-                    FileStream fileStream = new FileStream(zipPath, FileMode.Create);
-                    BinaryWriter writer = new BinaryWriter(fileStream);
+                    using FileStream fileStream = new FileStream(zipPath, FileMode.Create);
+                    using BinaryWriter writer = new BinaryWriter(fileStream);
                     Byte[] bytes = new Byte[(int)stream.Length];
                     stream.Read(bytes, 0, (int)bytes.Length);
                     writer.Write(bytes);

@@ -527,6 +527,7 @@ namespace CyvoVel
                     device.Upgrade_Successful = ScanUserControl.ProgressState.Cancelled;
                 }
 
+                scanControl.EnableScanButton();
                 HideLoading();
                 scanControl.ApplyGroupFilter();
                 MainWindow.Current.MessageBoxPanel.ShowMessageBox(

@@ -278,6 +278,8 @@ namespace CyvoVel
             }
             catch (Exception)
             {
+                // The caller reports the failure and does not start the main upgrade.
+                throw;
             }
             finally
             {
@@ -306,12 +308,14 @@ namespace CyvoVel
                 }
                 else
                 {
-                    await AdbPackages.Load(dir);
+                    if (!await AdbPackages.Load(dir)) throw new IOException("The adb tools could not be unpacked.");
                     adbClient.AdbPath = AdbPackages.LaunchPath;
                 }
             }
             catch (Exception)
             {
+                // Without adb the device cannot be prepared; the caller reports it.
+                throw;
             }
         }
 
@@ -336,7 +340,8 @@ namespace CyvoVel
             }
             catch
             {
-
+                // An unreadable version is unknown, not the previous device's.
+                TargetVersion = null;
             }
         }
 

@@ -56,6 +56,8 @@ namespace CyvoVel.Upgrade_Controls
         /// </summary>
         private void UpgradeSettings_Loaded(object sender, RoutedEventArgs e)
         {
+            // Loaded fires again each time the control is shown; the lists are filled once.
+            if (cbMaxPacket.Items.Count > 0) return;
             cbMaxPacket.Items.Add(4096);
             cbMaxPacket.Items.Add(8192);
             cbMaxPacket.Items.Add(16384);

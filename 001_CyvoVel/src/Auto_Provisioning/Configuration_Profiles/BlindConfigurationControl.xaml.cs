@@ -312,6 +312,9 @@ namespace CyvoVel.Auto_Provisioning.Configuration_Profiles
                     if (_config != null)
                     {
                         var result = _config.SetDeviceParameters(DeviceEnum.Blind, Blind.ZoneID, Blind.DeviceID,(Blind.BlindDirectionModeEnum)modeItem.Tag);
+                        // A refused change puts the box back on the blind's mode.
+                        if (result == ConfigurationSettings.DeviceResult.Successful) Blind.BlindDirectionMode = (Blind.BlindDirectionModeEnum)modeItem.Tag;
+                        else cbBlindDirection.Text = Helper.GetEnumDescription(Blind.BlindDirectionMode);
                     }
                 } 
             }

@@ -111,9 +111,10 @@ namespace CyvoVel.Auto_Provisioning.Configuration_Profiles
             {
                 if (!String.IsNullOrEmpty(AutoSetupWindow.Current.profileTextEntry.Text) && !String.IsNullOrWhiteSpace(AutoSetupWindow.Current.profileTextEntry.Text))
                 {
-                    // Names are compared case-insensitively. "None" is refused because
-                    // GetConfigurationList already uses it as the no-profile entry.
-                    if (GlobalVariables.ProvisionListItems.ConfigurationProfile.FirstOrDefault(x => x.Description.ToLower() == AutoSetupWindow.Current.profileTextEntry.Text.ToLower()) == null && AutoSetupWindow.Current.profileTextEntry.Text.ToLower() != "none")
+                    // Names are compared trimmed, as they are stored, and case-insensitively. "None"
+                    // is refused because GetConfigurationList already uses it as the no-profile
+                    // entry.
+                    if (GlobalVariables.ProvisionListItems.ConfigurationProfile.FirstOrDefault(x => x.Description.ToLower() == AutoSetupWindow.Current.profileTextEntry.Text.Trim().ToLower()) == null && AutoSetupWindow.Current.profileTextEntry.Text.Trim().ToLower() != "none")
                     {
                         // The ID is the first four bytes of a new GUID read as an Int32, so it can
                         // be negative. An ID of 0 on a screen means no profile is assigned.
@@ -160,7 +161,8 @@ namespace CyvoVel.Auto_Provisioning.Configuration_Profiles
                             {
                                 if (!String.IsNullOrEmpty(AutoSetupWindow.Current.profileTextEntry.Text) && !String.IsNullOrWhiteSpace(AutoSetupWindow.Current.profileTextEntry.Text))
                                 {
-                                    if (GlobalVariables.ProvisionListItems.ConfigurationProfile.FirstOrDefault(x => x.Description == AutoSetupWindow.Current.profileTextEntry.Text) == null)
+                                    // The same rule as Add, against every other profile.
+                                    if (GlobalVariables.ProvisionListItems.ConfigurationProfile.FirstOrDefault(x => x.Description.ToLower() == AutoSetupWindow.Current.profileTextEntry.Text.Trim().ToLower() && x != GlobalVariables.ProvisionListItems.ConfigurationProfile.ElementAt(lbConfiguration.SelectedIndex)) == null && AutoSetupWindow.Current.profileTextEntry.Text.Trim().ToLower() != "none")
                                     {
                                         GlobalVariables.ProvisionListItems.ConfigurationProfile.ElementAt(lbConfiguration.SelectedIndex).Description = AutoSetupWindow.Current.profileTextEntry.Text.Trim();
                                         for (int i = 0; i < GlobalVariables.ProvisionListItems.ConfigurationProfile.Count; i++)

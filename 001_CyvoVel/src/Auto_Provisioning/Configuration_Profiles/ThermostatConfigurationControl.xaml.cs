@@ -67,6 +67,10 @@ namespace CyvoVel.Auto_Provisioning.Configuration_Profiles {
             _masterparent.chkEnableVoltageControl.IsChecked = Thermostat.EnableVoltageControl;
             ChkEnableVoltageControl_Click(null, null);
             _masterparent.chkEnableVoltageControl.Click += ChkEnableVoltageControl_Click;
+            // A control taken off the screen, as a reload of the list does, stops following the
+            // shared check box, and follows it again if it comes back.
+            Unloaded += (s, e) => _masterparent.chkEnableVoltageControl.Click -= ChkEnableVoltageControl_Click;
+            Loaded += (s, e) => { _masterparent.chkEnableVoltageControl.Click -= ChkEnableVoltageControl_Click; _masterparent.chkEnableVoltageControl.Click += ChkEnableVoltageControl_Click; };
             // This is set before PopulateComboBoxTemps, which reads it to enable or disable the
             // half-degree offsets. Assigning IsChecked does not raise Click, so nothing is written
             // to the profile here.
