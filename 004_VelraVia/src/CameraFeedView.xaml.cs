@@ -1,3 +1,4 @@
+using VelraVia.MessageBox;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -51,9 +52,12 @@ namespace VelraVia
 
         private void CameraFeedView_Loaded(object sender, RoutedEventArgs e)
         {
-            // The door panel starts hidden and only opens through Edit.
+            // The door panel starts hidden and only opens through Edit. Loaded comes again each
+            // time the view is shown, so the buttons are wired once.
             spExtraInfo.Visibility = Visibility.Collapsed;
             sep.Visibility = Visibility.Collapsed;
+            btnEditFeed.Click -= BtnEditFeed_Click;
+            btnRemoveFeed.Click -= BtnRemoveFeed_Click;
             btnEditFeed.Click += BtnEditFeed_Click;
             btnRemoveFeed.Click += BtnRemoveFeed_Click;
         }
@@ -153,7 +157,12 @@ namespace VelraVia
             // failure leaves the feed and edit mode unchanged.
             if (!assessment.All(x => x == true)) return;
 
-            Feed.Uri = new Uri(tbFeedUrl.Text);
+            if (!Uri.TryCreate(tbFeedUrl.Text, UriKind.Absolute, out Uri uri))
+            {
+                new SoltedexMessageBoxV2("Text Formatting Error", "RTSP URL is not a valid address!", MessageBoxOption.OK, 0.8).ShowDialog();
+                return;
+            }
+            Feed.Uri = uri;
             Feed.Description = tbCameraName.Text;
             // Door fields are stored only for door feeds. Otherwise they are reset to "" and -1,
             // matching the checks skipped above.
@@ -171,6 +180,12 @@ namespace VelraVia
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
+            // The boxes go back to the stored feed, which Cancel leaves as it was.
+            tbCameraName.Text = Feed.Description;
+            tbFeedUrl.Text = Feed.Uri?.AbsoluteUri;
+            tbIpAddress.Text = Feed.DoorIpAddress;
+            tbPort.Text = Feed.DoorPort != -1 ? Feed.DoorPort.ToString() : "";
+            cbDoor.Text = Feed.DoorNumber != -1 ? Feed.DoorNumber.ToString() : "";
             tbCameraName.Background = tbFeedUrl.Background = null;
             tbCameraName.IsReadOnly = tbFeedUrl.IsReadOnly = true;
             spExtraInfo.Visibility = Visibility.Collapsed;

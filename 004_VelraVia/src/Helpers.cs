@@ -225,7 +225,7 @@ namespace VelraVia
             // Only the characters are checked: any mix of digits, '.' and '-' passes, so "1.5" is
             // accepted without being parsed as a number.
             Regex regex = new Regex("[^0-9.-]+");
-            if (regex.IsMatch(number) || string.IsNullOrEmpty(number) || string.IsNullOrWhiteSpace(number))
+            if (string.IsNullOrEmpty(number) || string.IsNullOrWhiteSpace(number) || regex.IsMatch(number))
             {
                 new SoltedexMessageBoxV2("Number Formatting Error", string.Format("{0} is not in a valid numbering format!", propertyName),
                     MessageBoxOption.OK, 0.8).ShowDialog();

@@ -59,7 +59,9 @@ namespace VelraVia
 
         public void SetChartOccupied()
         {
-            (dailyChart.SeriesCollection[0].Values as ChartValues<DailyOccupancyChart.DateModel>).FirstOrDefault(c => c.DateTime >= DateTime.Now).Value = 1;
+            // Nothing is marked while the chart holds no data or no slot from now on.
+            DailyOccupancyChart.DateModel slot = (dailyChart.SeriesCollection.FirstOrDefault()?.Values as ChartValues<DailyOccupancyChart.DateModel>)?.FirstOrDefault(c => c.DateTime >= DateTime.Now);
+            if (slot != null) slot.Value = 1;
             dailyChart.UpdateChart();
         }
         #region Timer
@@ -75,13 +77,16 @@ namespace VelraVia
                     // touches UI elements, is moved onto the dispatcher.
                     Dispatcher.Invoke(() =>
                     {
-                        // Reset the occupant status to not occupied after 1 minute
+                        // Reset the occupant status to not occupied after 1 minute, and the count
+                        // with it, so a later status gets its own minute.
                         OccupantStatus = OccupantStatusType.NotOccupied;
+                        System.Threading.Interlocked.Exchange(ref _resetTimer, 0);
                     });
                 }
                 else
                 {
-                    _resetTimer++;
+                    // Atomic, so a reset made on the UI thread meanwhile is not lost.
+                    System.Threading.Interlocked.Increment(ref _resetTimer);
                 }
             }
         }
@@ -126,7 +131,7 @@ namespace VelraVia
                         SetChartOccupied();
                         // Only Occupied restarts the countdown; Fallen and NotMoved keep counting
                         // from the current value, so they can clear in under a minute.
-                        _resetTimer = 0;
+                        System.Threading.Interlocked.Exchange(ref _resetTimer, 0);
                         break;
                     case OccupantStatusType.Fallen:
                         _occupantStatus = value;

@@ -26,6 +26,8 @@ namespace VelraVia.Keyboard
             InitializeComponent();
             keyRepeatTimer = new DispatcherTimer { Interval = new TimeSpan(0, 0, 0, 0, 100) };
             keyRepeatTimer.Tick += KeyRepeatTimer_Tick;
+            // Closing the host window unloads the keyboard; the next Display starts the timer again.
+            Unloaded += (s, e) => keyRepeatTimer.Stop();
         }
 
         /// <summary>
@@ -37,12 +39,17 @@ namespace VelraVia.Keyboard
             InitializeComponent();
             keyRepeatTimer = new DispatcherTimer { Interval = new TimeSpan(0, 0, 0, 0, 100) };
             keyRepeatTimer.Tick += KeyRepeatTimer_Tick;
+            // Closing the host window unloads the keyboard; the next Display starts the timer again.
+            Unloaded += (s, e) => keyRepeatTimer.Stop();
         }
 
         public void DisplayKeyboard(TextBox tb)
         {
             this.Visibility = Visibility.Visible;
             pwbVisualText.Visibility = Visibility.Collapsed;
+            tbVisualText.Visibility = Visibility.Visible;
+            // Done writes to both targets, so the password target goes back to the placeholder.
+            tempPassword = new PasswordBox { };
             tempText = tb;
             tbVisualText.Text = tempText.Text;
             tbVisualText.ScrollToEnd();
@@ -57,8 +64,15 @@ namespace VelraVia.Keyboard
         {
             this.Visibility = Visibility.Visible;
             tbVisualText.Visibility = Visibility.Collapsed;
+            pwbVisualText.Visibility = Visibility.Visible;
+            // Done writes to both targets, so the text target goes back to the placeholder.
+            tempText = new TextBox { };
             tempPassword = pwdb;
             pwbVisualText.Password = pwdb.Password;
+            // Keys edit the hidden text box and copy it into the password box, so it starts from
+            // the existing password with the caret at its end.
+            tbVisualText.Text = pwdb.Password;
+            tbVisualText.SelectionStart = tbVisualText.Text.Length;
             keyRepeatTimer.Start();
             pwbVisualText.Focus();
         }
@@ -81,8 +95,8 @@ namespace VelraVia.Keyboard
 
         private void btnDone_Click(object sender, RoutedEventArgs e)
         {
-            // Both targets are written back; the one not passed to a Display method is the private
-            // placeholder created at construction, so writing to it has no visible effect.
+            // Both targets are written back; the one not passed to the last Display method is a
+            // private placeholder, so writing to it has no visible effect.
             tempText.Text = tbVisualText.Text;
             tempPassword.Password = pwbVisualText.Password;
             HideKeyboard();
