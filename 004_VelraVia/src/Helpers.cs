@@ -222,10 +222,10 @@ namespace VelraVia
 
         public static bool IsNumber(string propertyName, string number)
         {
-            // Only the characters are checked: any mix of digits, '.' and '-' passes, so "1.5" is
-            // accepted without being parsed as a number.
+            // The text must be a whole number, as its callers convert it with Convert.ToInt32; "1.5"
+            // or "-" is refused.
             Regex regex = new Regex("[^0-9.-]+");
-            if (string.IsNullOrEmpty(number) || string.IsNullOrWhiteSpace(number) || regex.IsMatch(number))
+            if (string.IsNullOrEmpty(number) || string.IsNullOrWhiteSpace(number) || regex.IsMatch(number) || !int.TryParse(number, out _))
             {
                 new SoltedexMessageBoxV2("Number Formatting Error", string.Format("{0} is not in a valid numbering format!", propertyName),
                     MessageBoxOption.OK, 0.8).ShowDialog();
