@@ -10,6 +10,11 @@ using Xunit;
 
 namespace CyvoVel.Tests
 {
+    /// <summary>
+    /// Run apart from the device tests, whose blocking waits hold the thread pool and can push the
+    /// 1 s connect past its limit.
+    /// </summary>
+    [Collection("Device stand-in")]
     public class RoomControlTests
     {
         [Fact]
