@@ -37,7 +37,7 @@ namespace ObviFen.Email
 
             // The message only waits in the queue; nothing is sent until SendEmails starts the
             // worker.
-            EmailThread.Instace.Messages.Enqueue(mailMessage);
+            EmailThread.Instance.Messages.Enqueue(mailMessage);
         }
 
         /// <summary>
@@ -45,14 +45,14 @@ namespace ObviFen.Email
         /// </summary>
         public void SendEmails()
         {
-            lock (EmailThread.Instace)
+            lock (EmailThread.Instance)
             {
                 if (!IsRunning)
                 {
                     IsRunning = true;
                     // The thread is a foreground thread, so pending retries can keep the process
                     // alive for several minutes.
-                    Thread thread = new Thread(EmailThread.Instace.DoWork);
+                    Thread thread = new Thread(EmailThread.Instance.DoWork);
                     thread.Start();
                 }
             }
@@ -66,8 +66,8 @@ namespace ObviFen.Email
 
         internal class EmailThread
         {
-            private static readonly EmailThread Instance = new EmailThread();
-            public static EmailThread Instace => Instance;
+            private static readonly EmailThread instance = new EmailThread();
+            public static EmailThread Instance => instance;
             private EmailThread()
             {
                 Messages = new ConcurrentQueue<MailMessage>();
@@ -84,7 +84,7 @@ namespace ObviFen.Email
                 // Counts failures per message by reference. A message is dropped once its count
                 // exceeds 10. The first failure stores 0, so a message gets 12 send attempts,
                 // spaced 15 s apart.
-                Dictionary<MailMessage, int> emailTrys = new Dictionary<MailMessage, int>();
+                Dictionary<MailMessage, int> emailTries = new Dictionary<MailMessage, int>();
                 Trace.TraceInformation("MailSender::SendEmails - Begin");
 
                 IsRunning = true;
@@ -121,20 +121,20 @@ namespace ObviFen.Email
                                 smtpClient.Send(mm);
                                 Trace.TraceInformation("MailSender::SendEmails - Sent");
 
-                                if (emailTrys.ContainsKey(mm))
+                                if (emailTries.ContainsKey(mm))
                                 {
-                                    emailTrys.Remove(mm);
+                                    emailTries.Remove(mm);
                                 }
                             }
                             catch (SmtpException e)
                             {
-                                if (emailTrys.ContainsKey(mm))
+                                if (emailTries.ContainsKey(mm))
                                 {
-                                    emailTrys[mm]++;
+                                    emailTries[mm]++;
                                 }
                                 else
                                 {
-                                    emailTrys.Add(mm, 0);
+                                    emailTries.Add(mm, 0);
                                 }
                                 requeueMessages.Enqueue(mm);
 
@@ -145,9 +145,9 @@ namespace ObviFen.Email
                         foreach (MailMessage mail in requeueMessages)
                         {
                             bool requeue = true;
-                            if (emailTrys.ContainsKey(mail))
+                            if (emailTries.ContainsKey(mail))
                             {
-                                if (emailTrys[mail] > 10)
+                                if (emailTries[mail] > 10)
                                 {
                                     requeue = false;
                                 }

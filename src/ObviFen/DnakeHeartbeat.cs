@@ -39,7 +39,7 @@ namespace ObviFen
         private UdpClient client;
         private IPEndPoint ip;
 
-        private System.Timers.Timer aTimer;
+        private System.Timers.Timer searchTimer;
         private System.Timers.Timer resendTimer;
         private int repeatSearch;
 
@@ -439,7 +439,7 @@ namespace ObviFen
                     break;
             }
 
-            aTimer = new System.Timers.Timer { Interval = timeout.TotalMilliseconds };
+            searchTimer = new System.Timers.Timer { Interval = timeout.TotalMilliseconds };
 
             // One resend is scheduled per whole second of the timeout, minus one for the initial
             // send. For example, 5 s gives 4 resends. The seconds are truncated, so 2.9 s gives 1,
@@ -447,10 +447,10 @@ namespace ObviFen
             repeatSearch = (repeatBroadcast) ? ((int)timeout.TotalSeconds - 1) : 0;
 
             // Hook up the Elapsed event for the timer. 
-            aTimer.Elapsed += OnSearchEvent;
+            searchTimer.Elapsed += OnSearchEvent;
             // Fires once. The search ends after the timeout no matter how many replies came in.
-            aTimer.AutoReset = false;
-            aTimer.Start();
+            searchTimer.AutoReset = false;
+            searchTimer.Start();
 
             if (repeatSearch > 0)
             {
@@ -473,14 +473,14 @@ namespace ObviFen
             // just written to the debug output.
             SearchForDevices(port, searchString);
 
-            aTimer = new System.Timers.Timer { Interval = timeout.TotalMilliseconds };
+            searchTimer = new System.Timers.Timer { Interval = timeout.TotalMilliseconds };
 
             repeatSearch = (repeatBroadcast) ? ((int)timeout.TotalSeconds - 1) : 0;
 
             // Hook up the Elapsed event for the timer. 
-            aTimer.Elapsed += OnSearchEvent;
-            aTimer.AutoReset = false;
-            aTimer.Start();
+            searchTimer.Elapsed += OnSearchEvent;
+            searchTimer.AutoReset = false;
+            searchTimer.Start();
 
             if (repeatSearch > 0)
             {
@@ -495,7 +495,7 @@ namespace ObviFen
         {
             // Repeats are started only while the search socket is open and the timeout timer is
             // still running.
-            if (udpSocketSearch?.Client != null && repeatSearch > 0 && aTimer != null && aTimer.Enabled)
+            if (udpSocketSearch?.Client != null && repeatSearch > 0 && searchTimer != null && searchTimer.Enabled)
             {
                 // Prevents a second repeat timer from being stacked on one that is still running.
                 if (resendTimer == null || !resendTimer.Enabled)
@@ -522,8 +522,8 @@ namespace ObviFen
             // without parsing.
             StopSearch();
 
-            aTimer.Stop();
-            aTimer.Dispose();
+            searchTimer.Stop();
+            searchTimer.Dispose();
         }
 
         /// <summary>
@@ -687,10 +687,10 @@ namespace ObviFen
                                 // Each address must have four dotted parts, each 0 to 255.
                                 // Otherwise Convert throws, and the whole payload is logged and
                                 // dropped. Empty Gateway or DNS text fails the same way.
-                                string[] ip = response["IP"].Split(char.Parse("."));
-                                string[] mask = response["Mask"].Split(char.Parse("."));
-                                string[] dns = response["DNS"].Split(char.Parse("."));
-                                string[] gateway = response["Gateway"].Split(char.Parse("."));
+                                string[] ip = response["IP"].Split('.');
+                                string[] mask = response["Mask"].Split('.');
+                                string[] dns = response["DNS"].Split('.');
+                                string[] gateway = response["Gateway"].Split('.');
 
                                 Device device = new Device
                                 {
@@ -822,7 +822,7 @@ namespace ObviFen
 
                             if (!string.IsNullOrEmpty(response["MAC"])) // mandatory item
                             {
-                                string[] ip = response["IP"].Split(char.Parse("."));
+                                string[] ip = response["IP"].Split('.');
 
                                 // ID goes through the same digit decoding as in the Soltedex
                                 // parser. IP needs four dotted parts, each 0 to 255.
@@ -931,8 +931,7 @@ namespace ObviFen
                         
                         if (info != null)
                         {
-                            string strIP = info.IPAddress;
-                            System.Diagnostics.Debug.WriteLine(strIP);
+                            Debug.WriteLine(info.IPAddress);
                         }
                     }
                 }

@@ -142,30 +142,30 @@ namespace ObviFen
 
         /// <summary>
         /// async void, so callers cannot await it or see failures; every exception is swallowed by
-        /// the catch below. Sends the announcement "attemps" times to the broadcast address on port
-        /// 9850, waiting waitBetweenSending ms after each send, including the last. With attemps =
+        /// the catch below. Sends the announcement "attempts" times to the broadcast address on port
+        /// 9850, waiting waitBetweenSending ms after each send, including the last. With attempts =
         /// 0 nothing is sent.
         /// </summary>
-        public async void TheConciergeHasArrived(IPAddress ipAddress, uint attemps = 1, uint waitBetweenSending = 1000)
+        public async void TheConciergeHasArrived(IPAddress ipAddress, uint attempts = 1, uint waitBetweenSending = 1000)
         {
             try
             {
-                int trys = 0;
+                int tries = 0;
                 using (UdpClient broadcast = new UdpClient())
                 {
-                    while (trys < attemps)
+                    while (tries < attempts)
                     {
                         IPEndPoint ip = new IPEndPoint(IPAddress.Broadcast, 9850);
                         XElement xml = new XElement("concierge",
                                 new XElement("type", "request"),
                                 new XElement("ipAddress", ipAddress.ToString()));
                         byte[] toSend = Encoding.UTF8.GetBytes(xml.ToString());
-                        Debug.WriteLine($"UDP Send on Port:[9850] {"TheConciergeHasArrived"} ---> {xml}");
+                        Debug.WriteLine($"UDP Send on Port:[9850] TheConciergeHasArrived ---> {xml}");
                         await broadcast.SendAsync(toSend, toSend.Length, ip);
                         // A uint above int.MaxValue turns negative in this cast, and Task.Delay
                         // then throws, which ends the loop through the catch.
                         await Task.Delay((int)waitBetweenSending);
-                        trys++;
+                        tries++;
                     }
                 }
             }
@@ -303,20 +303,20 @@ namespace ObviFen
             // Removes XElement's indentation and line breaks. For example, "<a>\r\n
             // <b>1</b>\r\n</a>" becomes "<a><b>1</b></a>". Whitespace inside text values is kept,
             // apart from leading spaces at the start of a line.
-            String[] x = element?.ToString().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            String[] lines = element?.ToString().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
 
-            for (int i = 0; i < x?.Length; i++)
+            for (int i = 0; i < lines?.Length; i++)
             {
-                x[i] = x[i].TrimStart(' ');
+                lines[i] = lines[i].TrimStart(' ');
             }
 
-            // If no case matched, x is null, and string.Join treats it as an empty params array,
+            // If no case matched, lines is null, and string.Join treats it as an empty params array,
             // so the message is just "\n".
-            string ar = string.Join("", x);
+            string message = string.Join("", lines);
 
-            ar += "\n";
+            message += "\n";
 
-            return ar;
+            return message;
         }
 
         /// <summary>
@@ -371,15 +371,15 @@ namespace ObviFen
                     // Reads a single byte first so the 3 s limit covers the arrival of the reply.
                     // This byte is prepended to the rest of the reply. A timeout is reported as
                     // 10053.
-                    byte[] data2 = new Byte[1];
-                    var result = nwStream.BeginRead(data2, 0, data2.Length, null, null);
+                    byte[] firstByte = new Byte[1];
+                    var result = nwStream.BeginRead(firstByte, 0, firstByte.Length, null, null);
                     success = result.AsyncWaitHandle.WaitOne(3000);
                     if (!success)
                     {
                         throw new SocketException(10053);
                     }
 
-                    responseData = Encoding.ASCII.GetString(data2, 0, data2.Length);
+                    responseData = Encoding.ASCII.GetString(firstByte, 0, firstByte.Length);
                 });
 
                 // Read the first batch of the TcpServer response bytes.
