@@ -23,7 +23,7 @@ namespace VelraVia
     public static class Helpers
     {
         private static readonly Regex _regexTextNumber = new Regex("[a-zA-Z0-9]+");
-        private static readonly Regex _regex = new Regex("[^0-9]"); //regex that matches disallowed text
+        private static readonly Regex _regexNotDigit = new Regex("[^0-9]"); //regex that matches disallowed text
 
         // T is a Window type. The constraint names no WPF type, so that Helpers also loads where
         // the WPF runtime is absent (the tests), since a type loads its methods' constraints.
@@ -56,10 +56,10 @@ namespace VelraVia
         public static byte[] PackBoolsInByteArray(bool[] bools)
         {
             var length = bools.Length;
-            var q = length >> 3;
+            var byteCount = length >> 3;
             // Rounds up to whole bytes: 10 >> 3 is 1 with remainder 2, so 10 bools need 2 bytes.
-            if ((length & 0x7) != 0) q++;
-            var bytes = new byte[q];
+            if ((length & 0x7) != 0) byteCount++;
+            var bytes = new byte[byteCount];
             for (var i = 0; i < bools.Length; ++i)
                 if (bools[i])
                     bytes[i >> 3] |= (byte)(1 << (i & 7));
@@ -121,8 +121,6 @@ namespace VelraVia
 
         public static bool ValidateIPv4(string propertyName, string ipString)
         {
-            byte tempForParsing;
-
             if (string.IsNullOrWhiteSpace(ipString))
             {
                 new SoltedexMessageBoxV2("IP Address Formatting Error", string.Format("{0} cannot be empty!", propertyName), MessageBoxOption.OK, 0.8).ShowDialog();
@@ -150,7 +148,7 @@ namespace VelraVia
                 }
             }
 
-            var checkByte = splitValues.All(r => byte.TryParse(r, out tempForParsing));
+            var checkByte = splitValues.All(r => byte.TryParse(r, out _));
 
             if (!checkByte)
             {
@@ -337,18 +335,17 @@ namespace VelraVia
         public static bool IsIpAddressTextAllowed(TextBox textBox, string text)
         {
             bool allowed = false;
-            if (!_regex.IsMatch(text))
+            if (!_regexNotDigit.IsMatch(text))
             {
                 byte result = 0;
-                var curTextBox = textBox;
                 // The selection is removed first so the parsed text matches what the box would
                 // hold after replacement. This happens even when the input is then rejected.
-                if (curTextBox.SelectedText.Length > 0)
+                if (textBox.SelectedText.Length > 0)
                 {
                     // selection contains what's about to be replaced
-                    curTextBox.SelectedText = "";
+                    textBox.SelectedText = "";
                 }
-                string newText = curTextBox.Text.Insert(curTextBox.CaretIndex, text);
+                string newText = textBox.Text.Insert(textBox.CaretIndex, text);
 
                 if (byte.TryParse(newText, out result))
                 {
@@ -453,9 +450,6 @@ namespace VelraVia
                     localIPAddresses.Add(ip);
                 }
             }
-            if (localIPAddresses.Count == 0)
-            {
-            }
             return localIPAddresses;
         }
 
@@ -481,9 +475,9 @@ namespace VelraVia
                 {
                     if (splitString != null && splitString.Length != 0)
                     {
-                        var versionString = Version.Parse(splitString[0]);
-                        Console.WriteLine("Converted {0} to {1}.", input, versionString);
-                        return versionString;
+                        var version = Version.Parse(splitString[0]);
+                        Console.WriteLine("Converted {0} to {1}.", input, version);
+                        return version;
                     }
                 }
                 catch
@@ -492,9 +486,9 @@ namespace VelraVia
 
                     if (splitString != null && splitString.Length != 0)
                     {
-                        var versionString = Version.Parse(string.Format("0.{0}", string.Join(".", splitString)));
-                        Console.WriteLine("Converted {0} to {1}.", input, versionString);
-                        return versionString;
+                        var version = Version.Parse(string.Format("0.{0}", string.Join(".", splitString)));
+                        Console.WriteLine("Converted {0} to {1}.", input, version);
+                        return version;
                     }
                 }
 

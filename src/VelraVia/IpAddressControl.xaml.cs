@@ -144,7 +144,7 @@ namespace VelraVia
             }
         }
         #region GotFocus/LostFocus
-        private string tempText;
+        private string textBeforeFocus;
         private bool textChanged;
         private void IpAddress_LostFocus(object sender, RoutedEventArgs e)
         {
@@ -163,7 +163,7 @@ namespace VelraVia
                 {
                     // No accepted keystroke since focus arrived, so the text cleared on focus is
                     // put back unchanged and no update event is raised.
-                    textbox.Text = tempText;
+                    textbox.Text = textBeforeFocus;
                 }
                 else
                 {
@@ -274,7 +274,7 @@ namespace VelraVia
             // Focus clears the box and saves its old text; the lost-focus handler restores that
             // text unless a character was accepted in between.
             textChanged = false;
-            tempText = (sender as TextBox).Text;
+            textBeforeFocus = (sender as TextBox).Text;
             (sender as TextBox).Text = string.Empty;
         }
         #endregion

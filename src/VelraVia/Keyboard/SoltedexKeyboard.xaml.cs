@@ -17,8 +17,8 @@ namespace VelraVia.Keyboard
         private Button pressedButton;
         public bool isShift { get; set; }
         private int delay = 0;
-        private TextBox tempText = new TextBox { };
-        private PasswordBox tempPassword = new PasswordBox { };
+        private TextBox targetTextBox = new TextBox { };
+        private PasswordBox targetPasswordBox = new PasswordBox { };
         private Window _window;
 
         public SoltedexKeyboard()
@@ -49,9 +49,9 @@ namespace VelraVia.Keyboard
             pwbVisualText.Visibility = Visibility.Collapsed;
             tbVisualText.Visibility = Visibility.Visible;
             // Done writes to both targets, so the password target goes back to the placeholder.
-            tempPassword = new PasswordBox { };
-            tempText = tb;
-            tbVisualText.Text = tempText.Text;
+            targetPasswordBox = new PasswordBox { };
+            targetTextBox = tb;
+            tbVisualText.Text = targetTextBox.Text;
             tbVisualText.ScrollToEnd();
             tbVisualText.SelectionStart = tbVisualText.Text.Length;
             // The timer runs for as long as the keyboard is shown and only acts while a remembered
@@ -66,8 +66,8 @@ namespace VelraVia.Keyboard
             tbVisualText.Visibility = Visibility.Collapsed;
             pwbVisualText.Visibility = Visibility.Visible;
             // Done writes to both targets, so the text target goes back to the placeholder.
-            tempText = new TextBox { };
-            tempPassword = pwdb;
+            targetTextBox = new TextBox { };
+            targetPasswordBox = pwdb;
             pwbVisualText.Password = pwdb.Password;
             // Keys edit the hidden text box and copy it into the password box, so it starts from
             // the existing password with the caret at its end.
@@ -97,8 +97,8 @@ namespace VelraVia.Keyboard
         {
             // Both targets are written back; the one not passed to the last Display method is a
             // private placeholder, so writing to it has no visible effect.
-            tempText.Text = tbVisualText.Text;
-            tempPassword.Password = pwbVisualText.Password;
+            targetTextBox.Text = tbVisualText.Text;
+            targetPasswordBox.Password = pwbVisualText.Password;
             HideKeyboard();
         }
 
@@ -122,13 +122,13 @@ namespace VelraVia.Keyboard
         /// Handles "space" and "del" by Tag; any other Tag is inserted as typed text. focusAfter is
         /// false for timer repeats.
         /// </summary>
-        private void KeyInput(string iput, bool focusAfter)
+        private void KeyInput(string input, bool focusAfter)
         {
             // Captured before any removal so the insert and caret move use the caret position as
             // it was at the key press.
             int cursorPosition = tbVisualText.SelectionStart;
 
-            switch (iput)
+            switch (input)
             {
                 case "space":
                     {
@@ -186,12 +186,12 @@ namespace VelraVia.Keyboard
                         }
                         if (isShift)
                         {
-                            iput = iput.ToUpper();
+                            input = input.ToUpper();
                             // Shift applies to one key only and is cleared after that key is
                             // typed.
                             tgShift1.IsChecked = tgShift.IsChecked = isShift = false;
                         }
-                        tbVisualText.Text = tbVisualText.Text.Insert(cursorPosition, iput);
+                        tbVisualText.Text = tbVisualText.Text.Insert(cursorPosition, input);
                         // Advances by one, not by the inserted length, so a Tag longer than one
                         // character leaves the caret inside the inserted text.
                         tbVisualText.SelectionStart = cursorPosition + 1;
