@@ -6,14 +6,6 @@ using System.Threading.Tasks;
 
 namespace CyvoVel
 {
-    internal class XNode
-    {
-        public XNode()
-        {
-
-        }
-    }
-
     public static class AdbPackages
     {
         public static string ApplicationDirectoryPath { get; set; }

@@ -67,7 +67,7 @@ namespace CyvoVel
         }
         public FileInfo FirmwareLocation { get { return firmwareLocation; } set { firmwareLocation = value; } }
         private bool _cancellationToken = false;
-        private List<int> enddedUpgrades = new List<int>();
+        private List<int> endedUpgrades = new List<int>();
         private int _maxUpgradeSlots = 4;
         public int MaxUpgradeSlots { get { return _maxUpgradeSlots; } private set { _maxUpgradeSlots = value; } }
         public List<ScanUserControl.DataGridDevice> DevicesToUpgrade { get; set; }
@@ -365,7 +365,7 @@ namespace CyvoVel
                     }
 
                     SetProgressBar(0);
-                    enddedUpgrades = new List<int>(new int[DevicesToUpgrade.Count]);
+                    endedUpgrades = new List<int>(new int[DevicesToUpgrade.Count]);
                     ShowLoading();
                     btnCancelUpgrade.Visibility = (DevicesToUpgrade.Count == 1) ? Visibility.Collapsed : Visibility.Visible;
                     ProcessBatchUpgrade();
@@ -708,7 +708,7 @@ namespace CyvoVel
             int index = DevicesToUpgrade.FindIndex(x => x.IP.ToString() == upgrader.IpAddress);
 
             // Update progress of all upgrade slot progress
-            enddedUpgrades[index] = (int)e.Stage;
+            endedUpgrades[index] = (int)e.Stage;
 
             switch (e.Stage)
             {
@@ -817,7 +817,7 @@ namespace CyvoVel
                     break;
             }
 
-            SetProgressBar(enddedUpgrades.Sum());
+            SetProgressBar(endedUpgrades.Sum());
         }
 
         /// <summary>

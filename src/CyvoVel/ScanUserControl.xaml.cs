@@ -526,8 +526,8 @@ namespace CyvoVel
         {
             // Check if column checkbox state changed.
             CheckBox cb = sender as CheckBox;
-            DataGridCheckBoxColumn dgb = dgDevices.Columns.OfType<DataGridCheckBoxColumn>().FirstOrDefault(c => c.DisplayIndex == 0);
-            if (!(cb != null && dgb != null) || dgDevices?.Items == null)
+            DataGridCheckBoxColumn selectColumn = dgDevices.Columns.OfType<DataGridCheckBoxColumn>().FirstOrDefault(c => c.DisplayIndex == 0);
+            if (!(cb != null && selectColumn != null) || dgDevices?.Items == null)
                 return;
 
             foreach (var item in dgDevices.Items)
@@ -1820,19 +1820,19 @@ namespace CyvoVel
                 DataGridDevice device = MenuItem as DataGridDevice;
                 // The prompt text and label depend on the sender's Tag. Without a Tag, the
                 // address-and-port text is used and the label is just ":".
-                SoltedexMessageBoxV2 occMSG = new SoltedexMessageBoxV2("Soltedex Toolbox - Call Device", "Initialize Call", menuItem?.Tag?.ToString() == "RO" ? "Enter destination address to begin call" : "Enter destination address and port. ex(888 or 888:4444) to begin call");
-                occMSG.WindowHeight = 165;
+                SoltedexMessageBoxV2 callDialog = new SoltedexMessageBoxV2("Soltedex Toolbox - Call Device", "Initialize Call", menuItem?.Tag?.ToString() == "RO" ? "Enter destination address to begin call" : "Enter destination address and port. ex(888 or 888:4444) to begin call");
+                callDialog.WindowHeight = 165;
                 // The validation pattern accepts digits optionally followed by ':' and 1 to 4
                 // digits. For example, "888" and "888:4444" pass.
-                occMSG.PanelBox.Children.Add(new SoltedexTextEntryBoxV2($"{menuItem?.Tag}:", "888", null, new Regex(@"[^\d^\:]"), "^[0-9]+(\\:[0-9]{1,4})?$"));
-                occMSG.UpdateLayout();
-                occMSG.ValidateAcceptBtn();
-                bool? answer = await occMSG.ShowDialogAsync();
+                callDialog.PanelBox.Children.Add(new SoltedexTextEntryBoxV2($"{menuItem?.Tag}:", "888", null, new Regex(@"[^\d^\:]"), "^[0-9]+(\\:[0-9]{1,4})?$"));
+                callDialog.UpdateLayout();
+                callDialog.ValidateAcceptBtn();
+                bool? answer = await callDialog.ShowDialogAsync();
                 if (answer == true)
                 {
                     MainWindow.Current.ShowLoading("Calling Device\r\nPlease Stand By...");
                     await Task.Delay(1000);
-                    SoltedexTextEntryBoxV2 entry0 = occMSG.PanelBox.Children[0] as SoltedexTextEntryBoxV2;
+                    SoltedexTextEntryBoxV2 entry0 = callDialog.PanelBox.Children[0] as SoltedexTextEntryBoxV2;
 
                     UdpRequest request = new UdpRequest();
                     request.Host = device.IP.ToString();

@@ -41,7 +41,7 @@ namespace CyvoVel.Auto_Provisioning
         private DataGridRow selectedRow;
         private string selectedCell;
 
-        private bool isEditting = false;
+        private bool isEditing = false;
         private bool isCopied = false;
         private bool _isProcessing = false;
         public bool _IsDuplicateFields = false;
@@ -179,7 +179,7 @@ namespace CyvoVel.Auto_Provisioning
 
         private void DgDeviceList_BeginningEdit(object sender, DataGridBeginningEditEventArgs e)
         {
-            isEditting = true;
+            isEditing = true;
         }
 
         /// <summary>
@@ -188,7 +188,7 @@ namespace CyvoVel.Auto_Provisioning
         /// </summary>
         private void DgDeviceList_CellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
         {
-            isEditting = false;
+            isEditing = false;
             DoorPanelView.Current.LoadDockedSearch(true);
             HighlightDuplicate();
         }
@@ -1037,7 +1037,7 @@ namespace CyvoVel.Auto_Provisioning
         /// </summary>
         private void dgDeviceList_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            if(isEditting)
+            if(isEditing)
             {
                 var column = dgDeviceList.CurrentCell.Column;
                 if (column.SortMemberPath == "Network.IP" ||

@@ -58,7 +58,7 @@ namespace CyvoVel.Auto_Provisioning
 
                 var parsed = value.Split(new char[] { ':', '-', ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
-                PhysicalAddress _phygical;
+                PhysicalAddress physical;
                 // When there are not six groups, the groups must still total 12 characters.
                 // "001A2B3C4D5E" and "001A2B 3C4D5E" both pass. Six groups are not length-checked
                 // here, and a bad length is caught by Parse below.
@@ -77,8 +77,8 @@ namespace CyvoVel.Auto_Provisioning
                 
                 try
                 {
-                    _phygical = PhysicalAddress.Parse(string.Join("", parsed));
-                    if (PhysicalAddress.None.Equals(_phygical))
+                    physical = PhysicalAddress.Parse(string.Join("", parsed));
+                    if (PhysicalAddress.None.Equals(physical))
                         return;
                 }
                 catch
@@ -87,7 +87,7 @@ namespace CyvoVel.Auto_Provisioning
                     return;
                 }
                 
-                _MAC = _phygical;
+                _MAC = physical;
                 
                 OnChanged("MAC");
             }

@@ -211,7 +211,7 @@ namespace CyvoVel.Auto_Provisioning
             }
             return Names;
         }
-        private bool isEditting = false;
+        private bool isEditing = false;
 
         private bool isCopied = false;
 
@@ -222,12 +222,12 @@ namespace CyvoVel.Auto_Provisioning
         }
 
         /// <summary>
-        /// isEditting switches on the key filter in dgDeviceList_PreviewKeyDown.
+        /// isEditing switches on the key filter in dgDeviceList_PreviewKeyDown.
         /// </summary>
         private void DgDeviceList_BeginningEdit(object sender, DataGridBeginningEditEventArgs e)
         {
             RecheckAllSelected();
-            isEditting = true;
+            isEditing = true;
         }
 
         /// <summary>
@@ -237,7 +237,7 @@ namespace CyvoVel.Auto_Provisioning
         private void DgDeviceList_CellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
         {
             Dispatcher.BeginInvoke(new Action(RecheckAllSelected));
-            isEditting = false;
+            isEditing = false;
             SmartScreenView.Current.LoadDockedSearch();
             HighlightDuplicate();
         }
@@ -543,9 +543,9 @@ namespace CyvoVel.Auto_Provisioning
                         if (!configs[0].Network.DHCP_Enabled)
                         {
                             IPAddress ip = IPAddress.Parse(last.Network.IP);
-                            byte[] ipB = ip.GetAddressBytes();
-                            ipB[3]++;
-                            configs[0].Network.IP = new IPAddress(ipB).ToString();
+                            byte[] ipBytes = ip.GetAddressBytes();
+                            ipBytes[3]++;
+                            configs[0].Network.IP = new IPAddress(ipBytes).ToString();
                             configs[0].Network.Mask = last.Network.Mask;
                             configs[0].Network.Gateway = last.Network.Gateway;
                             configs[0].Network.DNS = last.Network.DNS;
@@ -1556,7 +1556,7 @@ namespace CyvoVel.Auto_Provisioning
         /// </summary>
         private void dgDeviceList_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            if (isEditting)
+            if (isEditing)
             {
                 DataGridColumn column = dgDeviceList.CurrentCell.Column;
                 if (column.SortMemberPath == "Network.IP" ||

@@ -248,10 +248,8 @@ namespace CyvoVel.Upgrade
         private async Task<string> ReadStringAsync(NetworkStream stream)
         {
             byte[] data = new byte[1024];
-            string recieved = "";
             int size = await stream.ReadAsync(data, 0, data.Length);
-            recieved = Encoding.ASCII.GetString(data, 0, size);
-            return recieved;
+            return Encoding.ASCII.GetString(data, 0, size);
         }
 
         private async Task<byte[]> ReadAsync(NetworkStream stream)
@@ -390,7 +388,7 @@ namespace CyvoVel.Upgrade
         /// output in reverse order, so anything above 32 bits is dropped. For example, 300 (0x12C)
         /// becomes 00 00 01 2C.
         /// </summary>
-        public static byte[] CalculateLenthToByteArray(long length)
+        public static byte[] CalculateLengthToByteArray(long length)
         {
             byte[] tempBytes = BitConverter.GetBytes(length);
             return new byte[] { tempBytes[3], tempBytes[2], tempBytes[1], tempBytes[0] };
@@ -424,7 +422,7 @@ namespace CyvoVel.Upgrade
         }
         #endregion
 
-        #region PacketStuff
+        #region Packets
         /// <summary>
         /// Frame: 0x02 | 4-byte big-endian length | type | payload | checksum | 0x04. The checksum
         /// covers length, type and payload, which matches what ProcessReceivedData checks.
@@ -449,7 +447,7 @@ namespace CyvoVel.Upgrade
                         var hash = md5Hash.ComputeHash(payload);
                         packet.Payload = hash;
                         packet.Length = packet.Payload.Length;
-                        packet._Length = CalculateLenthToByteArray(packet.Length);
+                        packet._Length = CalculateLengthToByteArray(packet.Length);
                         sendPacket.InsertRange(0, packet._Length);
                     }
                     break;
@@ -458,7 +456,7 @@ namespace CyvoVel.Upgrade
                     // 4 bytes to build the length of the packet
                     packet.Payload = payload;
                     packet.Length = packet.Payload.Length;
-                    packet._Length = CalculateLenthToByteArray(packet.Length);
+                    packet._Length = CalculateLengthToByteArray(packet.Length);
                     sendPacket.InsertRange(0, packet._Length);
                     break;
             }
@@ -584,32 +582,32 @@ namespace CyvoVel.Upgrade
         /// </summary>
         private async Task SendLargePacket(ProtocolType type, List<List<byte>> payload)
         {
-            int i_send = 1;
-            string tempMsg = string.Empty;
+            int sentCount = 1;
+            string lastMessage = string.Empty;
             foreach (var packet in payload)
             {
-                // i_send starts at 1, so the first report is already one chunk's share and the
+                // sentCount starts at 1, so the first report is already one chunk's share and the
                 // last one is 100. For example, 4 chunks give 25, 50, 75, 100.
-                var perent = Convert.ToInt32((((double)i_send / (double)payload.Count) * 100));
+                var percent = Convert.ToInt32((((double)sentCount / (double)payload.Count) * 100));
                 // Feedback is raised only when the rounded percentage changes, so many small
                 // chunks do not flood listeners.
-                if($"Transferring... {perent}%" != tempMsg)
+                if($"Transferring... {percent}%" != lastMessage)
                 {
-                    tempMsg = $"Transferring... {perent}%";
-                    OnUpgradeFeedback(new UpgradeFeedbackEventArgs() { Message = tempMsg, Percentage = perent });
+                    lastMessage = $"Transferring... {percent}%";
+                    OnUpgradeFeedback(new UpgradeFeedbackEventArgs() { Message = lastMessage, Percentage = percent });
                 }
 
                 await WriteAsync(currentStream, packet.ToArray());
-                i_send++;
+                sentCount++;
             }
         }
         #endregion
         /// <summary>
-        /// Makes at most retrys attempts, each with a 200 ms timeout and a 1 s pause between
-        /// failures. With 120 retries that is up to about 144 s. retrys of 0 or 1 gives a single
+        /// Makes at most retries attempts, each with a 200 ms timeout and a 1 s pause between
+        /// failures. With 120 retries that is up to about 144 s. retries of 0 or 1 gives a single
         /// attempt.
         /// </summary>
-        public async Task<bool> PingDevice(string host, int retrys)
+        public async Task<bool> PingDevice(string host, int retries)
         {
             using Ping pingSender = new Ping();
             PingOptions options = new PingOptions();
@@ -635,7 +633,7 @@ namespace CyvoVel.Upgrade
                 }
                 else
                 {
-                    if (loop >= retrys) break;
+                    if (loop >= retries) break;
                     else await Task.Delay(1000);
                 }
             } while (reply.Status != IPStatus.Success);

@@ -27,7 +27,7 @@ namespace CyvoVel.Auto_Provisioning.Configuration_Profiles
         private string _header = string.Empty;
         private Blind _blind = new Blind();
         private Room _room = new Room();
-        private ConfigurationProfileUserControl _masterparent;
+        private ConfigurationProfileUserControl _masterParent;
         private RoomConfigurationControl _parent;
 
         /// <summary>
@@ -98,7 +98,7 @@ namespace CyvoVel.Auto_Provisioning.Configuration_Profiles
         public BlindConfigurationControl(int configurationId, Room room, Blind blind, ConfigurationProfileUserControl configControl, RoomConfigurationControl roomControl)
         {
             InitializeComponent();
-            _masterparent = configControl;
+            _masterParent = configControl;
             _parent = roomControl;
             ConfigurationID = configurationId;
             Room = room;

@@ -17,7 +17,7 @@ namespace CyvoVel.Auto_Provisioning.Configuration_Profiles
         string _header = string.Empty; 
         int _deviceID;
 
-        ConfigurationProfileUserControl _masterparent;
+        ConfigurationProfileUserControl _masterParent;
         RoomConfigurationControl _parent;
 
         public int ConfigurationID { get; private set; }
@@ -62,7 +62,7 @@ namespace CyvoVel.Auto_Provisioning.Configuration_Profiles
         {
             InitializeComponent();
 
-            this._masterparent = configControl;
+            this._masterParent = configControl;
             this._parent = roomControl;
             this.ConfigurationID = configurationId;
             this.Room = room;
@@ -128,7 +128,7 @@ namespace CyvoVel.Auto_Provisioning.Configuration_Profiles
 
             // A DigiTex lighting profile offers IDs 1 to 8; any other comms type, or a control
             // made without a profile, offers 1 to 64.
-            int maxID = _masterparent?.ConfigurationProfile.LightingCommsType == Auto_Provisioning.Smart.ConfigurationSettings.CommsTypes.DigiTex ? 8 : 64;
+            int maxID = _masterParent?.ConfigurationProfile.LightingCommsType == Auto_Provisioning.Smart.ConfigurationSettings.CommsTypes.DigiTex ? 8 : 64;
 
             for (int i = 1; i <= maxID; i++)
             {

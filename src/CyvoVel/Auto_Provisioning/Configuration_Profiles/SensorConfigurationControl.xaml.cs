@@ -21,7 +21,7 @@ namespace CyvoVel.Auto_Provisioning.Configuration_Profiles
 		#region Variables
 
 		int _deviceID;
-		ConfigurationProfileUserControl _masterparent;
+		ConfigurationProfileUserControl _masterParent;
 		RoomConfigurationControl _parent;
 
         #endregion
@@ -71,7 +71,7 @@ namespace CyvoVel.Auto_Provisioning.Configuration_Profiles
 		public SensorConfigurationControl(int configurationId, Room room, Sensor sensor, ConfigurationProfileUserControl configControl, RoomConfigurationControl roomControl)
 		{
 			InitializeComponent();
-			_masterparent = configControl;
+			_masterParent = configControl;
 			_parent = roomControl;
 
 			ConfigurationID = configurationId;

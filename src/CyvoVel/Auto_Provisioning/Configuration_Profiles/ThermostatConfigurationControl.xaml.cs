@@ -13,7 +13,7 @@ namespace CyvoVel.Auto_Provisioning.Configuration_Profiles {
         private int _deviceID;
         private bool _isRemoveButtonPressed = false;
 
-        private ConfigurationProfileUserControl _masterparent;
+        private ConfigurationProfileUserControl _masterParent;
         private RoomConfigurationControl _parent;
 
         private string _header = string.Empty;
@@ -52,7 +52,7 @@ namespace CyvoVel.Auto_Provisioning.Configuration_Profiles {
         public ThermostatConfigurationControl(int configurationId, Smart.Room room, Smart.Thermostat thermostat, ConfigurationProfileUserControl configControl, RoomConfigurationControl roomControl) {
             InitializeComponent();
 
-            _masterparent = configControl;
+            _masterParent = configControl;
             _parent = roomControl;
 
             ConfigurationID = configurationId;
@@ -64,13 +64,13 @@ namespace CyvoVel.Auto_Provisioning.Configuration_Profiles {
             // run once with null arguments, which it never reads, to apply it. Only after that is
             // the click subscribed, so every thermostat control built on this profile follows
             // later clicks.
-            _masterparent.chkEnableVoltageControl.IsChecked = Thermostat.EnableVoltageControl;
+            _masterParent.chkEnableVoltageControl.IsChecked = Thermostat.EnableVoltageControl;
             ChkEnableVoltageControl_Click(null, null);
-            _masterparent.chkEnableVoltageControl.Click += ChkEnableVoltageControl_Click;
+            _masterParent.chkEnableVoltageControl.Click += ChkEnableVoltageControl_Click;
             // A control taken off the screen, as a reload of the list does, stops following the
             // shared check box, and follows it again if it comes back.
-            Unloaded += (s, e) => _masterparent.chkEnableVoltageControl.Click -= ChkEnableVoltageControl_Click;
-            Loaded += (s, e) => { _masterparent.chkEnableVoltageControl.Click -= ChkEnableVoltageControl_Click; _masterparent.chkEnableVoltageControl.Click += ChkEnableVoltageControl_Click; };
+            Unloaded += (s, e) => _masterParent.chkEnableVoltageControl.Click -= ChkEnableVoltageControl_Click;
+            Loaded += (s, e) => { _masterParent.chkEnableVoltageControl.Click -= ChkEnableVoltageControl_Click; _masterParent.chkEnableVoltageControl.Click += ChkEnableVoltageControl_Click; };
             // This is set before PopulateComboBoxTemps, which reads it to enable or disable the
             // half-degree offsets. Assigning IsChecked does not raise Click, so nothing is written
             // to the profile here.
@@ -115,8 +115,8 @@ namespace CyvoVel.Auto_Provisioning.Configuration_Profiles {
         private void ChkEnableVoltageControl_Click(object sender, RoutedEventArgs e) {
 
             // An indeterminate check box counts as unchecked.
-            spVoltageControl.Visibility = _masterparent.chkEnableVoltageControl.IsChecked.GetValueOrDefault() ? Visibility.Visible : Visibility.Collapsed;
-            Thermostat.EnableVoltageControl = _masterparent.chkEnableVoltageControl.IsChecked.GetValueOrDefault();
+            spVoltageControl.Visibility = _masterParent.chkEnableVoltageControl.IsChecked.GetValueOrDefault() ? Visibility.Visible : Visibility.Collapsed;
+            Thermostat.EnableVoltageControl = _masterParent.chkEnableVoltageControl.IsChecked.GetValueOrDefault();
 
         }
 

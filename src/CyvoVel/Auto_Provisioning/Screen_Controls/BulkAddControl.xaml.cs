@@ -167,7 +167,7 @@ namespace CyvoVel.Auto_Provisioning.Screen_Controls
 
             // Address, mask, gateway and DNS are checked only for static addressing. Under DHCP
             // they stay at the zeros set on reset.
-            if (ckhDhcp.IsChecked.Value == false)
+            if (chkDhcp.IsChecked.Value == false)
             {
                 byte[] startIP = networkIp.IpAddress.GetAddressBytes();
                 if (!CheckIp(startIP[0].ToString(), startIP[1].ToString(), startIP[2].ToString(), startIP[3].ToString()))
@@ -322,7 +322,7 @@ namespace CyvoVel.Auto_Provisioning.Screen_Controls
         private void PopulateVariable()
         {
             // PopulateVariable runs only after validation, so every selection read here is set.
-            DHCP = (bool)ckhDhcp.IsChecked;
+            DHCP = (bool)chkDhcp.IsChecked;
 
             Intercom = new ScreenIntercomSettings
             {
@@ -400,7 +400,7 @@ namespace CyvoVel.Auto_Provisioning.Screen_Controls
         /// </summary>
         private void SetEndIpByte()
         {
-            if (ckhDhcp.IsChecked == false)
+            if (chkDhcp.IsChecked == false)
             {
                 int start = Convert.ToInt32(cbRoomStart.SelectedValue);
                 int end = Convert.ToInt32(cbRoomEnd.SelectedValue);
@@ -422,13 +422,13 @@ namespace CyvoVel.Auto_Provisioning.Screen_Controls
             }
         }
 
-        private void ckhDhcp_CheckeState(object sender, RoutedEventArgs e)
+        private void chkDhcp_CheckedState(object sender, RoutedEventArgs e)
         {
             // Static fields are locked under DHCP and zeroed so that stale static values are not
             // saved.
-            spIp.IsEnabled = !ckhDhcp.IsChecked.Value;
-            spNetwork.IsEnabled = !ckhDhcp.IsChecked.Value;
-            if (ckhDhcp.IsChecked.Value)
+            spIp.IsEnabled = !chkDhcp.IsChecked.Value;
+            spNetwork.IsEnabled = !chkDhcp.IsChecked.Value;
+            if (chkDhcp.IsChecked.Value)
             {
                 txtNetworkIp4.Text = "0";
                 networkDns.IpAddress_ToString = "0.0.0.0";
