@@ -83,7 +83,7 @@ namespace VelraVia
 			// A zero or negative duration leaves ts at zero, so no duration text appears.
 			if (duration > 0)
 			{
-				ts = new TimeSpan().Add(TimeSpan.FromSeconds(duration));
+				ts = TimeSpan.FromSeconds(duration);
 			}
 
 			switch (callType)

@@ -11,7 +11,7 @@ namespace VelraVia
     public partial class LoadingScreen : Window
     {
         public static LoadingScreen Current { get; set; }
-        public LoadingScreen(string AppID, string title = "", bool beta = false)
+        public LoadingScreen(string appId, string title = "", bool beta = false)
         {
             // Current always points to the most recently constructed splash, so other code can
             // update it without holding a reference.
@@ -19,7 +19,7 @@ namespace VelraVia
             InitializeComponent();
             WindowBlur.SetIsEnabled(this, true);
             Title = title;
-            lblSoftware.Content = AppID;
+            lblSoftware.Content = appId;
             if (beta) imgBeta.Visibility = Visibility.Visible;
             else imgBeta.Visibility = Visibility.Collapsed;
         }

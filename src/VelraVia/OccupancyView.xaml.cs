@@ -71,7 +71,7 @@ namespace VelraVia
             {
                 // The timer ticks once a second, so after 60 ticks in any state other than not
                 // occupied the status falls back to not occupied.
-                if (_resetTimer >= 60)
+                if (_secondsInStatus >= 60)
                 {
                     // Timer events fire on a thread-pool thread, so the status change, which
                     // touches UI elements, is moved onto the dispatcher.
@@ -80,13 +80,13 @@ namespace VelraVia
                         // Reset the occupant status to not occupied after 1 minute, and the count
                         // with it, so a later status gets its own minute.
                         OccupantStatus = OccupantStatusType.NotOccupied;
-                        System.Threading.Interlocked.Exchange(ref _resetTimer, 0);
+                        System.Threading.Interlocked.Exchange(ref _secondsInStatus, 0);
                     });
                 }
                 else
                 {
                     // Atomic, so a reset made on the UI thread meanwhile is not lost.
-                    System.Threading.Interlocked.Increment(ref _resetTimer);
+                    System.Threading.Interlocked.Increment(ref _secondsInStatus);
                 }
             }
         }
@@ -131,7 +131,7 @@ namespace VelraVia
                         SetChartOccupied();
                         // Only Occupied restarts the countdown; Fallen and NotMoved keep counting
                         // from the current value, so they can clear in under a minute.
-                        System.Threading.Interlocked.Exchange(ref _resetTimer, 0);
+                        System.Threading.Interlocked.Exchange(ref _secondsInStatus, 0);
                         break;
                     case OccupantStatusType.Fallen:
                         _occupantStatus = value;
@@ -165,7 +165,7 @@ namespace VelraVia
         private int _width = 1350;
 
         private System.Timers.Timer timer;
-        private int _resetTimer = 0;
+        private int _secondsInStatus = 0;
         #endregion
     }
 

@@ -29,9 +29,9 @@ namespace VelraVia
                 // shapes added later keep their own fill.
                 foreach (var rectangle in canvas.Children)
                 {
-                    if (rectangle is Rectangle)
+                    if (rectangle is Rectangle shape)
                     {
-                        ((Rectangle)rectangle).Fill = value;
+                        shape.Fill = value;
 
                     }
 
