@@ -210,11 +210,10 @@ namespace VelraVia.Keyboard
         private void ButtonPressToText_Click(object sender, RoutedEventArgs e)
         {
             // Every key button carries its key value in Tag; a button without a Tag throws here.
-            string inputext = (sender as Button).Tag.ToString();
-            KeyInput(inputext, true);
+            KeyInput((sender as Button).Tag.ToString(), true);
         }
 
-        private void CheckKeys(Button sender)
+        private void SetPressedButton(Button sender)
         {
             //Set button to variable
             pressedButton = sender;
@@ -253,7 +252,7 @@ namespace VelraVia.Keyboard
         {
             // Remembers the last pressed button so the repeat timer can tell whether it is still
             // held.
-            CheckKeys((Button)sender);
+            SetPressedButton((Button)sender);
         }
     }
 }
