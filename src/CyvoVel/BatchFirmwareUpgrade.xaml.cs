@@ -577,16 +577,16 @@ namespace CyvoVel
                             Version deviceVersion = null;
                             try
                             {
-                                var tmp = queueItem.Firmware.Split(new[] { '_' }, StringSplitOptions.RemoveEmptyEntries);
-                                var test = queueItem.Firmware.Split(new[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
-                                if (test != null && test?.Length > 2)
+                                var underscoreParts = queueItem.Firmware.Split(new[] { '_' }, StringSplitOptions.RemoveEmptyEntries);
+                                var dotParts = queueItem.Firmware.Split(new[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
+                                if (dotParts != null && dotParts?.Length > 2)
                                 {
-                                    deviceVersion = new Version(string.Format("{0}.0", tmp[0]));
+                                    deviceVersion = new Version(string.Format("{0}.0", underscoreParts[0]));
                                 }
                                 else
                                 {
-                                    char[] _tmp = queueItem.Firmware.ToCharArray();
-                                    deviceVersion = new Version(string.Format("{0}.{1}.{2}.0", _tmp[0], _tmp[1], _tmp[2]));
+                                    char[] digits = queueItem.Firmware.ToCharArray();
+                                    deviceVersion = new Version(string.Format("{0}.{1}.{2}.0", digits[0], digits[1], digits[2]));
                                 }
                             }
                             catch { }
@@ -614,8 +614,8 @@ namespace CyvoVel
                                 try
                                 {
                                     adbClient.Connect(string.Format("{0}:5555", queueItem.IP.ToString()));
-                                    var outs = adbClient.Output;
-                                    if (outs.Contains(string.Format("connected to {0}:5555\r\n", queueItem.IP.ToString())))
+                                    var output = adbClient.Output;
+                                    if (output.Contains(string.Format("connected to {0}:5555\r\n", queueItem.IP.ToString())))
                                     {
                                         adbClient.Push(string.Format(@"{0}\upgradeservice", soltedexPath), "/var/bin", "-s " + queueItem.IP.ToString());
                                         adbClient.Execute("chmod 777 /var/bin/upgradeservice", "-s " + queueItem.IP.ToString(), false);
@@ -623,7 +623,6 @@ namespace CyvoVel
                                         adbClient.Execute("/var/bin/upgradeservice", "-s " + queueItem.IP.ToString(), false);
                                         adbClient.Disconnect(queueItem.IP.ToString());
                                     }
-                                    outs = null;
                                 }
                                 catch (Exception)
                                 {
@@ -637,8 +636,8 @@ namespace CyvoVel
                                 try
                                 {
                                     adbClient.Connect(string.Format("{0}:5555", queueItem.IP.ToString()));
-                                    var outs = adbClient.Output;
-                                    if (outs.Contains(string.Format("connected to {0}:5555\r\n", queueItem.IP.ToString())))
+                                    var output = adbClient.Output;
+                                    if (output.Contains(string.Format("connected to {0}:5555\r\n", queueItem.IP.ToString())))
                                     {
                                         adbClient.Push(string.Format(@"{0}\upgradeservice", soltedexPath), "/var/bin", "-s " + queueItem.IP.ToString());
                                         adbClient.Execute("chmod 777 /var/bin/upgradeservice", "-s " + queueItem.IP.ToString(), false);
@@ -646,7 +645,6 @@ namespace CyvoVel
                                         adbClient.Execute("/var/bin/upgradeservice", "-s " + queueItem.IP.ToString(), false);
                                         adbClient.Disconnect(queueItem.IP.ToString());
                                     }
-                                    outs = null;
                                 }
                                 catch (Exception)
                                 {

@@ -552,32 +552,25 @@ namespace CyvoVel.Auto_Provisioning
                         switch (columnName as string)
                         {
                             case "Site":
-                                var s1 = IntercomDuplicateList(GlobalVariables.ProvisionListItems.DoorSettings);
-                                FlagDuplicateCell(rowList, column, s1);
+                                FlagDuplicateCell(rowList, column, IntercomDuplicateList(GlobalVariables.ProvisionListItems.DoorSettings));
                                 break;
                             case "Building":
-                                var s2 = IntercomDuplicateList(GlobalVariables.ProvisionListItems.DoorSettings);
-                                FlagDuplicateCell(rowList, column, s2);
+                                FlagDuplicateCell(rowList, column, IntercomDuplicateList(GlobalVariables.ProvisionListItems.DoorSettings));
                                 break;
                             case "Floor":
-                                var s3 = IntercomDuplicateList(GlobalVariables.ProvisionListItems.DoorSettings);
-                                FlagDuplicateCell(rowList, column, s3);
+                                FlagDuplicateCell(rowList, column, IntercomDuplicateList(GlobalVariables.ProvisionListItems.DoorSettings));
                                 break;
                             case "Room":
-                                var s4 = IntercomDuplicateList(GlobalVariables.ProvisionListItems.DoorSettings);
-                                FlagDuplicateCell(rowList, column, s4);
+                                FlagDuplicateCell(rowList, column, IntercomDuplicateList(GlobalVariables.ProvisionListItems.DoorSettings));
                                 break;
                             case "IP Address":
-                                var d1 = IpDuplicateList(GlobalVariables.ProvisionListItems.DoorSettings);
-                                FlagDuplicateCell(rowList, column, d1);
+                                FlagDuplicateCell(rowList, column, IpDuplicateList(GlobalVariables.ProvisionListItems.DoorSettings));
                                 break;
                             case "MAC Address":
-                                var d2 = MacDuplicateList(GlobalVariables.ProvisionListItems.DoorSettings);
-                                FlagDuplicateCell(rowList, column, d2);
+                                FlagDuplicateCell(rowList, column, MacDuplicateList(GlobalVariables.ProvisionListItems.DoorSettings));
                                 break;
                             case "SIP Username":
-                                var sip1 = SipDuplicateList(GlobalVariables.ProvisionListItems.DoorSettings);
-                                FlagDuplicateCell(rowList, column, sip1);
+                                FlagDuplicateCell(rowList, column, SipDuplicateList(GlobalVariables.ProvisionListItems.DoorSettings));
                                 break;
                         }
                     }
@@ -1110,24 +1103,24 @@ namespace CyvoVel.Auto_Provisioning
 
                 // Site through Global Mode are re-enabled every time, so cells disabled under a
                 // previous mode become editable when the mode changes.
-                for (int l = (int)ColumnPosition.Site; l <= (int)ColumnPosition.GlobalPanelMode; l++)
+                for (int column = (int)ColumnPosition.Site; column <= (int)ColumnPosition.GlobalPanelMode; column++)
                 {
-                    DataGridCell cell = Helper.GetCell(dgDeviceList, row, l);
+                    DataGridCell cell = Helper.GetCell(dgDeviceList, row, column);
                     cell.IsEnabled = true;
                 }
                 try
                 {
-                    for (int n = (int)ColumnPosition.IpAddress; n <= (int)ColumnPosition.Dns; n++)
+                    for (int column = (int)ColumnPosition.IpAddress; column <= (int)ColumnPosition.Dns; column++)
                     {
                         if (dp.Network.DHCP_Enabled)
                         {
                             // Disable network fields to Inactive State
-                            if (dgDeviceList.Columns[n].Visibility == Visibility.Visible) Helper.GetCell(dgDeviceList, row, n).IsEnabled = false;
+                            if (dgDeviceList.Columns[column].Visibility == Visibility.Visible) Helper.GetCell(dgDeviceList, row, column).IsEnabled = false;
                         }
                         else
                         {
                             // Enable network fields to Active State
-                            if (dgDeviceList.Columns[n].Visibility == Visibility.Visible) Helper.GetCell(dgDeviceList, row, n).IsEnabled = true;
+                            if (dgDeviceList.Columns[column].Visibility == Visibility.Visible) Helper.GetCell(dgDeviceList, row, column).IsEnabled = true;
                         }
                     }
                 }
@@ -1202,9 +1195,9 @@ namespace CyvoVel.Auto_Provisioning
                         if (dp.Intercom.Room == 0) dp.Intercom.Room = 1;
                         break;
                 }
-                for (int i2 = 0; i2 < columnsToDisable.Count; i2++)
+                for (int column = 0; column < columnsToDisable.Count; column++)
                 {
-                    DataGridCell cell = Helper.GetCell(dgDeviceList, row, columnsToDisable[i2]);
+                    DataGridCell cell = Helper.GetCell(dgDeviceList, row, columnsToDisable[column]);
                     cell.IsEnabled = false;
                 }
             }
@@ -1231,44 +1224,44 @@ namespace CyvoVel.Auto_Provisioning
             /// </summary>
             public int Compare(object x, object y)
             {
-                string xval = string.Empty;
-                string yval = string.Empty;
+                string first = string.Empty;
+                string second = string.Empty;
 
                 switch (_sortMember)
                 {
                     case "Network.IP":
-                        xval = Helper.ToLongIpAddressString((x as DoorLocalSettings).Network.IP.ToString());
-                        yval = Helper.ToLongIpAddressString((y as DoorLocalSettings).Network.IP.ToString());
+                        first = Helper.ToLongIpAddressString((x as DoorLocalSettings).Network.IP.ToString());
+                        second = Helper.ToLongIpAddressString((y as DoorLocalSettings).Network.IP.ToString());
                         break;
                     case "Network.Mask":
-                        xval = Helper.ToLongIpAddressString((x as DoorLocalSettings).Network.Mask.ToString());
-                        yval = Helper.ToLongIpAddressString((y as DoorLocalSettings).Network.Mask.ToString());
+                        first = Helper.ToLongIpAddressString((x as DoorLocalSettings).Network.Mask.ToString());
+                        second = Helper.ToLongIpAddressString((y as DoorLocalSettings).Network.Mask.ToString());
                         break;
                     case "Network.Gateway":
-                        xval = Helper.ToLongIpAddressString((x as DoorLocalSettings).Network.Gateway.ToString());
-                        yval = Helper.ToLongIpAddressString((y as DoorLocalSettings).Network.Gateway.ToString());
+                        first = Helper.ToLongIpAddressString((x as DoorLocalSettings).Network.Gateway.ToString());
+                        second = Helper.ToLongIpAddressString((y as DoorLocalSettings).Network.Gateway.ToString());
                         break;
                     case "Network.DNS":
-                        xval = Helper.ToLongIpAddressString((x as DoorLocalSettings).Network.DNS.ToString());
-                        yval = Helper.ToLongIpAddressString((y as DoorLocalSettings).Network.DNS.ToString());
+                        first = Helper.ToLongIpAddressString((x as DoorLocalSettings).Network.DNS.ToString());
+                        second = Helper.ToLongIpAddressString((y as DoorLocalSettings).Network.DNS.ToString());
                         break;
                     case "SIP.Realm":
-                        xval = Helper.ToLongIpAddressString((x as DoorLocalSettings).SIP.Realm.ToString());
-                        yval = Helper.ToLongIpAddressString((y as DoorLocalSettings).SIP.Realm.ToString());
+                        first = Helper.ToLongIpAddressString((x as DoorLocalSettings).SIP.Realm.ToString());
+                        second = Helper.ToLongIpAddressString((y as DoorLocalSettings).SIP.Realm.ToString());
                         break;
                     case "SIP.StunServerIP":
-                        xval = Helper.ToLongIpAddressString((x as DoorLocalSettings).SIP.StunServerIP.ToString());
-                        yval = Helper.ToLongIpAddressString((y as DoorLocalSettings).SIP.StunServerIP.ToString());
+                        first = Helper.ToLongIpAddressString((x as DoorLocalSettings).SIP.StunServerIP.ToString());
+                        second = Helper.ToLongIpAddressString((y as DoorLocalSettings).SIP.StunServerIP.ToString());
                         break;
                 }
 
                 if (_direction == ListSortDirection.Ascending)
                 {
-                    return xval.CompareTo(yval);
+                    return first.CompareTo(second);
                 }
                 else
                 {
-                    return yval.CompareTo(xval);
+                    return second.CompareTo(first);
                 }
             }
         }

@@ -71,10 +71,10 @@ namespace CyvoVel.Auto_Provisioning
             JObject j = JObject.Parse(json);
             if (j != null)
             {
-                var elev = j["Elevator"];
-                if (elev != null)
+                var elevator = j["Elevator"];
+                if (elevator != null)
                 {
-                    var enabled = elev["Elevator_Enabled"];
+                    var enabled = elevator["Elevator_Enabled"];
                     // Keys with the wrong JSON type keep their defaults, so "true" as a string
                     // leaves lift control off.
                     if (enabled != null && enabled.Type == JTokenType.Boolean)
@@ -82,7 +82,7 @@ namespace CyvoVel.Auto_Provisioning
                         e.Elevator_Enabled = (bool)enabled;
                     }
 
-                    var floor = elev["Elevator_Floor"];
+                    var floor = elevator["Elevator_Floor"];
                     if (floor != null && floor.Type == JTokenType.Integer)
                     {
                         e.Elevator_Floors = new List<int> { (int)floor };
@@ -91,28 +91,28 @@ namespace CyvoVel.Auto_Provisioning
                     // Read after the single Elevator_Floor, so an array, when present, replaces
                     // that value. For {"Elevator_Floor":3,"Elevator_Floors":[1,"x",5]} the result
                     // is [1,5].
-                    var floors = elev["Elevator_Floors"];
+                    var floors = elevator["Elevator_Floors"];
                     if (floors != null && floors.Type == JTokenType.Array)
                     {
                         // An empty array leaves no floors at all, not the default [0]. Adding to
                         // the new list raises no further change notices.
                         e.Elevator_Floors = new List<int>();
-                        foreach (var f in floors)
+                        foreach (var item in floors)
                         {
-                            if (f != null && f.Type == JTokenType.Integer)
+                            if (item != null && item.Type == JTokenType.Integer)
                             {
-                                e.Elevator_Floors.Add((int)f);
+                                e.Elevator_Floors.Add((int)item);
                             }
                         }
                     }
 
-                    var password = elev["Elevator_Password"];
+                    var password = elevator["Elevator_Password"];
                     if (password != null && password.Type == JTokenType.String)
                     {
                         e.Elevator_Password = (string)password;
                     }
 
-                    var ips = elev["Elevator_IPs"];
+                    var ips = elevator["Elevator_IPs"];
                     if (ips != null && ips.Type == JTokenType.Array)
                     {
                         e.Elevator_IPs = new List<string>();

@@ -123,22 +123,22 @@ namespace CyvoVel.Auto_Provisioning
                 {
                     if (obj.Value.Value == "LC")
                     {
-                        var lc_sc_chk = LogicalTreeHelper.FindLogicalNode(
+                        var lcScNode = LogicalTreeHelper.FindLogicalNode(
                                 spModules,
                                 "chkLC_SC");
-                        if (lc_sc_chk != null && lc_sc_chk is CheckBox)
+                        if (lcScNode != null && lcScNode is CheckBox)
                         {
-                            var temp = lc_sc_chk as CheckBox;
+                            var lcScCheckBox = lcScNode as CheckBox;
                             if (chk.IsChecked.GetValueOrDefault())
                             {
-                                temp.IsEnabled = true;
+                                lcScCheckBox.IsEnabled = true;
                             }
                             else
                             {
                                 // Clearing LC also clears LC_SC, so unticking LC cannot leave
                                 // LC_SC ticked.
-                                temp.IsEnabled = false;
-                                temp.IsChecked = false;
+                                lcScCheckBox.IsEnabled = false;
+                                lcScCheckBox.IsChecked = false;
                             }
                         }
                     }
@@ -192,7 +192,7 @@ namespace CyvoVel.Auto_Provisioning
             // must be unique.
             cbUnlockOption.Text = Helper.GetEnumDescription(globalSettings.DoorUnlockOption);
             cbPanelMode_DirectUnlock.Text = Helper.GetEnumDescription(globalSettings.DirectUnlock_PanelMode);
-            int panelMode_da = 2;
+            int panelIndexCount = 2;
             // This uses the same sizing as CbPanelMode_DirectUnlock_SelectionChanged. The list is
             // rebuilt here only for direct unlock; otherwise it keeps the items built by the panel
             // mode selection.
@@ -201,21 +201,21 @@ namespace CyvoVel.Auto_Provisioning
                 switch (globalSettings.DirectUnlock_PanelMode)
                 {
                     case PanelType.Multi:
-                        panelMode_da = 99;
+                        panelIndexCount = 99;
                         break;
                     case PanelType.SingleUnitBuilding:
-                        panelMode_da = 9;
+                        panelIndexCount = 9;
                         break;
                 }
                 cbPanelIndex_DirectUnlock.Items.Clear();
-                for (int i = 1; i <= panelMode_da; i++)
+                for (int i = 1; i <= panelIndexCount; i++)
                 {
                     cbPanelIndex_DirectUnlock.Items.Add(new ComboBoxItem { Content = i, Tag = i });
                 }
             }
             // A stored index above the mode's range falls back to the first entry. For example,
             // index 12 with SingleUnitBuilding (1..9) selects 1.
-            if (globalSettings.DirectUnlock_PanelIndex <= panelMode_da)
+            if (globalSettings.DirectUnlock_PanelIndex <= panelIndexCount)
             {
                 cbPanelIndex_DirectUnlock.Text = globalSettings.DirectUnlock_PanelIndex.ToString();
             }
@@ -586,23 +586,23 @@ namespace CyvoVel.Auto_Provisioning
             if (!((cbPanelMode_DirectUnlock.SelectedItem as ComboBoxItem).Tag is PanelType))
                 return;
 
-            int panelMode_da = 2;
+            int panelIndexCount = 2;
             switch ((PanelType)(cbPanelMode_DirectUnlock.SelectedItem as ComboBoxItem).Tag)
             {
                 case PanelType.Multi:
-                    panelMode_da = 99;
+                    panelIndexCount = 99;
                     break;
                 case PanelType.SingleUnitBuilding:
-                    panelMode_da = 9;
+                    panelIndexCount = 9;
                     break;
             }
 
             cbPanelIndex_DirectUnlock.Items.Clear();
-            for (int i = 1; i <= panelMode_da; i++)
+            for (int i = 1; i <= panelIndexCount; i++)
             {
                 cbPanelIndex_DirectUnlock.Items.Add(new ComboBoxItem { Content = i, Tag = i });
             }
-            if (Settings.DirectUnlock_PanelIndex <= panelMode_da)
+            if (Settings.DirectUnlock_PanelIndex <= panelIndexCount)
             {
                 cbPanelIndex_DirectUnlock.Text = Settings.DirectUnlock_PanelIndex.ToString();
             }

@@ -349,9 +349,9 @@ namespace CyvoVel.Auto_Provisioning.Configuration_Profiles
                     // Items run from 0 to 32, so the item index equals the relay number and
                     // SelectedIndex can take TriggerRelay directly. For example, relay 5 is index
                     // 5, and 0 is shown as "N/A".
-                    for (int rly = 0; rly <= 32; rly++)
+                    for (int relay = 0; relay <= 32; relay++)
                     {
-                        LegacyAlarms[i - 1].ComboBoxTriggerRelay.Items.Add(new ComboBoxItem() { Content = rly > 0 ? rly.ToString() : "N/A", Tag = new { row = i - 1, value = rly } });
+                        LegacyAlarms[i - 1].ComboBoxTriggerRelay.Items.Add(new ComboBoxItem() { Content = relay > 0 ? relay.ToString() : "N/A", Tag = new { row = i - 1, value = relay } });
                     }
 
                     LegacyAlarms[i - 1].ComboBoxTriggerRelay.SelectedIndex = LegacyAlarms[i - 1].LegacyAlarmItem.TriggerRelay;

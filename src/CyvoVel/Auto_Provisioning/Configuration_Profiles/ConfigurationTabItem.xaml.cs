@@ -59,13 +59,13 @@ namespace CyvoVel.Auto_Provisioning.Configuration_Profiles
         public string[] GetConfigurationList()
         {
             // "None" always comes first, so the profile at index i appears here at index i + 1.
-            var tmpList = new List<string>();
-            tmpList.Add("None");
+            var names = new List<string>();
+            names.Add("None");
             foreach(var configuration in GlobalVariables.ProvisionListItems.ConfigurationProfile)
             {
-                tmpList.Add(configuration.Description);
+                names.Add(configuration.Description);
             }
-            return tmpList.ToArray();
+            return names.ToArray();
         }
 
         internal async void chkEnableRoomConfiguration_CheckState(object sender, RoutedEventArgs e)
@@ -200,12 +200,12 @@ namespace CyvoVel.Auto_Provisioning.Configuration_Profiles
                     var screensContainID = GlobalVariables.ProvisionListItems.ScreenSettings.FindAll(s => s.ConfigurationProfileID == selected.ConfigurationProfileID);
                     if (screensContainID.Count > 0)
                     {
-                        var result2 = await AutoSetupWindow.Current.MessageBoxPanel.ShowDialogMessageBox("Configuration In Use", "This configuration is used by devices in the provision list, by continuing will result in these devices defaulting to global settings. Are you sure that you would like to delete this profile?", MessageBoxButton.YesNo);
-                        if (result2 == false)
+                        var confirmInUse = await AutoSetupWindow.Current.MessageBoxPanel.ShowDialogMessageBox("Configuration In Use", "This configuration is used by devices in the provision list, by continuing will result in these devices defaulting to global settings. Are you sure that you would like to delete this profile?", MessageBoxButton.YesNo);
+                        if (confirmInUse == false)
                             return;
-                        foreach (var screens in screensContainID)
+                        foreach (var screen in screensContainID)
                         {
-                            screens.ConfigurationProfileID = 0;
+                            screen.ConfigurationProfileID = 0;
                         }
                     }
                     // Saving has to happen before RemoveAt. Once an entry is removed, the profile

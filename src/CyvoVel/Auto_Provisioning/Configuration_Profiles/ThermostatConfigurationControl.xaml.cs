@@ -364,9 +364,9 @@ namespace CyvoVel.Auto_Provisioning.Configuration_Profiles {
                     // Only half-degree items are toggled; whole-degree offsets stay enabled.
                     foreach (var item in cbOffsetTemp.Items) {
                         if (item is ComboBoxItem) {
-                            float num = (float)(item as ComboBoxItem).Tag;
+                            float itemOffset = (float)(item as ComboBoxItem).Tag;
 
-                            if ((num - Math.Truncate(num)).ToString("0.0").Contains(".5")) {
+                            if ((itemOffset - Math.Truncate(itemOffset)).ToString("0.0").Contains(".5")) {
                                 (item as ComboBoxItem).IsEnabled = chkHalfScale.IsChecked.Value;
                             }
                         }

@@ -351,9 +351,9 @@ namespace CyvoVel.Auto_Provisioning.Screen_Controls
                 /* Parse each string textbox into byte */
                 byte[] ip = new byte[] { Convert.ToByte(ip0), Convert.ToByte(ip1), Convert.ToByte(ip2), Convert.ToByte(ip3) };
                 /* Create string for parse */
-                string STR_ip = string.Join(".", ip);
+                string ipText = string.Join(".", ip);
                 /* Try Parse to check if a valid address */
-                if (!IPAddress.TryParse(STR_ip, out IPAddress ip_check))
+                if (!IPAddress.TryParse(ipText, out _))
                 {
                     isValid = false;
                 }

@@ -262,7 +262,7 @@ namespace CyvoVel.Auto_Provisioning.Smart
         /// </summary>
         public static string ConvertToJson(LegacyAlarm sensor)
         {
-            var af = new
+            var alarmFields = new
             {
                 sensor.IO,
                 AlarmType = (int)sensor.AlarmType,
@@ -274,7 +274,7 @@ namespace CyvoVel.Auto_Provisioning.Smart
                 TriggerRelay = sensor.TriggerRelay
             };
 
-            return Newtonsoft.Json.JsonConvert.SerializeObject(af);
+            return Newtonsoft.Json.JsonConvert.SerializeObject(alarmFields);
         }
 
         /// <summary>

@@ -125,10 +125,10 @@ namespace CyvoVel.Auto_Provisioning.Smart {
 		private static Int32 GenerateUniqueId() {
 
 			Guid id = Guid.NewGuid();
-			byte[] byteArr = id.ToByteArray();
+			byte[] bytes = id.ToByteArray();
 
 			// get first 32 bits
-			Int32 intVal = BitConverter.ToInt32(byteArr, 0);
+			Int32 intVal = BitConverter.ToInt32(bytes, 0);
 			return intVal;
 		}
 
