@@ -331,13 +331,13 @@ namespace CyvoVel
                             Status = device.Status = string.Empty,
                             Type = device.Type,
                             Percentage = device.Percentage = 0,
-                            _01_UpgradeStarted = device._01_UpgradeStarted = 1,
-                            _02_PreparingFile = device._02_PreparingFile = 1,
-                            _03_TransferringFile = device._03_TransferringFile = 1,
-                            _04_VerifyingFile = device._04_VerifyingFile = 1,
-                            _05_UpgradingDevice = device._05_UpgradingDevice = 1,
-                            _06_RebootingDevice = device._06_RebootingDevice = 1,
-                            _07_Complete = device._07_Complete = 1,
+                            _01_UpgradeStarted = device._01_UpgradeStarted = (int)ScanUserControl.ProgressState.Queued,
+                            _02_PreparingFile = device._02_PreparingFile = (int)ScanUserControl.ProgressState.Queued,
+                            _03_TransferringFile = device._03_TransferringFile = (int)ScanUserControl.ProgressState.Queued,
+                            _04_VerifyingFile = device._04_VerifyingFile = (int)ScanUserControl.ProgressState.Queued,
+                            _05_UpgradingDevice = device._05_UpgradingDevice = (int)ScanUserControl.ProgressState.Queued,
+                            _06_RebootingDevice = device._06_RebootingDevice = (int)ScanUserControl.ProgressState.Queued,
+                            _07_Complete = device._07_Complete = (int)ScanUserControl.ProgressState.Queued,
                             Upgrade_Ended = device.Upgrade_Ended,
                             Upgrade_Started = device.Upgrade_Started,
                             Upgrade_Successful = device.Upgrade_Successful
@@ -552,7 +552,7 @@ namespace CyvoVel
                             {
                                 queueItem.Upgrade_Successful = ScanUserControl.ProgressState.Cancelled;
                                 queueItem.Upgrade_Started = true;
-                                queueItem._01_UpgradeStarted = 2;
+                                queueItem._01_UpgradeStarted = (int)ScanUserControl.ProgressState.Failed;
                                 queueItem.Upgrade_Ended = true;
                                 scanControl.ApplyGroupFilter();
                                 if (DevicesToUpgrade.All(x => x.Upgrade_Ended))
@@ -714,71 +714,71 @@ namespace CyvoVel
                     break;
                 case UpgradeProcess.SetupStages.Begin:
                     scanControl.ApplyGroupFilter();
-                    currentDevice._01_UpgradeStarted = 0;
+                    currentDevice._01_UpgradeStarted = (int)ScanUserControl.ProgressState.Upgrading;
                     break;
                 case UpgradeProcess.SetupStages.BeginFailed:
-                    currentDevice._01_UpgradeStarted = 2;
+                    currentDevice._01_UpgradeStarted = (int)ScanUserControl.ProgressState.Failed;
                     break;
                 case UpgradeProcess.SetupStages.Connected:
-                    currentDevice._01_UpgradeStarted = 3;
+                    currentDevice._01_UpgradeStarted = (int)ScanUserControl.ProgressState.Completed;
                     break;
                 case UpgradeProcess.SetupStages.ConnectedFailed:
-                    currentDevice._01_UpgradeStarted = 2;
+                    currentDevice._01_UpgradeStarted = (int)ScanUserControl.ProgressState.Failed;
                     break;
                 case UpgradeProcess.SetupStages.PreparingFile:
-                    currentDevice._02_PreparingFile = 0;
+                    currentDevice._02_PreparingFile = (int)ScanUserControl.ProgressState.Upgrading;
                     break;
                 case UpgradeProcess.SetupStages.PreparingFileFailed:
-                    currentDevice._02_PreparingFile = 2;
+                    currentDevice._02_PreparingFile = (int)ScanUserControl.ProgressState.Failed;
                     break;
                 case UpgradeProcess.SetupStages.PreparingFileComplete:
-                    currentDevice._02_PreparingFile = 3;
+                    currentDevice._02_PreparingFile = (int)ScanUserControl.ProgressState.Completed;
                     break;
                 case UpgradeProcess.SetupStages.Transferring:
-                    currentDevice._03_TransferringFile = 0;
+                    currentDevice._03_TransferringFile = (int)ScanUserControl.ProgressState.Upgrading;
                     break;
                 case UpgradeProcess.SetupStages.TransferFailed:
-                    currentDevice._03_TransferringFile = 2;
+                    currentDevice._03_TransferringFile = (int)ScanUserControl.ProgressState.Failed;
                     break;
                 case UpgradeProcess.SetupStages.TransferComplete:
-                    currentDevice._03_TransferringFile = 3;
+                    currentDevice._03_TransferringFile = (int)ScanUserControl.ProgressState.Completed;
                     break;
                 case UpgradeProcess.SetupStages.VerifyingFile:
-                    currentDevice._04_VerifyingFile = 0;
+                    currentDevice._04_VerifyingFile = (int)ScanUserControl.ProgressState.Upgrading;
                     break;
                 case UpgradeProcess.SetupStages.VerifyFileFailed:
-                    currentDevice._04_VerifyingFile = 2;
+                    currentDevice._04_VerifyingFile = (int)ScanUserControl.ProgressState.Failed;
                     break;
                 case UpgradeProcess.SetupStages.VerifyFileComplete:
                     break;
                 case UpgradeProcess.SetupStages.FirmwareCheck:
                     break;
                 case UpgradeProcess.SetupStages.FirmwareCheckFailed:
-                    currentDevice._04_VerifyingFile = 2;
+                    currentDevice._04_VerifyingFile = (int)ScanUserControl.ProgressState.Failed;
                     break;
                 case UpgradeProcess.SetupStages.FirmwareCheckComplete:
-                    currentDevice._04_VerifyingFile = 3;
+                    currentDevice._04_VerifyingFile = (int)ScanUserControl.ProgressState.Completed;
                     break;
                 case UpgradeProcess.SetupStages.UpgradingDevice:
-                    currentDevice._05_UpgradingDevice = 0;
+                    currentDevice._05_UpgradingDevice = (int)ScanUserControl.ProgressState.Upgrading;
                     break;
                 case UpgradeProcess.SetupStages.UpgradingDeviceFailed:
-                    currentDevice._05_UpgradingDevice = 2;
+                    currentDevice._05_UpgradingDevice = (int)ScanUserControl.ProgressState.Failed;
                     break;
                 case UpgradeProcess.SetupStages.UpgradingDeviceComplete:
-                    currentDevice._05_UpgradingDevice = 3;
+                    currentDevice._05_UpgradingDevice = (int)ScanUserControl.ProgressState.Completed;
                     break;
                 case UpgradeProcess.SetupStages.Rebooting:
-                    currentDevice._06_RebootingDevice = 0;
+                    currentDevice._06_RebootingDevice = (int)ScanUserControl.ProgressState.Upgrading;
                     break;
                 case UpgradeProcess.SetupStages.RebootFailed:
-                    currentDevice._06_RebootingDevice = 2;
+                    currentDevice._06_RebootingDevice = (int)ScanUserControl.ProgressState.Failed;
                     break;
                 case UpgradeProcess.SetupStages.RebootComplete:
-                    currentDevice._06_RebootingDevice = 3;
+                    currentDevice._06_RebootingDevice = (int)ScanUserControl.ProgressState.Completed;
                     break;
                 case UpgradeProcess.SetupStages.Complete:
-                    currentDevice._07_Complete = 3;
+                    currentDevice._07_Complete = (int)ScanUserControl.ProgressState.Completed;
                     break;
                 case UpgradeProcess.SetupStages.Stopped:
                     break;
@@ -797,8 +797,8 @@ namespace CyvoVel
 
                     // Assign overall progress for device
                     DevicesToUpgrade[index].Upgrade_Ended = true;
-                    if (currentDevice._01_UpgradeStarted == 3 && currentDevice._02_PreparingFile == 3 && currentDevice._03_TransferringFile == 3 && currentDevice._04_VerifyingFile == 3
-                        && currentDevice._05_UpgradingDevice == 3 && currentDevice._06_RebootingDevice == 3 && currentDevice._07_Complete == 3)
+                    if (currentDevice._01_UpgradeStarted == (int)ScanUserControl.ProgressState.Completed && currentDevice._02_PreparingFile == (int)ScanUserControl.ProgressState.Completed && currentDevice._03_TransferringFile == (int)ScanUserControl.ProgressState.Completed && currentDevice._04_VerifyingFile == (int)ScanUserControl.ProgressState.Completed
+                        && currentDevice._05_UpgradingDevice == (int)ScanUserControl.ProgressState.Completed && currentDevice._06_RebootingDevice == (int)ScanUserControl.ProgressState.Completed && currentDevice._07_Complete == (int)ScanUserControl.ProgressState.Completed)
                     {
                         DevicesToUpgrade[index].Upgrade_Successful = ScanUserControl.ProgressState.Completed;
                     }

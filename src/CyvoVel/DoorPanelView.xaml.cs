@@ -155,7 +155,7 @@ namespace CyvoVel
 
             // A discover command is sent on UDP port 19899. Replies are collected by the shared
             // search object and read later from DeviceDiscovery.
-            AutoSetupWindow.Current.searchDevices.SendUdpRequest(TimeSpan.FromMilliseconds(milliseconds), 19899, "<provisioning><command>discover</command></provisioning>");
+            AutoSetupWindow.Current.searchDevices.SendUdpRequest(TimeSpan.FromMilliseconds(milliseconds), SoltedexDiscoveryPort, SoltedexDiscoveryCommand);
 
             await Task.Delay(milliseconds + 1000);
 

@@ -385,7 +385,7 @@ namespace CyvoVel
             searchProgress.Visibility = Visibility.Visible;
             searchProgress.Value = 0;
             searchProgress.Maximum = 10000;
-            searchDevices.SendUdpRequest(TimeSpan.FromSeconds(10), 8400, null, true);
+            searchDevices.SendUdpRequest(TimeSpan.FromSeconds(10), DnakeDiscoveryPort, null, true);
             animation = new DoubleAnimation()
             {
                 From = 0,

@@ -364,44 +364,44 @@ namespace CyvoVel
                     break;
                 case SetupStages.Begin:
                     MainWindow.Current.ShowLoading();
-                    inputFields.stage1.DataContext = 0;
+                    inputFields.stage1.DataContext = Status.InProgress;
                     break;
                 case SetupStages.BeginFailed:
-                    inputFields.stage1.DataContext = 2;
+                    inputFields.stage1.DataContext = Status.Failed;
                     previousError = SetupStages.BeginFailed;
                     break;
                 case SetupStages.Connected:
-                    inputFields.stage1.DataContext = 3;
+                    inputFields.stage1.DataContext = Status.Complete;
                     break;
                 case SetupStages.ConnectedFailed:
-                    inputFields.stage1.DataContext = 2;
+                    inputFields.stage1.DataContext = Status.Failed;
                     previousError = SetupStages.ConnectedFailed;
                     break;
                 case SetupStages.PreparingFile:
-                    inputFields.stage2.DataContext = 0;
+                    inputFields.stage2.DataContext = Status.InProgress;
                     break;
                 case SetupStages.PreparingFileFailed:
-                    inputFields.stage2.DataContext = 2;
+                    inputFields.stage2.DataContext = Status.Failed;
                     previousError = SetupStages.PreparingFileFailed;
                     break;
                 case SetupStages.PreparingFileComplete:
-                    inputFields.stage2.DataContext = 3;
+                    inputFields.stage2.DataContext = Status.Complete;
                     break;
                 case SetupStages.Transferring:
-                    inputFields.stage3.DataContext = 0;
+                    inputFields.stage3.DataContext = Status.InProgress;
                     break;
                 case SetupStages.TransferFailed:
-                    inputFields.stage3.DataContext = 2;
+                    inputFields.stage3.DataContext = Status.Failed;
                     previousError = SetupStages.TransferFailed;
                     break;
                 case SetupStages.TransferComplete:
-                    inputFields.stage3.DataContext = 3;
+                    inputFields.stage3.DataContext = Status.Complete;
                     break;
                 case SetupStages.VerifyingFile:
-                    inputFields.stage4.DataContext = 0;
+                    inputFields.stage4.DataContext = Status.InProgress;
                     break;
                 case SetupStages.VerifyFileFailed:
-                    inputFields.stage4.DataContext = 2;
+                    inputFields.stage4.DataContext = Status.Failed;
                     previousError = SetupStages.VerifyFileFailed;
                     break;
                 case SetupStages.VerifyFileComplete:
@@ -409,34 +409,34 @@ namespace CyvoVel
                 case SetupStages.FirmwareCheck:
                     break;
                 case SetupStages.FirmwareCheckFailed:
-                    inputFields.stage4.DataContext = 2;
+                    inputFields.stage4.DataContext = Status.Failed;
                     previousError = SetupStages.FirmwareCheckFailed;
                     break;
                 case SetupStages.FirmwareCheckComplete:
-                    inputFields.stage4.DataContext = 3;
+                    inputFields.stage4.DataContext = Status.Complete;
                     break;
                 case SetupStages.UpgradingDevice:
-                    inputFields.stage5.DataContext = 0;
+                    inputFields.stage5.DataContext = Status.InProgress;
                     break;
                 case SetupStages.UpgradingDeviceFailed:
-                    inputFields.stage5.DataContext = 2;
+                    inputFields.stage5.DataContext = Status.Failed;
                     previousError = SetupStages.UpgradingDeviceFailed;
                     break;
                 case SetupStages.UpgradingDeviceComplete:
-                    inputFields.stage5.DataContext = 3;
+                    inputFields.stage5.DataContext = Status.Complete;
                     break;
                 case SetupStages.Rebooting:
-                    inputFields.stage6.DataContext = 0;
+                    inputFields.stage6.DataContext = Status.InProgress;
                     break;
                 case SetupStages.RebootFailed:
-                    inputFields.stage6.DataContext = 2;
+                    inputFields.stage6.DataContext = Status.Failed;
                     previousError = SetupStages.RebootFailed;
                     break;
                 case SetupStages.RebootComplete:
-                    inputFields.stage6.DataContext = 3;
+                    inputFields.stage6.DataContext = Status.Complete;
                     break;
                 case SetupStages.Complete:
-                    inputFields.stage7.DataContext = 3;
+                    inputFields.stage7.DataContext = Status.Complete;
                     break;
                 case SetupStages.End:
                     MainWindow.Current.HideLoading();

@@ -186,7 +186,7 @@ namespace CyvoVel
             btnFindDevices.IsEnabled = false;
 
             // This is the same port the clear-provision request sends to.
-            AutoSetupWindow.Current.searchDevices.SendUdpRequest(TimeSpan.FromMilliseconds(milliseconds), 19899, "<provisioning><command>discover</command></provisioning>", true);
+            AutoSetupWindow.Current.searchDevices.SendUdpRequest(TimeSpan.FromMilliseconds(milliseconds), SoltedexDiscoveryPort, SoltedexDiscoveryCommand, true);
 
             await Task.Delay(milliseconds + 1000);
 
@@ -436,7 +436,7 @@ namespace CyvoVel
                             AutoSetupWindow.Current.ShowLoading("Preparing device...");
                             AutoSetupWindow.Current.UpdateLoading($"Sending provision to {device.MAC}");
                             // ToLower applies to the whole request, including the MAC.
-                            new ObviFen.DnakeHeartbeat().SendUdpRequest(TimeSpan.FromMilliseconds(100), 19899, xml.ToString().ToLower(), true);
+                            new ObviFen.DnakeHeartbeat().SendUdpRequest(TimeSpan.FromMilliseconds(100), SoltedexDiscoveryPort, xml.ToString().ToLower(), true);
                             await Task.Delay(100);
                             AutoSetupWindow.Current.UpdateLoading("Waiting for devices...");
                             await Task.Delay(5000);
