@@ -588,7 +588,7 @@ namespace CyvoVel.Upgrade
             {
                 // sentCount starts at 1, so the first report is already one chunk's share and the
                 // last one is 100. For example, 4 chunks give 25, 50, 75, 100.
-                var percent = Convert.ToInt32((((double)sentCount / (double)payload.Count) * 100));
+                var percent = Convert.ToInt32((double)sentCount / payload.Count * 100);
                 // Feedback is raised only when the rounded percentage changes, so many small
                 // chunks do not flood listeners.
                 if($"Transferring... {percent}%" != lastMessage)
