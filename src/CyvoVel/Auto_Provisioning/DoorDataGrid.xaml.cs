@@ -138,8 +138,7 @@ namespace CyvoVel.Auto_Provisioning
         /// </summary>
         public string[] GetDoorPanelModes()
         {
-            var names = Enum.GetNames(typeof(ObviFen.DnakeHeartbeat.PanelType));
-            return names;
+            return Enum.GetNames(typeof(ObviFen.DnakeHeartbeat.PanelType));
         }
 
         /// <summary>

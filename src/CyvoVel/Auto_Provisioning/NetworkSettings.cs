@@ -40,11 +40,10 @@ namespace CyvoVel.Auto_Provisioning
         {
             get
             {
-                byte[] macbytes = _MAC.GetAddressBytes();
+                byte[] macBytes = _MAC.GetAddressBytes();
                 // BitConverter gives upper-case hex joined by '-', for example
                 // "00-1A-2B-3C-4D-5E". Replacing the dashes turns this into "00:1A:2B:3C:4D:5E".
-                string macString = BitConverter.ToString(macbytes).Replace('-', ':');
-                return macString;
+                return BitConverter.ToString(macBytes).Replace('-', ':');
             }
             set
             {
@@ -64,10 +63,10 @@ namespace CyvoVel.Auto_Provisioning
                 // here, and a bad length is caught by Parse below.
                 if(parsed.Length != 6)
                 {
-                    int totalchar = 0;
+                    int totalChars = 0;
                     for (int i = 0; i < parsed.Length; i++)
-                        totalchar += parsed[i].Length;
-                    if (totalchar != 12)
+                        totalChars += parsed[i].Length;
+                    if (totalChars != 12)
                         return;
                 }
                 

@@ -1503,13 +1503,13 @@ namespace CyvoVel.Auto_Provisioning
         {
             if (dgDeviceList.SelectedItems != null && dgDeviceList.SelectedItems.Count > 0)
             {
-                List<ScreenLocalSettings> arr = new List<ScreenLocalSettings>();
+                List<ScreenLocalSettings> selected = new List<ScreenLocalSettings>();
                 foreach (var item in dgDeviceList.SelectedItems)
                 {
                     if (item is ScreenLocalSettings)
-                        arr.Add(item as ScreenLocalSettings);
+                        selected.Add(item as ScreenLocalSettings);
                 }
-                await AutoSetupWindow.Current.SendUdpScreenConfiguration(arr.ToArray());
+                await AutoSetupWindow.Current.SendUdpScreenConfiguration(selected.ToArray());
 
             }
         }
@@ -1522,13 +1522,13 @@ namespace CyvoVel.Auto_Provisioning
         {
             if (dgDeviceList.SelectedItems != null && dgDeviceList.SelectedItems.Count > 0)
             {
-                List<ScreenLocalSettings> arr = new List<ScreenLocalSettings>();
+                List<ScreenLocalSettings> selected = new List<ScreenLocalSettings>();
                 foreach (var item in dgDeviceList.SelectedItems)
                 {
                     if (item is ScreenLocalSettings)
-                        arr.Add(item as ScreenLocalSettings);
+                        selected.Add(item as ScreenLocalSettings);
                 }
-                await AutoSetupWindow.Current.PushConfig(AutoSetupWindow.PushType.UDPImprov, arr.ToArray());
+                await AutoSetupWindow.Current.PushConfig(AutoSetupWindow.PushType.UDPImprov, selected.ToArray());
 
             }
         }
@@ -1693,26 +1693,26 @@ namespace CyvoVel.Auto_Provisioning
         /// </summary>
         private void menuCleanDuplicates_Click(object sender, RoutedEventArgs e)
         {
-            List<ScreenLocalSettings> arr = new List<ScreenLocalSettings>();
+            List<ScreenLocalSettings> toRemove = new List<ScreenLocalSettings>();
             foreach (ScreenLocalSettings screen in GlobalVariables.ProvisionListItems.ScreenSettings)
             {
-                List<ScreenLocalSettings> possibles = GlobalVariables.ProvisionListItems.ScreenSettings.FindAll(x => x.Intercom.Site == screen.Intercom.Site && x.Intercom.Building == screen.Intercom.Building && x.Intercom.Floor == screen.Intercom.Floor && x.Intercom.Room == screen.Intercom.Room && x.Network.IP == screen.Network.IP);
-                if (possibles != null && possibles.Count > 1)
+                List<ScreenLocalSettings> matches = GlobalVariables.ProvisionListItems.ScreenSettings.FindAll(x => x.Intercom.Site == screen.Intercom.Site && x.Intercom.Building == screen.Intercom.Building && x.Intercom.Floor == screen.Intercom.Floor && x.Intercom.Room == screen.Intercom.Room && x.Network.IP == screen.Network.IP);
+                if (matches != null && matches.Count > 1)
                 {
-                    if (possibles.Exists(x => x.Network.MAC == "00:00:00:00:00:00") && possibles.Exists(x => x.Network.MAC != "00:00:00:00:00:00"))
+                    if (matches.Exists(x => x.Network.MAC == "00:00:00:00:00:00") && matches.Exists(x => x.Network.MAC != "00:00:00:00:00:00"))
                     {
-                        ScreenLocalSettings remover = possibles.Find(x => x.Network.MAC == "00:00:00:00:00:00");
-                        arr.Add(remover);
+                        ScreenLocalSettings unassigned = matches.Find(x => x.Network.MAC == "00:00:00:00:00:00");
+                        toRemove.Add(unassigned);
                     }
-                    else if (possibles.All(x => x.Network.MAC == "00:00:00:00:00:00"))
+                    else if (matches.All(x => x.Network.MAC == "00:00:00:00:00:00"))
                     {
-                        arr.Add(possibles[0]);
+                        toRemove.Add(matches[0]);
                     }
                 }
             }
-            if (arr.Count > 0)
+            if (toRemove.Count > 0)
             {
-                foreach (ScreenLocalSettings config in arr)
+                foreach (ScreenLocalSettings config in toRemove)
                 {
                     GlobalVariables.ProvisionListItems.ScreenSettings.Remove(config);
                 }

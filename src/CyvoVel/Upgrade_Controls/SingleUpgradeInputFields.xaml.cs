@@ -95,15 +95,15 @@ namespace CyvoVel.Upgrade_Controls {
         {
             // Blank or whitespace input leaves the four fields unchanged.
             if (string.IsNullOrEmpty(ip) || string.IsNullOrWhiteSpace(ip)) return;
-            string[] arr = ip.Split(new char[] { '.' });
+            string[] octets = ip.Split(new char[] { '.' });
             // Only exactly four dot-separated parts are applied. The parts are copied as given,
             // with no range check.
-            if (arr != null && arr.Length == 4)
+            if (octets != null && octets.Length == 4)
             {
-                this.txtIpAddress1.Text = arr[0];
-                this.txtIpAddress2.Text = arr[1];
-                this.txtIpAddress3.Text = arr[2];
-                this.txtIpAddress4.Text = arr[3];
+                this.txtIpAddress1.Text = octets[0];
+                this.txtIpAddress2.Text = octets[1];
+                this.txtIpAddress3.Text = octets[2];
+                this.txtIpAddress4.Text = octets[3];
             }
         }
 

@@ -119,8 +119,8 @@ namespace CyvoVel.Auto_Provisioning.Configuration_Profiles
                         // The ID is the first four bytes of a new GUID read as an Int32, so it can
                         // be negative. An ID of 0 on a screen means no profile is assigned.
                         var guid = Guid.NewGuid();
-                        var arr = guid.ToByteArray();
-                        var id = BitConverter.ToInt32(arr, 0);
+                        var bytes = guid.ToByteArray();
+                        var id = BitConverter.ToInt32(bytes, 0);
                         for (int i = 0; i < GlobalVariables.ProvisionListItems.ConfigurationProfile.Count; i++)
                         {
                             // Copies each panel's edits back into its profile before the reload,
@@ -269,17 +269,17 @@ namespace CyvoVel.Auto_Provisioning.Configuration_Profiles
             if (result == true)
             {
                 var guid = Guid.NewGuid();
-                var arr = guid.ToByteArray();
-                var id = BitConverter.ToInt32(arr, 0);
+                var bytes = guid.ToByteArray();
+                var id = BitConverter.ToInt32(bytes, 0);
                 for (int i = 0; i < GlobalVariables.ProvisionListItems.ConfigurationProfile.Count; i++)
                 {
                     GlobalVariables.ProvisionListItems.ConfigurationProfile[i] = ConfigurationList[i].SaveConfigurationSettings();
                 }
-                var _tempConfig = GlobalVariables.ProvisionListItems.ConfigurationProfile[lbConfiguration.SelectedIndex];
+                var original = GlobalVariables.ProvisionListItems.ConfigurationProfile[lbConfiguration.SelectedIndex];
                 // Builds the copy from the saved settings, then gives it a new ID and description
                 // so it doesn't share the original's identity.
-                ConfigurationSettings config = new ConfigurationSettings(_tempConfig);
-                config.Description = string.Format("{0}_copy", _tempConfig.Description);
+                ConfigurationSettings config = new ConfigurationSettings(original);
+                config.Description = string.Format("{0}_copy", original.Description);
                 config.ConfigurationProfileID = id;
                 // If "<name>_copy" already exists, the duplicate is refused with a message rather
                 // than given a different name.

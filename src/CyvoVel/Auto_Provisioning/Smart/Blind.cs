@@ -94,8 +94,7 @@ namespace CyvoVel.Auto_Provisioning.Smart
 
             // BlindDirectionMode is written as its number, matching what Parse reads. ZoneID is
             // not written.
-            var json = JsonConvert.SerializeObject(obj);
-            return json;
+            return JsonConvert.SerializeObject(obj);
         }
 
         public static XElement ConvertToXml(Blind blind, int index)
@@ -104,8 +103,7 @@ namespace CyvoVel.Auto_Provisioning.Smart
             // The root element is device_{index}, e.g. <device_0> for index 0, with one child per
             // property.
             var xmlDocument = JsonConvert.DeserializeXNode(json, "device_" + index);
-            var xElement = xmlDocument.Root;
-            return xElement;
+            return xmlDocument.Root;
         }
     }
 }

@@ -87,8 +87,7 @@ namespace CyvoVel.Auto_Provisioning.Smart
                 }
             };
 
-            var json = JsonConvert.SerializeObject(obj);
-            return json;
+            return JsonConvert.SerializeObject(obj);
         }
 
         public class ThermostatFcu

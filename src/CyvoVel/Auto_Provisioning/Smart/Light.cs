@@ -132,8 +132,7 @@ namespace CyvoVel.Auto_Provisioning.Smart
                 StepIncrement = light.StepIncrement
             };
 
-            var json = JsonConvert.SerializeObject(obj);
-            return json;
+            return JsonConvert.SerializeObject(obj);
         }
 
         public static XElement ConvertToXml(Light light, int index)
@@ -141,8 +140,7 @@ namespace CyvoVel.Auto_Provisioning.Smart
             var json = ConvertToJson(light);
             // The root element is device_{index}, with one child element per JSON property.
             var xmlDocument = JsonConvert.DeserializeXNode(json, "device_" + index);
-            var xElement = xmlDocument.Root;
-            return xElement;
+            return xmlDocument.Root;
         }
     }
 }

@@ -128,8 +128,7 @@ namespace CyvoVel.Auto_Provisioning.Smart {
 			byte[] bytes = id.ToByteArray();
 
 			// get first 32 bits
-			Int32 intVal = BitConverter.ToInt32(bytes, 0);
-			return intVal;
+			return BitConverter.ToInt32(bytes, 0);
 		}
 
 		#region Constructor Functions

@@ -126,8 +126,7 @@ namespace CyvoVel.Auto_Provisioning.Smart
                 TriggerRelay = sensor.TriggerRelay
             };
 
-            var json = JsonConvert.SerializeObject(obj);
-            return json;
+            return JsonConvert.SerializeObject(obj);
         }
 
         /// <summary>
@@ -138,8 +137,7 @@ namespace CyvoVel.Auto_Provisioning.Smart
         {
             var json = ConvertToJson(sensor);
             var xmlDocument = JsonConvert.DeserializeXNode(json, "device_" + index);
-            var xElement = xmlDocument.Root;
-            return xElement;
+            return xmlDocument.Root;
         }
     }
 }

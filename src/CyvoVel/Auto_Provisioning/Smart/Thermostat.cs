@@ -369,8 +369,7 @@ namespace CyvoVel.Auto_Provisioning.Smart
             // The root element is device_{index}. When present, VoltageControl becomes a nested
             // element with one child per voltage value.
             var xmlDocument = JsonConvert.DeserializeXNode(json, "device_" + index);
-            var xElement = xmlDocument.Root;
-            return xElement;
+            return xmlDocument.Root;
         }
     }
 }
