@@ -73,7 +73,7 @@ namespace VelraVia
         /// </summary>
         public static IEnumerable<string> GetDescriptions(Type type)
         {
-            var descs = new List<string>();
+            var descriptions = new List<string>();
             //Get list of names that this Enum has declared
             string[] names = Enum.GetNames(type);
             foreach (string name in names)
@@ -81,9 +81,9 @@ namespace VelraVia
                 FieldInfo fi = type.GetField(name);
                 object[] attributes = fi.GetCustomAttributes(typeof(DescriptionAttribute), true);
                 foreach (DescriptionAttribute attribute in attributes)
-                    descs.Add(attribute.Description);
+                    descriptions.Add(attribute.Description);
             }
-            return descs;
+            return descriptions;
         }
 
         public static bool IsDebug()

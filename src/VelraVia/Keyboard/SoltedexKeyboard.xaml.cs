@@ -60,18 +60,18 @@ namespace VelraVia.Keyboard
             tbVisualText.Focus();
         }
 
-        public void DisplayPasswordKeyboard(PasswordBox pwdb)
+        public void DisplayPasswordKeyboard(PasswordBox passwordBox)
         {
             this.Visibility = Visibility.Visible;
             tbVisualText.Visibility = Visibility.Collapsed;
             pwbVisualText.Visibility = Visibility.Visible;
             // Done writes to both targets, so the text target goes back to the placeholder.
             targetTextBox = new TextBox { };
-            targetPasswordBox = pwdb;
-            pwbVisualText.Password = pwdb.Password;
+            targetPasswordBox = passwordBox;
+            pwbVisualText.Password = passwordBox.Password;
             // Keys edit the hidden text box and copy it into the password box, so it starts from
             // the existing password with the caret at its end.
-            tbVisualText.Text = pwdb.Password;
+            tbVisualText.Text = passwordBox.Password;
             tbVisualText.SelectionStart = tbVisualText.Text.Length;
             keyRepeatTimer.Start();
             pwbVisualText.Focus();
