@@ -1303,7 +1303,7 @@ namespace CyvoVel.Auto_Provisioning
                     {
                         foreach (var item in data)
                         {
-                            var demo = new ScreenLocalSettings()
+                            var copy = new ScreenLocalSettings()
                             {
                                 Intercom = new ScreenIntercomSettings()
                                 {
@@ -1345,7 +1345,7 @@ namespace CyvoVel.Auto_Provisioning
                                 }
                             };
 
-                            GlobalVariables.ProvisionListItems.ScreenSettings.Add(demo);
+                            GlobalVariables.ProvisionListItems.ScreenSettings.Add(copy);
                         }
                     }
                 }
@@ -1376,7 +1376,7 @@ namespace CyvoVel.Auto_Provisioning
                         if (data != null && data.Count() == 1)
                         {
                             var item = data.ElementAt(0);
-                            var demo = new ScreenLocalSettings()
+                            var copy = new ScreenLocalSettings()
                             {
                                 Intercom = new ScreenIntercomSettings()
                                 {
@@ -1417,7 +1417,7 @@ namespace CyvoVel.Auto_Provisioning
                                     Elevator_Password = item.Elevator.Elevator_Password
                                 }
                             };
-                            GlobalVariables.ProvisionListItems.ScreenSettings.Insert(GlobalVariables.ProvisionListItems.ScreenSettings.IndexOf((ScreenLocalSettings)dgDeviceList.SelectedItem), demo);
+                            GlobalVariables.ProvisionListItems.ScreenSettings.Insert(GlobalVariables.ProvisionListItems.ScreenSettings.IndexOf((ScreenLocalSettings)dgDeviceList.SelectedItem), copy);
 
                         }
 
