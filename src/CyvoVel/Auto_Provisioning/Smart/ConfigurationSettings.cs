@@ -51,8 +51,8 @@ namespace CyvoVel.Auto_Provisioning.Smart
         public int ConfigurationProfileID { get => _configurationProfileId; set { _configurationProfileId = value; OnChanged("ConfigurationProfileID"); } }
         public bool EnableThermostatScaleReading { get => _EnableThermostatScaleReading; set { _EnableThermostatScaleReading = value; OnChanged("EnableThermostatScaleReading"); } }
         public bool EnableThermostatSymbol { get => _EnableThermostatSymbol; set { _EnableThermostatSymbol = value; OnChanged("EnableThermostatSymbol"); } }
-        public bool EnableThermostatLabels { get => _EnableThermostatLabels; set { _EnableThermostatLabels = value; ; OnChanged("EnableThermostatLabels"); } }
-        public bool EnableThermostatValueLabels { get => _EnableThermostatValueLabels; set { _EnableThermostatValueLabels = value; ; OnChanged("EnableThermostatValueLabels"); } }
+        public bool EnableThermostatLabels { get => _EnableThermostatLabels; set { _EnableThermostatLabels = value; OnChanged("EnableThermostatLabels"); } }
+        public bool EnableThermostatValueLabels { get => _EnableThermostatValueLabels; set { _EnableThermostatValueLabels = value; OnChanged("EnableThermostatValueLabels"); } }
 
         public bool EnableAlarmsAndSensors { get => _EnableAlarmsAndSensors; set { _EnableAlarmsAndSensors = value; OnChanged("EnableAlarmsAndSensors"); } }
         public string FcuGatewayIP
@@ -320,7 +320,7 @@ namespace CyvoVel.Auto_Provisioning.Smart
                     else
                     {
                         //64 max for whole device
-                        maxLights = 64;
+                        maxLights = Light.MAX_LIGHTS;
                         //Set up lights to check all devices
                         lights.AddRange(Lights);
                     }
@@ -864,7 +864,7 @@ namespace CyvoVel.Auto_Provisioning.Smart
         private bool ValidateZoneId(int zoneId)
         {
             // The range is 1 to 32 inclusive; 0 and negative values are rejected.
-            return (zoneId >= 1 && zoneId <= 32);
+            return (zoneId >= 1 && zoneId <= Room.MAX_ROOMS);
         }
 
         private bool ValidateDeviceId(DeviceEnum device, int deviceId)
@@ -872,13 +872,13 @@ namespace CyvoVel.Auto_Provisioning.Smart
             switch (device)
             {
                 case DeviceEnum.Blind:
-                    return (deviceId >= 1 && deviceId <= 32);
+                    return (deviceId >= 1 && deviceId <= Blind.MAX_BLINDS);
                 case DeviceEnum.Light:
-                    return (deviceId >= 1 && deviceId <= 64);
+                    return (deviceId >= 1 && deviceId <= Light.MAX_LIGHTS);
                 case DeviceEnum.Thermostat:
-                    return (deviceId >= 1 && deviceId <= 32);
+                    return (deviceId >= 1 && deviceId <= Thermostat.MAX_THERMOSTATS);
                 case DeviceEnum.Sensor:
-                    return (deviceId >= 1 && deviceId <= 32);
+                    return (deviceId >= 1 && deviceId <= Sensor.MAX_SENSORS);
                 default:
                     return false;
             }
@@ -887,7 +887,7 @@ namespace CyvoVel.Auto_Provisioning.Smart
 
 
         /// <summary>
-        /// Replaces zone if of all devices in zone, without testing. Used for setting ZoneId for a toom, as all devices must be updated as well.
+        /// Replaces zone id of all devices in zone, without testing. Used for setting ZoneId for a room, as all devices must be updated as well.
         /// </summary>
         /// <param name="oldZoneId">The old room's ID</param>
         /// <param name="newZoneId">The new room's ID</param>
@@ -899,10 +899,10 @@ namespace CyvoVel.Auto_Provisioning.Smart
 
             // ForEach runs on the sorted copy, but the items are the stored ones, so their ZoneID
             // changes in place.
-            Lights.FindAll(oz => oz.ZoneID == oldZoneId).ForEach(nz => nz.ZoneID = newZoneId);
-            Thermostats.FindAll(oz => oz.ZoneID == oldZoneId).ForEach(nz => nz.ZoneID = newZoneId);
-            Blinds.FindAll(oz => oz.ZoneID == oldZoneId).ForEach(nz => nz.ZoneID = newZoneId);
-            Sensors.FindAll(oz => oz.ZoneID == oldZoneId).ForEach(nz => nz.ZoneID = newZoneId);
+            Lights.FindAll(device => device.ZoneID == oldZoneId).ForEach(device => device.ZoneID = newZoneId);
+            Thermostats.FindAll(device => device.ZoneID == oldZoneId).ForEach(device => device.ZoneID = newZoneId);
+            Blinds.FindAll(device => device.ZoneID == oldZoneId).ForEach(device => device.ZoneID = newZoneId);
+            Sensors.FindAll(device => device.ZoneID == oldZoneId).ForEach(device => device.ZoneID = newZoneId);
         }
 
         public LimitResult IsDeviceMaxLimit(DeviceEnum device, int? zoneId = null)
@@ -910,12 +910,12 @@ namespace CyvoVel.Auto_Provisioning.Smart
             // The total uses a strict > 64, while the per-type checks below use >=. For example,
             // 32 blinds plus 32 thermostats make 64, and IsTotalLimit is false; one more device
             // makes it true.
-            bool isTotalLimit = ((Blinds.Count + Lights.Count + Thermostats.Count + Sensors.Count) > 64); //Total device count future proofed
+            bool isTotalLimit = ((Blinds.Count + Lights.Count + Thermostats.Count + Sensors.Count) > LimitResult._maxDeviceLimit); //Total device count future proofed
 
             switch (device)
             {
                 case DeviceEnum.Blind:
-                    return new LimitResult { IsDeviceLimit = Blinds.Count >= 32, IsTotalLimit = isTotalLimit };
+                    return new LimitResult { IsDeviceLimit = Blinds.Count >= Blind.MAX_BLINDS, IsTotalLimit = isTotalLimit };
                 case DeviceEnum.Light:
                     // The per-zone count of 8 applies only with DigiTex and a given zone.
                     // Otherwise all lights count against 64.
@@ -929,12 +929,12 @@ namespace CyvoVel.Auto_Provisioning.Smart
                     }
                     else                                                                //All other deviceIds
                     {
-                        return new LimitResult { IsDeviceLimit = Lights.Count >= 64, IsTotalLimit = isTotalLimit };
+                        return new LimitResult { IsDeviceLimit = Lights.Count >= Light.MAX_LIGHTS, IsTotalLimit = isTotalLimit };
                     }
                 case DeviceEnum.Thermostat:
-                    return new LimitResult { IsDeviceLimit = Thermostats.Count >= 32, IsTotalLimit = isTotalLimit };
+                    return new LimitResult { IsDeviceLimit = Thermostats.Count >= Thermostat.MAX_THERMOSTATS, IsTotalLimit = isTotalLimit };
                 case DeviceEnum.Sensor:
-                    return new LimitResult { IsDeviceLimit = Sensors.Count >= 32, IsTotalLimit = isTotalLimit };
+                    return new LimitResult { IsDeviceLimit = Sensors.Count >= Sensor.MAX_SENSORS, IsTotalLimit = isTotalLimit };
                 default:
                     break;
 
@@ -950,7 +950,7 @@ namespace CyvoVel.Auto_Provisioning.Smart
         public bool IsRoomMaxLimit()
         {
             // 32 matches the zone range 1 to 32, so a full room list means every zone ID is taken.
-            return (Rooms.Count >= 32);
+            return (Rooms.Count >= Room.MAX_ROOMS);
         }
 
         public static ConfigurationSettings Parse(string json)
