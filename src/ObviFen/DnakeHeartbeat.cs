@@ -37,7 +37,7 @@ namespace ObviFen
         private string searchString;
 
         private UdpClient client;
-        private IPEndPoint ip;
+        private IPEndPoint searchTarget;
 
         private System.Timers.Timer searchTimer;
         private System.Timers.Timer resendTimer;
@@ -389,7 +389,7 @@ namespace ObviFen
                 client = new UdpClient();
                 
                 // broadcast to the subnet, unless DiscoveryTarget names another address
-                ip = DiscoveryTarget ?? new IPEndPoint(IPAddress.Broadcast, SearchPort);
+                searchTarget = DiscoveryTarget ?? new IPEndPoint(IPAddress.Broadcast, SearchPort);
 
                 this.searchString = searchString;
 
@@ -397,12 +397,12 @@ namespace ObviFen
                 if (string.IsNullOrEmpty(searchString))
                 {
                     Byte[] dgram = Encoding.UTF8.GetBytes(DnakeCommands.DnakeDiscoveryCommand);
-                    client.SendAsync(dgram, dgram.Length, ip);
+                    client.SendAsync(dgram, dgram.Length, searchTarget);
                 }
                 else
                 {
                     Byte[] dgram = Encoding.UTF8.GetBytes(searchString);
-                    client.SendAsync(dgram, dgram.Length, ip);
+                    client.SendAsync(dgram, dgram.Length, searchTarget);
                 }
 
                 // Started is set only after the first datagram has been queued. A failure anywhere
@@ -540,12 +540,12 @@ namespace ObviFen
             if (string.IsNullOrEmpty(searchString))
             {
                 Byte[] dgram = Encoding.UTF8.GetBytes(DnakeCommands.DnakeDiscoveryCommand);
-                client.SendAsync(dgram, dgram.Length, ip);
+                client.SendAsync(dgram, dgram.Length, searchTarget);
             }
             else
             {
                 Byte[] dgram = Encoding.UTF8.GetBytes(searchString);
-                client.SendAsync(dgram, dgram.Length, ip);
+                client.SendAsync(dgram, dgram.Length, searchTarget);
             }
 
             if (repeatSearch < 1)

@@ -113,30 +113,30 @@ namespace ObviFen.Email
                         // Drains everything queued so far with one SMTP client. Failed messages
                         // are held back until the drain ends, so they are not retried within the
                         // same pass.
-                        while (Messages.TryDequeue(out MailMessage mm))
+                        while (Messages.TryDequeue(out MailMessage message))
                         {
-                            Trace.TraceInformation("MailSender::SendEmails - Sending to {0}", string.Join("; ", mm.To));
+                            Trace.TraceInformation("MailSender::SendEmails - Sending to {0}", string.Join("; ", message.To));
                             try
                             {
-                                smtpClient.Send(mm);
+                                smtpClient.Send(message);
                                 Trace.TraceInformation("MailSender::SendEmails - Sent");
 
-                                if (emailTries.ContainsKey(mm))
+                                if (emailTries.ContainsKey(message))
                                 {
-                                    emailTries.Remove(mm);
+                                    emailTries.Remove(message);
                                 }
                             }
                             catch (SmtpException e)
                             {
-                                if (emailTries.ContainsKey(mm))
+                                if (emailTries.ContainsKey(message))
                                 {
-                                    emailTries[mm]++;
+                                    emailTries[message]++;
                                 }
                                 else
                                 {
-                                    emailTries.Add(mm, 0);
+                                    emailTries.Add(message, 0);
                                 }
-                                requeueMessages.Enqueue(mm);
+                                requeueMessages.Enqueue(message);
 
                                 Trace.TraceInformation("MailSender::SendEmails - Error: [{0}]", e.Message);
                             }
