@@ -1194,9 +1194,9 @@ namespace CyvoVel.Auto_Provisioning
                         if (dp.Intercom.Room == 0) dp.Intercom.Room = 1;
                         break;
                 }
-                for (int column = 0; column < columnsToDisable.Count; column++)
+                for (int index = 0; index < columnsToDisable.Count; index++)
                 {
-                    DataGridCell cell = Helper.GetCell(dgDeviceList, row, columnsToDisable[column]);
+                    DataGridCell cell = Helper.GetCell(dgDeviceList, row, columnsToDisable[index]);
                     cell.IsEnabled = false;
                 }
             }
