@@ -18,6 +18,8 @@ namespace CyvoVel.Tests
             project.GlobalSettings.EnableMultipleDeploymentProfile = true;
             project.GlobalSettings.EnableConfigurationProfile = true;
             project.GlobalSettings.ConciergeIP = "10.0.0.5";
+            project.GlobalSettings.SecondaryCameraFeedsCount = 2;
+            project.GlobalSettings.SecondaryCameraFeeds = new System.Collections.Generic.List<string> { "rtsp://127.0.0.20/main", "rtsp://127.0.0.21/main" };
             project.DeploymentProfile.Add(new GlobalSettings { Description = "Tower B", DeploymentProfileID = 1, SiteID = "TowerB", EnableFcuControl = true, FcuServerIP = "10.0.0.9" });
 
             ConfigurationSettings config = new ConfigurationSettings { Description = "Two bed", ConfigurationProfileID = 77 };
@@ -60,6 +62,7 @@ namespace CyvoVel.Tests
             Assert.Equal(saved, ProvisionList.ConvertToJson(opened));
             Assert.Equal(project.SoftwareVersion, opened._loadedSoftwareVersion);
             Assert.Equal(("Harbour1", "Tower B", 2), (opened.GlobalSettings.SiteID, opened.DeploymentProfile[0].Description, opened.ConfigurationProfile[0].Rooms.Count));
+            Assert.Equal(project.GlobalSettings.SecondaryCameraFeeds, opened.GlobalSettings.SecondaryCameraFeeds);
             Assert.Equal(("FLAT-101", 7, 77), (opened.ScreenSettings[0].ProvisionID, opened.ScreenSettings[0].Intercom.Room, opened.ScreenSettings[0].ConfigurationProfileID));
             Assert.Equal((PanelType.Building, 2), (opened.DoorSettings[0].Intercom.PanelMode, opened.DoorSettings[0].Intercom.PanelIndex));
         }

@@ -571,6 +571,8 @@ namespace CyvoVel.Auto_Provisioning
 
                 Value = gs["SecondaryCameraFeedsCount"];
                 if (Value?.Type == JTokenType.Integer) { GSOut.SecondaryCameraFeedsCount = (int)Value; }
+                Value = gs["SecondaryCameraFeeds"];
+                if (Value?.Type == JTokenType.Array) { GSOut.SecondaryCameraFeeds = Value.ToObject<List<string>>(); }
                 Value = gs["EnableFcuControl"];
                 if (Value?.Type == JTokenType.Boolean) { GSOut.EnableFcuControl = (bool)Value; }
 

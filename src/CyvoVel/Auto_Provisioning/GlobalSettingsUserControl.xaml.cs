@@ -284,6 +284,17 @@ namespace CyvoVel.Auto_Provisioning
                 );
             }
             cbInCallCamera.SelectedIndex = globalSettings.SecondaryCameraFeedsCount;
+            // The selection above built the txtFeed1..txtFeedN boxes; each takes its stored feed.
+            for (int i = 0; i < globalSettings.SecondaryCameraFeeds.Count; i++)
+            {
+                var feed = LogicalTreeHelper.FindLogicalNode(
+                            spSecondaryCameraFeeds,
+                            "txtFeed" + (i + 1).ToString());
+                if (feed != null && feed is TextBox)
+                {
+                    (feed as TextBox).Text = globalSettings.SecondaryCameraFeeds[i];
+                }
+            }
 
             return true;
         }
